@@ -1,0 +1,52 @@
+using UnityEngine;
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+public class UIPasMissionCompleted : SimplePanel
+{
+	public Text LateValueUI;
+	public Text DistanceValueUI;
+	public Text StationsCountValueUI;
+
+	public override void Open(Dictionary<string, object> panelParams = null)
+	{
+		base.Open(panelParams);
+		ShowPanel(panelParams);
+	}
+
+	public override void Resume()
+	{
+		ShowPanel();
+	}
+
+	public override void Pause()
+	{
+		HidePanel();
+	}
+
+	public override void Close()
+	{
+		HidePanel();
+	}
+								    
+	/// <summary>
+	/// Expects panelParams to hold the finished PasMission under the key "misja".
+	/// </summary>
+	void ShowPanel(Dictionary<string, object> panelParams = null)
+	{
+		object temp;
+		panelParams.TryGetValue("misja", out temp);
+		PasMission item = (PasMission)temp;
+
+		LateValueUI.text = TimeUtils.FormatTime1(item.GetTotalMissionLate());
+		// Divided by 1000 and cut to a whole number, so 2750 shows as "2 km".
+		DistanceValueUI.text = ((int)(item.GetTotalMissionDistance() / 1000f)).ToString() + " km";
+        StationsCountValueUI.text = item.missionElements.Count.ToString();
+	}
+
+	void HidePanel()
+	{
+		gameObject.SetActive(false);
+	}
+
+}
