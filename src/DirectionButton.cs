@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System;
-using DG.Tweening;
 using Jalnovio;
 
 public class DirectionButton : MonoBehaviour, IPointerClickHandler {

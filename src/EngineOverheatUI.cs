@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Holoville.HOTween;
-using com.ootii.Messages;
 using Jalnovio;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Collections;
-using UnityEngine.Networking.Match;
 using System.Linq;
 using UnityEngine.EventSystems;
 using Jalnovio;

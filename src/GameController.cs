@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Facebook.Unity;
 using Jalnovio;
 using UnityEngine;
 
@@ -621,7 +620,8 @@ public class GameController : Singleton<GameController>
         Missions,
         Game,
         DoorsOpen,
-        NotSet
+        NotSet,
+        CAREER_SELECT
     };
 
     [Serializable]

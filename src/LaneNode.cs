@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MGAlgorithm;
+using static MGAlgorithm;
 
 /// <summary>
 /// Search node for routing between lanes. Nodes and edges come from static pools that are shared by

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using FluffyUnderware.Curvy;
-using FluffyUnderware.Curvy.Generator;
 
 /// <summary>
 /// One directed lane: steers AI cars along its spline, holds a lock zone between minTfToBlock and

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using FluffyUnderware.Curvy;
-using FluffyUnderware.Curvy.Utils;
 
-using EasyRoads3Dv3;
 
 public class MGAiRoad : MonoBehaviour
 {

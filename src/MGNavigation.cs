@@ -681,8 +681,8 @@ public class MGNavigation : MonoBehaviour
                         lane = pathEdges[i].endNode.data;
                         usedLanes.Add(lane);
                         start = lane.linearSpline.TFToDistance(((LaneNode)pathEdges[i].endNode).enterLength);
-                        float end = lane.linearSpline.GetProjectionLaneDistance(endPos,10);
-                        Vector3 targetPos = lane.linearSpline.InterpolateByDistance(end);
+                        float endDistance = lane.linearSpline.GetProjectionLaneDistance(endPos,10);
+                        Vector3 targetPos = lane.linearSpline.InterpolateByDistance(endDistance);
                         targetPos.y += (trackHeight + (mapPoints ? mapHeight : 0));
                         // If the projection of endPos onto the target lane lands more than 150
                         // units away in the XZ plane, the target is treated as off the network and
@@ -702,7 +702,7 @@ public class MGNavigation : MonoBehaviour
                             // ends lies nearer to where the next lane ends.
                             if (nextLaneDistToBeg < nextLaneDistToEnd)
                             {
-                                for (float j = end; j >= start; j -= res)
+                                for (float j = endDistance; j >= start; j -= res)
                                 {
                                     Vector3 pos = lane.linearSpline.InterpolateByDistance(j);
                                     pos.y += (trackHeight + (mapPoints ? mapHeight : 0));
@@ -718,7 +718,7 @@ public class MGNavigation : MonoBehaviour
                             }
                             else
                             {
-                                for (float j = end; j < lane.linearSpline.Length; j += res)
+                                for (float j = endDistance; j < lane.linearSpline.Length; j += res)
                                 {
                                     Vector3 pos = lane.linearSpline.InterpolateByDistance(j);
                                     pos.y += (trackHeight + (mapPoints ? mapHeight : 0));

@@ -1,5 +1,4 @@
 using Jalnovio;
-using ModelShark;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using ModelShark;
 using FluffyUnderware.Curvy;
 
 /// <summary>
@@ -340,7 +339,7 @@ public class RailwayManager : MonoBehaviour
 
                 bool right = dotProduct > 0;
 
-                lane.SetCrossroadDirection(right ? MGAiLane.CrossroadDirection.clockwise : MGAiLane.CrossroadDirection.counterClockwise);
+                lane.SetCrossroadDirection(right ? MGAiLane.CrossroadDirection.right : MGAiLane.CrossroadDirection.left);
                 // The debug lines stay visible for 20 seconds.
                 Debug.DrawLine(lane.linearSpline.mControlPoints[0].position, lane.linearSpline.mControlPoints[0].position + firstVec, Color.red, 20);
                 Debug.DrawLine(lane.linearSpline.mControlPoints[0].position, lane.linearSpline.mControlPoints[0].position + rotation, right ? Color.green : Color.yellow, 20);

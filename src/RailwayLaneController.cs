@@ -219,7 +219,7 @@ public class RailwayLaneController : MonoBehaviour {
         return info.revertedSplineDirection ? (info.spline.linearSpline.Length - newPosition) : newPosition;
     }
 
-    public bool SetPosition(float inNewPosition, bool lerpRotation, bool callsRailwayEvents)
+    public bool SetPosition(float inNewPosition, bool lerpRotation = false, bool callsRailwayEvents = false)
     {
         if (!this.TryFindPosition(this.info, inNewPosition, callsRailwayEvents))
         {

@@ -1,5 +1,4 @@
 using System.Collections;
-using Facebook.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 

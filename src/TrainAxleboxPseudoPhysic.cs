@@ -28,7 +28,7 @@ public class TrainAxleboxPseudoPhysic : MonoBehaviour {
     /// This reads _laneController directly rather than through Controller, so the field must
     /// already be cached.
     /// </summary>
-    public void Reset(float deltaPosition, float deltaRotation) {
+    public void Reset(float deltaPosition, float deltaRotation = 0) {
         RotateWheels(deltaRotation);
         _laneController.SetPosition(_laneController.info.roadPosition + deltaPosition, false, false);
     }

@@ -23,7 +23,7 @@ public class TrainJoint : MonoBehaviour {
         }
 
         if (primarySquad.state != TrainSquad.SquadState.Controlled ||
-            secondSquad.state != TrainSquad.SquadState.Ai) {
+            secondSquad.state != TrainSquad.SquadState.AI) {
             return false;
         }
 

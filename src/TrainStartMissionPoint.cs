@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using JalviVik;
 using Jalnovio;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Jalnovio;
-using FacebookUtils;
 
 /// <summary>
 /// Garage screen that steps through the profile's owned locomotives, shows one at a time and makes

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Jalnovio;
-using FacebookUtils;
 using System;
 
 /// <summary>
@@ -326,7 +325,7 @@ public class UILocoWagonDealer : Panel
 		else
 		{
 			WagonObject wagonSO = (WagonObject)vehicleSO;
-			if(wagonSO.wagonType == WagonObject.WagonType.FREIGHT)
+			if(wagonSO.wagonType == WagonObject.WagonType.Freight)
 			{
 				WagonCapacityValueUI.text = wagonSO.capacity + " T";
 				VehTypeNameUI.text = "Freight";

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 using Jalnovio;
 
 /// <summary>

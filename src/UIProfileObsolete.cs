@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Jalnovio;
-using App.Board;
 
 public class UIProfileObsolete : Panel
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Jalnovio;
 using UnityEngine.UI;
-using App.Board;
 public class UISettings : Panel
 {
 

@@ -112,7 +112,7 @@ public class UIWagonDealerPanel : SimplePanel {
 		paramMass.text = "Empty Mass: " + selected.mass + " T";
 		
 		// Only cargo capacity gets the tonne unit.
-		if(selected.wagonType == WagonType.Cargo)
+		if(selected.wagonType == WagonObject.WagonType.Freight)
 		{
 			paramCapacity.text ="Capacity: " + selected.capacity + " T";
 		}

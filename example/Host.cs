@@ -1,0 +1,375 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// The host's part: registers the prefabs and scenes, loads the menu, runs the frame loop and
+/// carries out typed commands (what a player's clicks and a scene's wiring do in the engine).
+/// </summary>
+public static class Host
+{
+    public const float FrameTime = 0.02f;
+
+    /// <summary>Starts the game from a clean engine; saves go under dataPath when given.</summary>
+    public static void Boot(string dataPath = null)
+    {
+        Engine.Reset();
+        if (dataPath != null)
+        {
+            Application.persistentDataPath = dataPath;
+        }
+        Prefabs.RegisterAll();
+        SceneManager.RegisterScene("Menu", MenuScene.Build);
+        SceneManager.RegisterScene("PreGame", MapScene.Build);
+        SceneManager.LoadScene("Menu");
+        Engine.RunFrames(2, FrameTime);
+    }
+
+    public const string Help =
+        "commands:\n" +
+        "  frames N                     run N frames of 0.02 s\n" +
+        "  seconds S                    run S seconds of game time\n" +
+        "  call TARGET METHOD [ARGS]    call a public method of a scene component\n" +
+        "  click NAME                   click the button on the object NAME\n" +
+        "  slider NAME VALUE            set the slider on NAME\n" +
+        "  toggle NAME on|off           set the toggle on NAME\n" +
+        "  key KEYCODE                  press a key for one frame\n" +
+        "  get TARGET MEMBER[.MEMBER]   read a member\n" +
+        "  set TARGET MEMBER VALUE      write a field or property (what a scene sets)\n" +
+        "  panels                       show the active panels and their texts\n" +
+        "  quit                         leave\n" +
+        "TARGET is a component type name (Type) or an object name with a type (Name:Type).";
+
+    /// <summary>Runs one command line and returns what it prints.</summary>
+    public static string Execute(string line)
+    {
+        string[] parts = Split(line);
+        if (parts.Length == 0)
+        {
+            return "";
+        }
+        try
+        {
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "help":
+                    return Help;
+                case "frames":
+                    Engine.RunFrames(int.Parse(parts[1], CultureInfo.InvariantCulture), FrameTime);
+                    return "time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture);
+                case "seconds":
+                    Engine.RunSeconds(float.Parse(parts[1], CultureInfo.InvariantCulture), FrameTime);
+                    return "time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture);
+                case "call":
+                    return Call(parts[1], parts[2], parts.Skip(3).ToArray());
+                case "click":
+                    FindComponent<Button>(parts[1]).onClick.Invoke();
+                    Engine.RunFrames(1, FrameTime);
+                    return "clicked " + parts[1];
+                case "slider":
+                    FindComponent<Slider>(parts[1]).value = float.Parse(parts[2], CultureInfo.InvariantCulture);
+                    Engine.RunFrames(1, FrameTime);
+                    return "slider " + parts[1] + " = " + FindComponent<Slider>(parts[1]).value.ToString(CultureInfo.InvariantCulture);
+                case "toggle":
+                    FindComponent<Toggle>(parts[1]).isOn = parts[2] == "on";
+                    Engine.RunFrames(1, FrameTime);
+                    return "toggle " + parts[1] + " = " + FindComponent<Toggle>(parts[1]).isOn;
+                case "key":
+                    Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), parts[1], true));
+                    Engine.RunFrames(1, FrameTime);
+                    return "key " + parts[1];
+                case "get":
+                    return Format(Read(Resolve(parts[1]), parts[2]));
+                case "set":
+                    return Write(Resolve(parts[1]), parts[2], parts[3]);
+                case "panels":
+                    return Panels();
+                default:
+                    return "unknown command; type help";
+            }
+        }
+        catch (Exception e)
+        {
+            Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+            return "error: " + inner.GetType().Name + ": " + inner.Message;
+        }
+    }
+
+    static string[] Split(string line)
+    {
+        List<string> parts = new List<string>();
+        StringBuilder current = new StringBuilder();
+        bool quoted = false;
+        foreach (char c in line.Trim())
+        {
+            if (c == '"')
+            {
+                quoted = !quoted;
+            }
+            else if (char.IsWhiteSpace(c) && !quoted)
+            {
+                if (current.Length > 0)
+                {
+                    parts.Add(current.ToString());
+                    current.Clear();
+                }
+            }
+            else
+            {
+                current.Append(c);
+            }
+        }
+        if (current.Length > 0)
+        {
+            parts.Add(current.ToString());
+        }
+        return parts.ToArray();
+    }
+
+    /// <summary>Every GameObject of the loaded scenes, inactive ones included.</summary>
+    public static IEnumerable<GameObject> AllObjects()
+    {
+        foreach (GameObject root in Engine.RootObjects())
+        {
+            foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
+            {
+                yield return t.gameObject;
+            }
+        }
+    }
+
+    static Type FindType(string name)
+    {
+        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+        {
+            Type type = assembly.GetTypes().FirstOrDefault(t => t.Name == name || t.FullName == name);
+            if (type != null)
+            {
+                return type;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>Name:Type, Type (a component type) or Name (a GameObject).</summary>
+    public static object Resolve(string target)
+    {
+        string objectName = target;
+        string typeName = null;
+        int colon = target.IndexOf(':');
+        if (colon >= 0)
+        {
+            objectName = target.Substring(0, colon);
+            typeName = target.Substring(colon + 1);
+        }
+        else if (FindType(target) != null && typeof(Component).IsAssignableFrom(FindType(target)))
+        {
+            objectName = null;
+            typeName = target;
+        }
+        Type type = typeName == null ? null : FindType(typeName);
+        if (typeName != null && type == null)
+        {
+            throw new ArgumentException("no type " + typeName);
+        }
+        // Active objects first, as a player sees them.
+        foreach (bool wantActive in new[] { true, false })
+        {
+            foreach (GameObject go in AllObjects())
+            {
+                if (go.activeInHierarchy != wantActive || (objectName != null && go.name != objectName))
+                {
+                    continue;
+                }
+                if (type == null)
+                {
+                    return go;
+                }
+                Component c = go.GetComponent(type);
+                if (c != null)
+                {
+                    return c;
+                }
+            }
+        }
+        throw new ArgumentException("nothing found for " + target);
+    }
+
+    public static T FindComponent<T>(string name) where T : Component
+    {
+        object found = Resolve(name.Contains(":") ? name : name + ":" + typeof(T).Name);
+        return (T)found;
+    }
+
+    static string Call(string target, string method, string[] args)
+    {
+        object obj = Resolve(target);
+        MethodInfo info = obj.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+            .FirstOrDefault(m => m.Name == method && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
+        if (info == null)
+        {
+            throw new ArgumentException("no method " + method + " with " + args.Length + " arguments on " + obj.GetType().Name);
+        }
+        ParameterInfo[] parameters = info.GetParameters();
+        object[] values = new object[parameters.Length];
+        for (int i = 0; i < parameters.Length; i++)
+        {
+            values[i] = i < args.Length ? Convert(args[i], parameters[i].ParameterType) : parameters[i].DefaultValue;
+        }
+        object result = info.Invoke(info.IsStatic ? null : obj, values);
+        Engine.RunFrames(1, FrameTime);
+        return info.ReturnType == typeof(void) ? "called " + method : Format(result);
+    }
+
+    static object Convert(string text, Type type)
+    {
+        if (text == "null")
+        {
+            return null;
+        }
+        if (type == typeof(string))
+        {
+            return text;
+        }
+        if (type.IsEnum)
+        {
+            return Enum.Parse(type, text, true);
+        }
+        if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+        {
+            object found = Resolve(text);
+            if (type.IsInstanceOfType(found))
+            {
+                return found;
+            }
+            return ((GameObject)found).GetComponent(type);
+        }
+        return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>Reads a dotted member path; [i] indexes a list.</summary>
+    public static object Read(object obj, string path)
+    {
+        foreach (string part in path.Split('.'))
+        {
+            if (obj == null)
+            {
+                return null;
+            }
+            string name = part;
+            int index = -1;
+            int bracket = part.IndexOf('[');
+            if (bracket >= 0)
+            {
+                name = part.Substring(0, bracket);
+                index = int.Parse(part.Substring(bracket + 1, part.Length - bracket - 2), CultureInfo.InvariantCulture);
+            }
+            obj = Member(obj, name);
+            if (index >= 0)
+            {
+                obj = ((System.Collections.IList)obj)[index];
+            }
+        }
+        return obj;
+    }
+
+    static object Member(object obj, string name)
+    {
+        const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        for (Type type = obj.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, flags | BindingFlags.DeclaredOnly);
+            if (field != null)
+            {
+                return field.GetValue(obj);
+            }
+            PropertyInfo property = type.GetProperty(name, flags | BindingFlags.DeclaredOnly);
+            if (property != null)
+            {
+                return property.GetValue(obj);
+            }
+        }
+        MethodInfo method = obj.GetType().GetMethod(name, Type.EmptyTypes);
+        if (method != null)
+        {
+            return method.Invoke(obj, null);
+        }
+        throw new ArgumentException("no member " + name + " on " + obj.GetType().Name);
+    }
+
+    static string Write(object obj, string path, string value)
+    {
+        int dot = path.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            obj = Read(obj, path.Substring(0, dot));
+            path = path.Substring(dot + 1);
+        }
+        const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        FieldInfo field = obj.GetType().GetField(path, flags);
+        if (field != null)
+        {
+            field.SetValue(obj, Convert(value, field.FieldType));
+        }
+        else
+        {
+            PropertyInfo property = obj.GetType().GetProperty(path, flags);
+            property.SetValue(obj, Convert(value, property.PropertyType));
+        }
+        return "set " + path;
+    }
+
+    public static string Format(object value)
+    {
+        if (value == null)
+        {
+            return "null";
+        }
+        if (value is float f)
+        {
+            return f.ToString("0.###", CultureInfo.InvariantCulture);
+        }
+        if (value is string s)
+        {
+            return s;
+        }
+        if (value is UnityEngine.Object o)
+        {
+            return o.GetType().Name + " " + o.name;
+        }
+        if (value is System.Collections.IEnumerable list)
+        {
+            return "[" + string.Join(", ", list.Cast<object>().Select(Format)) + "]";
+        }
+        return System.Convert.ToString(value, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>The active panels and dialogs with the texts they show.</summary>
+    public static string Panels()
+    {
+        StringBuilder sb = new StringBuilder();
+        foreach (GameObject go in AllObjects())
+        {
+            if (!go.activeInHierarchy || (go.GetComponent<Jalnovio.BasePanel>() == null && go.GetComponent<ModalWindow>() == null))
+            {
+                continue;
+            }
+            sb.Append("[" + go.name + "]");
+            foreach (Text text in go.GetComponentsInChildren<Text>())
+            {
+                if (!string.IsNullOrEmpty(text.text))
+                {
+                    sb.Append(" " + text.gameObject.name + "=\"" + text.text + "\"");
+                }
+            }
+            sb.AppendLine();
+        }
+        return sb.ToString().TrimEnd();
+    }
+}
