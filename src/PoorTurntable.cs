@@ -2,7 +2,6 @@ using Jalnovio;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using MG = ModelShark;
 
 /// <summary>
 /// Catches a locomotive entering the trigger, turns the table half a circle behind a fade, returns

@@ -30,30 +30,23 @@ namespace UnityEngine
         {
             get
             {
-                // Rows of the rotation matrix R = Ry * Rx * Rz.
-                float m02 = 2f * (x * z + w * y);
-                float m12 = 2f * (y * z - w * x);
-                float m22 = 1f - 2f * (x * x + y * y);
-                float m10 = 2f * (x * y + w * z);
-                float m11 = 1f - 2f * (x * x + z * z);
-                float m00 = 1f - 2f * (y * y + z * z);
-                float m20 = 2f * (x * z - w * y);
-                float sx = Mathf.Clamp(-m12, -1f, 1f);
-                float ex = (float)Math.Asin(sx);
-                float ey;
-                float ez;
-                if (Math.Abs(sx) < 0.9999f)
-                {
-                    ey = (float)Math.Atan2(m02, m22);
-                    ez = (float)Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    // Gimbal lock: put the whole turn about the vertical into y.
-                    ey = (float)Math.Atan2(-m20, m00);
-                    ez = 0f;
-                }
-                return new Vector3(Wrap360(ex * Mathf.Rad2Deg), Wrap360(ey * Mathf.Rad2Deg), Wrap360(ez * Mathf.Rad2Deg));
+                // Elements of the rotation matrix R = Ry * Rx * Rz, in double.
+                double qx = x, qy = y, qz = z, qw = w;
+                double m00 = 1 - 2 * (qy * qy + qz * qz);
+                double m01 = 2 * (qx * qy - qw * qz);
+                double m02 = 2 * (qx * qz + qw * qy);
+                double m12 = 2 * (qy * qz - qw * qx);
+                double m20 = 2 * (qx * qz - qw * qy);
+                double m21 = 2 * (qy * qz + qw * qx);
+                double m22 = 1 - 2 * (qx * qx + qy * qy);
+                double cosX = Math.Sqrt(m02 * m02 + m22 * m22);
+                double ex = Math.Atan2(-m12, cosX);
+                // At +-90 degrees pitch (gimbal lock) the whole turn about the vertical goes into y.
+                double ey = cosX > 1e-6 ? Math.Atan2(m02, m22) : Math.Atan2(-m20, m00);
+                // z from Ry(-y) * R = Rx * Rz, whose first row is (cos z, -sin z, 0).
+                double cy = Math.Cos(ey), sy = Math.Sin(ey);
+                double ez = Math.Atan2(-(cy * m01 - sy * m21), cy * m00 - sy * m20);
+                return new Vector3(Wrap360((float)(ex * (180.0 / Math.PI))), Wrap360((float)(ey * (180.0 / Math.PI))), Wrap360((float)(ez * (180.0 / Math.PI))));
             }
         }
 
@@ -64,7 +57,8 @@ namespace UnityEngine
             {
                 angle += 360f;
             }
-            return angle >= 360f ? 0f : angle;
+            // Adding 0 turns -0 into 0.
+            return angle >= 360f ? 0f : angle + 0f;
         }
 
         /// <summary>Rotation by z degrees about z, then x about x, then y about y.</summary>
@@ -115,9 +109,9 @@ namespace UnityEngine
             Vector3 r = Vector3.Cross(upwards, f);
             if (r.sqrMagnitude < 1e-12f)
             {
-                // forward parallel to up: any perpendicular right axis will do.
-                r = Vector3.Cross(Math.Abs(f.x) < 0.9f ? Vector3.right : Vector3.forward, f);
-                r = Vector3.Cross(f, r);
+                // forward parallel to up: keep the world right axis where possible (looking straight
+                // up or down then only pitches).
+                r = Math.Abs(f.x) < 0.9f ? Vector3.Cross(Vector3.Cross(f, Vector3.right), f) : Vector3.Cross(Vector3.up, f);
             }
             r = r.normalized;
             Vector3 u = Vector3.Cross(f, r);
@@ -258,7 +252,7 @@ namespace UnityEngine
                 (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
         }
 
-        /// <summary>Same rotation (within Unity's tolerance), whatever the sign.</summary>
+        /// <summary>True when the dot product is within Unity's tolerance of 1 (q and -q compare unequal).</summary>
         public static bool operator ==(Quaternion lhs, Quaternion rhs) { return Dot(lhs, rhs) > 0.999999f; }
         public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
 
