@@ -122,6 +122,11 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Plays a clip once over whatever is playing; nothing is kept (no sound here).</summary>
+        public void PlayOneShot(AudioClip clip)
+        {
+        }
+
         public void Pause()
         {
             m_Playing = false;

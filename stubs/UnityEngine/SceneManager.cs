@@ -81,6 +81,9 @@ namespace UnityEngine.SceneManagement
         static Scene s_Active;
         static bool s_Processing;
 
+        /// <summary>Raised after a scene's objects are built.</summary>
+        public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
         /// <summary>Host: registers a scene; its build index is the registration order; build creates its objects.</summary>
         public static void RegisterScene(string name, Action build)
         {
@@ -188,6 +191,7 @@ namespace UnityEngine.SceneManagement
                         Debug.LogException(e);
                     }
                     op.isDone = true;
+                    sceneLoaded?.Invoke(new Scene(s_Scenes[index].Key, index), mode);
                 }
             }
             finally
@@ -202,6 +206,7 @@ namespace UnityEngine.SceneManagement
             s_Pending.Clear();
             s_Active = default(Scene);
             s_Processing = false;
+            sceneLoaded = null;
         }
     }
 }
