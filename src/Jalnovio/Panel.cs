@@ -1,0 +1,9 @@
+namespace Jalnovio
+{
+    /// <summary>
+    /// Base of the full-screen panels; the life cycle is BasePanel's.
+    /// </summary>
+    public class Panel : BasePanel
+    {
+    }
+}
