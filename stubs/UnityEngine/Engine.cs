@@ -45,6 +45,7 @@ namespace UnityEngine
             inFrame = false;
             Physics.Reset();
             LeanTween.Reset();
+            AppStoreStandIn.AppStore.Reset();
         }
 
         /// <summary>One frame of dt seconds (scaled by Time.timeScale for game time).</summary>
