@@ -25,8 +25,13 @@ public static class Host
             Application.persistentDataPath = dataPath;
         }
         Prefabs.RegisterAll();
+        UiPrefabs.RegisterAll();
         SceneManager.RegisterScene("Menu", MenuScene.Build);
-        SceneManager.RegisterScene("PreGame", MapScene.Build);
+        SceneManager.RegisterScene("PreGame", () =>
+        {
+            MapScene.Build();
+            HudScene.Build();
+        });
         SceneManager.LoadScene("Menu");
         Engine.RunFrames(2, FrameTime);
     }
@@ -356,7 +361,8 @@ public static class Host
         StringBuilder sb = new StringBuilder();
         foreach (GameObject go in AllObjects())
         {
-            if (!go.activeInHierarchy || (go.GetComponent<Jalnovio.BasePanel>() == null && go.GetComponent<ModalWindow>() == null))
+            ModalWindow dialog = go.GetComponent<ModalWindow>();
+            if (!go.activeInHierarchy || (go.GetComponent<Jalnovio.BasePanel>() == null && (dialog == null || !dialog.window.activeSelf)))
             {
                 continue;
             }
