@@ -41,7 +41,7 @@ public static class Host
         "  frames N                     run N frames of 0.02 s\n" +
         "  seconds S                    run S seconds of game time\n" +
         "  call TARGET METHOD [ARGS]    call a public method of a scene component\n" +
-        "  click NAME                   click the button on the object NAME\n" +
+        "  click NAME                   click the button on the object NAME (or with that label)\n" +
         "  slider NAME VALUE            set the slider on NAME\n" +
         "  toggle NAME on|off           set the toggle on NAME\n" +
         "  key KEYCODE                  press a key for one frame\n" +
@@ -74,7 +74,7 @@ public static class Host
                 case "call":
                     return Call(parts[1], parts[2], parts.Skip(3).ToArray());
                 case "click":
-                    FindComponent<Button>(parts[1]).onClick.Invoke();
+                    FindButton(parts[1]).onClick.Invoke();
                     Engine.RunFrames(1, FrameTime);
                     return "clicked " + parts[1];
                 case "slider":
@@ -163,7 +163,7 @@ public static class Host
     }
 
     /// <summary>Name:Type, Type (a component type) or Name (a GameObject).</summary>
-    public static object Resolve(string target)
+    public static object Resolve(string target, bool activeOnly = false)
     {
         string objectName = target;
         string typeName = null;
@@ -184,7 +184,7 @@ public static class Host
             throw new ArgumentException("no type " + typeName);
         }
         // Active objects first, as a player sees them.
-        foreach (bool wantActive in new[] { true, false })
+        foreach (bool wantActive in activeOnly ? new[] { true } : new[] { true, false })
         {
             foreach (GameObject go in AllObjects())
             {
@@ -206,10 +206,26 @@ public static class Host
         throw new ArgumentException("nothing found for " + target);
     }
 
+    /// <summary>A control a player can reach: on an active object.</summary>
     public static T FindComponent<T>(string name) where T : Component
     {
-        object found = Resolve(name.Contains(":") ? name : name + ":" + typeof(T).Name);
+        object found = Resolve(name.Contains(":") ? name : name + ":" + typeof(T).Name, true);
         return (T)found;
+    }
+
+    /// <summary>The active button named so, or else the active button showing that label.</summary>
+    public static Button FindButton(string name)
+    {
+        foreach (GameObject go in AllObjects())
+        {
+            Button button = go.GetComponent<Button>();
+            Text label = button == null ? null : go.GetComponentInChildren<Text>();
+            if (go.activeInHierarchy && button != null && (go.name == name || (label != null && label.text == name)))
+            {
+                return button;
+            }
+        }
+        throw new ArgumentException("no active button " + name);
     }
 
     static string Call(string target, string method, string[] args)
@@ -245,6 +261,10 @@ public static class Host
         if (type.IsEnum)
         {
             return Enum.Parse(type, text, true);
+        }
+        if (type == typeof(UnityEngine.EventSystems.PointerEventData))
+        {
+            return new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
         }
         if (typeof(UnityEngine.Object).IsAssignableFrom(type))
         {

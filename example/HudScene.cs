@@ -401,7 +401,7 @@ public static class HudScene
         pause.dropdownList = UiPrefabs.Node(pause.transform, "dropdownList").gameObject.AddComponent<UIDropDownList>();
         // Resume leaves through PanelsManager, which closes the panel and unpauses the game
         // (UIPause.ResumeGame alone would close it behind the manager's back).
-        UiPrefabs.BackButton(pause.transform).name = "ResumeButton";
+        UiPrefabs.Button(pause.transform, "ResumeButton", "Resume", () => PanelsManager.Instance.Back());
         UiPrefabs.Button(pause.transform, "MenuButton", "Menu", pause.GoToMenu);
         UiPrefabs.Button(pause.transform, "CancelMissionButton", "Cancel mission", pause.ClickCancel);
         UiPrefabs.Wire(pause);

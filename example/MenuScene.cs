@@ -3,13 +3,16 @@
 // Menu panel is opened once the scene is built.
 //
 // Object names for commands (panels are named by their ids):
-//   GameController, GameEvents, PerksManager, Canvas, PanelsManager, ModalWindow (dialog: Window,
-//     description, buttonsContainer with the dialog's buttons: ModalWindowOrangeButton(Clone)...)
+//   GameController, GameEvents, PerksManager, Canvas, PanelsManager, ModalWindow (dialog: Window
+//     (the frame, active while shown), description, buttonsContainer with the dialog's buttons,
+//     named by their prefabs: ModalWindowOrangeButton(Clone), ModalWindowGrayButton(Clone),
+//     ModalWindowOrangeButtonWithPrice(Clone)...)
 //   Menu (UIMenu, LoadProfile): PlayButton, RestoreButton, DeleteProfileButton, SettingsButton,
-//     CreditsButton, StoreButton, ProfileButton
+//     CreditsButton, StoreButton
 //   Restore (UIRestoreProfile): scrollRect (its Content holds RestorePointItem(Clone) rows, each
 //     with restoreButton), BackButton
-//   Profile (UIProfile): levelValueUI, expSlider, perkPointsValueUI, perksContainer (PerkItem(Clone)
+//   Profile (UIProfile, reached from the store; it shows GameController's profile, so only once
+//     one is loaded): levelValueUI, expSlider, perkPointsValueUI, perksContainer (PerkItem(Clone)
 //     rows, each with addPointButton), BackButton
 //   Settings (UISettings): soundSlider, musicSlider, iCloudButton, BackButton
 //   Credits (UICredits): version, DevPageButton, HomePageButton, SupportEmailButton,
@@ -65,7 +68,6 @@ public static class MenuScene
         UiPrefabs.OpenButton(menu.transform, "SettingsButton", "Settings", "Settings");
         UiPrefabs.OpenButton(menu.transform, "CreditsButton", "Credits", "Credits");
         UiPrefabs.OpenButton(menu.transform, "StoreButton", "Store", "Store");
-        UiPrefabs.OpenButton(menu.transform, "ProfileButton", "Profile", "Profile");
 
         BuildProfile(panels);
         BuildSettings(panels, true);
@@ -162,8 +164,10 @@ public static class MenuScene
     }
 
     /// <summary>
-    /// The scene's dialog: ModalWindow on an object that stays active, its window inactive until
-    /// shown.
+    /// The scene's dialog: ModalWindow on an object that stays active, its window (the frame)
+    /// inactive until shown. The text and the buttons sit beside the frame, not in it: AddButton
+    /// labels a new button through GetComponentInChildren&lt;Text&gt;(), which finds nothing in
+    /// an inactive hierarchy, and the buttons are added before Show.
     /// </summary>
     public static ModalWindow BuildModalWindow(Transform canvas)
     {
@@ -171,8 +175,8 @@ public static class MenuScene
         ModalWindow modal = rect.gameObject.AddComponent<ModalWindow>();
         modal.window = UiPrefabs.Node(rect, "Window").gameObject;
         modal.window.SetActive(false);
-        modal.description = UiPrefabs.Add<Text>(modal.window.transform, "description");
-        modal.buttonsContainer = UiPrefabs.Node(modal.window.transform, "buttonsContainer");
+        modal.description = UiPrefabs.Add<Text>(rect, "description");
+        modal.buttonsContainer = UiPrefabs.Node(rect, "buttonsContainer");
         return modal;
     }
 }

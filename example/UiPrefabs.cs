@@ -126,7 +126,14 @@ public static class UiPrefabs
         VehicleItem = Item<VehicleItem>("VehicleItem", item => item.toggle = item.gameObject.AddComponent<Toggle>(), go =>
         {
             VehicleItem item = go.GetComponent<VehicleItem>();
-            UnityEventTools.AddPersistentListener(item.toggle.onValueChanged, on => item.Click());
+            // Selecting a row shows that vehicle; rows switched off by the group stay quiet.
+            UnityEventTools.AddPersistentListener(item.toggle.onValueChanged, on =>
+            {
+                if (on)
+                {
+                    item.Click();
+                }
+            });
         });
         SummaryItem = Item<SummaryItem>("SummaryItem", null);
         RailVehicleCargoBox = Item<RailVehicleCargoSingleItem>("RailVehicleCargoBox", null, go =>
@@ -290,7 +297,7 @@ public static class UiPrefabs
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false))
+                if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false) || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false))
                     || field.GetValue(component) != null)
                 {
                     continue;

@@ -43,7 +43,7 @@ public class ModalWindow : Singleton<ModalWindow>
     public void AddButton(RectTransform buttonPrefab, string label, UnityEvent action = null, string id = "")
     {
         Button button = UIUtils.InstantiateItem(buttonPrefab, buttonsContainer).GetComponent<Button>();
-        button.GetComponentInChildren<Text>().text = label;
+        button.GetComponentInChildren<Text>(true).text = label;
         button.onClick.AddListener(() =>
         {
             Hide();

@@ -6,16 +6,12 @@ using UnityEngine;
 /// </summary>
 public static class TutorialManager
 {
-    static TutorialData[] tutorials;
-
     /// <summary>
     /// Null when no step has the id.
     /// </summary>
     public static TutorialData GetTutorialData(string id)
     {
-        if (tutorials == null)
-            tutorials = Resources.LoadAll<TutorialData>("");
-        return System.Array.Find(tutorials, data => data.id == id);
+        return System.Array.Find(Resources.LoadAll<TutorialData>(""), data => data.id == id);
     }
 
     public static bool AlreadyDisplayed(string id)
