@@ -49,7 +49,9 @@ public static class Host
         "  set TARGET MEMBER VALUE      write a field or property (what a scene sets)\n" +
         "  panels                       show the active panels and their texts\n" +
         "  quit                         leave\n" +
-        "TARGET is a component type name (Type) or an object name with a type (Name:Type).";
+        "TARGET is a component type name (Type) or an object name with a type (Name:Type);\n" +
+        "Name#n (also for click) is the n-th object of that name, Parent/Name one under Parent;\n" +
+        "a pointer argument is x,y (screen position).";
 
     /// <summary>Runs one command line and returns what it prints.</summary>
     public static string Execute(string line)
@@ -178,6 +180,22 @@ public static class Host
             objectName = null;
             typeName = target;
         }
+        // Name#n: the n-th object (1 = first) that matches, for list items sharing one name.
+        int nth = 1;
+        int hash = objectName == null ? -1 : objectName.LastIndexOf('#');
+        if (hash > 0)
+        {
+            nth = int.Parse(objectName.Substring(hash + 1), CultureInfo.InvariantCulture);
+            objectName = objectName.Substring(0, hash);
+        }
+        // Parent/Name: an object of that name under a parent of that name.
+        string parentName = null;
+        int slash = objectName == null ? -1 : objectName.IndexOf('/');
+        if (slash > 0)
+        {
+            parentName = objectName.Substring(0, slash);
+            objectName = objectName.Substring(slash + 1);
+        }
         Type type = typeName == null ? null : FindType(typeName);
         if (typeName != null && type == null)
         {
@@ -188,18 +206,15 @@ public static class Host
         {
             foreach (GameObject go in AllObjects())
             {
-                if (go.activeInHierarchy != wantActive || (objectName != null && go.name != objectName))
+                if (go.activeInHierarchy != wantActive || (objectName != null && go.name != objectName)
+                    || (parentName != null && (go.transform.parent == null || go.transform.parent.name != parentName)))
                 {
                     continue;
                 }
-                if (type == null)
+                UnityEngine.Object found = type == null ? go : go.GetComponent(type);
+                if (found != null && --nth == 0)
                 {
-                    return go;
-                }
-                Component c = go.GetComponent(type);
-                if (c != null)
-                {
-                    return c;
+                    return found;
                 }
             }
         }
@@ -213,14 +228,24 @@ public static class Host
         return (T)found;
     }
 
-    /// <summary>The active button named so, or else the active button showing that label.</summary>
+    /// <summary>
+    /// The active button named so, or else the active button showing that label; name#n is the
+    /// n-th of them.
+    /// </summary>
     public static Button FindButton(string name)
     {
+        int nth = 1;
+        int hash = name.LastIndexOf('#');
+        if (hash > 0)
+        {
+            nth = int.Parse(name.Substring(hash + 1), CultureInfo.InvariantCulture);
+            name = name.Substring(0, hash);
+        }
         foreach (GameObject go in AllObjects())
         {
             Button button = go.GetComponent<Button>();
             Text label = button == null ? null : go.GetComponentInChildren<Text>();
-            if (go.activeInHierarchy && button != null && (go.name == name || (label != null && label.text == name)))
+            if (go.activeInHierarchy && button != null && (go.name == name || (label != null && label.text == name)) && --nth == 0)
             {
                 return button;
             }
@@ -264,7 +289,14 @@ public static class Host
         }
         if (type == typeof(UnityEngine.EventSystems.PointerEventData))
         {
-            return new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+            // "x,y" is the pointer's screen position; any other word gives (0, 0).
+            UnityEngine.EventSystems.PointerEventData pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+            string[] xy = text.Split(',');
+            if (xy.Length == 2)
+            {
+                pointer.position = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+            }
+            return pointer;
         }
         if (typeof(UnityEngine.Object).IsAssignableFrom(type))
         {

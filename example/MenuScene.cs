@@ -8,7 +8,8 @@
 //     named by their prefabs: ModalWindowOrangeButton(Clone), ModalWindowGrayButton(Clone),
 //     ModalWindowOrangeButtonWithPrice(Clone)...)
 //   Menu (UIMenu, LoadProfile): PlayButton, RestoreButton, DeleteProfileButton, SettingsButton,
-//     CreditsButton, StoreButton
+//     CreditsButton, StoreButton, PlayerName (the name field: "set PlayerName:Text text Ann"),
+//     StartGameButton ("call StartGameButton OnPointerClick x")
 //   Restore (UIRestoreProfile): scrollRect (its Content holds RestorePointItem(Clone) rows, each
 //     with restoreButton), BackButton
 //   Profile (UIProfile, reached from the store; it shows GameController's profile, so only once
@@ -68,6 +69,9 @@ public static class MenuScene
         UiPrefabs.OpenButton(menu.transform, "SettingsButton", "Settings", "Settings");
         UiPrefabs.OpenButton(menu.transform, "CreditsButton", "Credits", "Credits");
         UiPrefabs.OpenButton(menu.transform, "StoreButton", "Store", "Store");
+        // The older start: a name field and the button that starts the game with that name.
+        StartGameButton startGame = UiPrefabs.Node(menu.transform, "StartGameButton").gameObject.AddComponent<StartGameButton>();
+        startGame.playerNameInput = UiPrefabs.Add<Text>(menu.transform, "PlayerName");
 
         BuildProfile(panels);
         BuildSettings(panels, true);

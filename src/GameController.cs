@@ -266,14 +266,15 @@ public class GameController : Singleton<GameController>
 
     /// <summary>
     /// Counts unscaled seconds, so playtime and wagon unlock times keep advancing while
-    /// Time.timeScale is 0 during a pause. Needs currentProfile set before the first tick.
+    /// Time.timeScale is 0 during a pause. Counts once a profile is set (none in the menu before Play).
     /// </summary>
     IEnumerator realtimeSecondsUpdateCoroutine()
     {
         while(true)
         {
             yield return new WaitForSecondsRealtime(1f);
-            currentProfile.profileData.realtimeSeconds += 1;
+            if (currentProfile != null)
+                currentProfile.profileData.realtimeSeconds += 1;
         }
     }
 

@@ -83,7 +83,7 @@ public class LoadProfile : MonoBehaviour
     }
     
 
-    void SetFirstPlayerSquad()
+    public static void SetFirstPlayerSquad()
     {
         if(GameController.Instance.currentProfile == null)
         {

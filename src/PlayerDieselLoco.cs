@@ -111,13 +111,14 @@ public class PlayerDieselLoco: PlayerLoco
 
 	public override int GetFixEnginePrice (Inapp fixEngineInapp)
 	{
-		// Price per worn percent, e.g. 0.37 wear at 2 coins gives 74.
-		return (int)(EngineBurnProgress * 100 * fixEngineInapp.coinPrice);
+		// Price of the worn percents a fix buys, e.g. 0.374 wear at 2 coins: 38 percents, 76 coins.
+		return GetFixEnginePercentQuantity () * fixEngineInapp.coinPrice;
 	}
 
 	public override int GetFixEnginePercentQuantity ()
 	{
-		return (int)(EngineBurnProgress * 100);
+		// 100 minus the shown state, the percents the workshop charges for.
+		return 100 - GetFormattedEngineState ();
 	}
 
 	public override int GetRefuelPrice (Inapp refuelInapp)

@@ -139,8 +139,9 @@ public abstract class PlayerRailVehicle
 
 	public int GetFixBrakePrice (Inapp fixBrakesInapp)
 	{
-		// Price per worn percent, e.g. 0.5 wear at 3 coins gives 150.
-		return (int)(BrakesBurnProgress * 100 * fixBrakesInapp.coinPrice);
+		// Price of the worn percents a fix buys (100 minus the shown state), e.g. wear 0.255 at 3
+		// coins: 26 percents, 78 coins.
+		return (100 - GetFormattedBrakeState ()) * fixBrakesInapp.coinPrice;
 	}
 
 	public bool IsBrakeOk ()

@@ -14,10 +14,11 @@ public class StartGameButton : MonoBehaviour,IPointerClickHandler
         // Nothing happens while the name field is empty.
         if (playerNameInput.text != string.Empty)
         {
-            if (MGPlayerPrefs.HasKey("currentProfile"))
+            // "SlotId" is the active profile's key, written by every start of a profile.
+            if (MGPlayerPrefs.HasKey("SlotId"))
             {
 
-                Profile p = Profiles.GetInstance().GetProfileByID(MGPlayerPrefs.GetString("currentProfile"));
+                Profile p = Profiles.GetInstance().GetProfileByID(MGPlayerPrefs.GetString("SlotId"));
 
                 Jalnovio.Singleton<GameController>.Instance.SetProfile(p);
 
@@ -26,20 +27,23 @@ public class StartGameButton : MonoBehaviour,IPointerClickHandler
                 
                 Profile p = new Profile();
 
-                // The profile is set before it gets its starting coins and gems; both are filled
-                // in before the autosave below.
+                // The profile is set before it gets its first squad, starting coins and gems; all
+                // are filled in before the autosave below.
                 Jalnovio.Singleton<GameController>.Instance.SetProfile(p);
+                LoadProfile.SetFirstPlayerSquad();
 
                 p.profileData.coins = Jalnovio.Singleton<GameController>.Instance.environmentConfiguration.startCoinsValue;
                 p.profileData.gems = Jalnovio.Singleton<GameController>.Instance.environmentConfiguration.startGemsValue;
 
                 Profiles.GetInstance().SaveProfile(p , Profiles.SaveType.AUTOSAVE);
+                PlayerPrefs.SetString("SlotId", p.profileID);
 
             }
 
             // Loaded only after a profile has been set, so the pre-game screen has a current
-            // profile.
-            SceneManager.LoadScene("PreGame");
+            // profile; through PanelsManager, as Play does, so the menu's pause ends and the map
+            // is told it has loaded.
+            Jalnovio.PanelsManager.Instance.OpenScene("PreGame");
 
         }
 
