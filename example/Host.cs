@@ -19,6 +19,12 @@ public static class Host
     /// <summary>Starts the game from a clean engine; saves go under dataPath when given.</summary>
     public static void Boot(string dataPath = null)
     {
+        // A previous run ends as quitting would: its objects get OnDisable, so the game's static
+        // events drop the old scenes' handlers.
+        foreach (GameObject root in Engine.RootObjects())
+        {
+            UnityEngine.Object.DestroyImmediate(root);
+        }
         Engine.Reset();
         if (dataPath != null)
         {
@@ -151,17 +157,20 @@ public static class Host
         }
     }
 
+    /// <summary>The type of that name, an engine or game object type first (a test run loads others).</summary>
     static Type FindType(string name)
     {
+        Type found = null;
         foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
         {
             Type type = assembly.GetTypes().FirstOrDefault(t => t.Name == name || t.FullName == name);
-            if (type != null)
+            if (type != null && typeof(UnityEngine.Object).IsAssignableFrom(type))
             {
                 return type;
             }
+            found = found ?? type;
         }
-        return null;
+        return found;
     }
 
     /// <summary>Name:Type, Type (a component type) or Name (a GameObject).</summary>
