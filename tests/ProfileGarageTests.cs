@@ -361,7 +361,7 @@ public class ProfileGarageTests
     }
 
     [Fact]
-    public void ConsistEditorBackDropsTheChangesAndSaveRefusesConsistsWithoutALoco()
+    public void ConsistEditorBackDropsTheChangesSaveKeepsThemAndRefusesConsistsWithoutALoco()
     {
         PlayNew();
         OpenEditor();
@@ -375,11 +375,18 @@ public class ProfileGarageTests
         Assert.Contains("[SquadGarage]", Host.Panels());
 
         Run("click EditButton");
+        DragOut(Squad[2]);
+        TrainSquad oldTrain = Object.FindObjectOfType<TrainSquad>();
+        Run("click SaveButton");
+        Assert.Contains("[SquadGarage]", Host.Panels());
+        Assert.True(oldTrain == null);
+        Assert.Equal(2, Profiles.GetInstance().LoadProfile(Current.profileID, "profile").playerSquad.playerRailVehicles.Count);
+
+        Run("click EditButton");
         DragOut(Squad[0]);
         Run("click SaveButton");
         Assert.Equal("You need to have at least one locomotive in your consist", Dialog());
         Run("click Ok");
-        DragOut(Squad[0]);
         DragOut(Squad[0]);
         Run("click SaveButton");
         Assert.Equal("You can't save an empty consist", Dialog());
