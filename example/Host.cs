@@ -49,7 +49,8 @@ public static class Host
         "  set TARGET MEMBER VALUE      write a field or property (what a scene sets)\n" +
         "  panels                       show the active panels and their texts\n" +
         "  quit                         leave\n" +
-        "TARGET is a component type name (Type) or an object name with a type (Name:Type).";
+        "TARGET is a component type name (Type) or an object name with a type (Name:Type);\n" +
+        "  Name#N is the N-th object so named (from 1), a class with GetInstance() its instance.";
 
     /// <summary>Runs one command line and returns what it prints.</summary>
     public static string Execute(string line)
@@ -149,22 +150,36 @@ public static class Host
         }
     }
 
+    /// <summary>The type so named (simple or full name), a component type first.</summary>
     static Type FindType(string name)
     {
+        Type found = null;
         foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
         {
-            Type type = assembly.GetTypes().FirstOrDefault(t => t.Name == name || t.FullName == name);
-            if (type != null)
+            foreach (Type type in assembly.GetTypes().Where(t => (t.Name == name && !t.IsNested) || t.FullName == name))
             {
-                return type;
+                if (typeof(Component).IsAssignableFrom(type))
+                {
+                    return type;
+                }
+                found = found ?? type;
             }
         }
-        return null;
+        return found;
     }
 
-    /// <summary>Name:Type, Type (a component type) or Name (a GameObject).</summary>
+    /// <summary>
+    /// Name:Type, Type (a component type) or Name (a GameObject); Name#N is the N-th object of
+    /// that name (from 1); a class with a static GetInstance() (GameSettings...) is its instance.
+    /// </summary>
     public static object Resolve(string target, bool activeOnly = false)
     {
+        Type singleton = FindType(target);
+        MethodInfo getInstance = singleton == null ? null : singleton.GetMethod("GetInstance", BindingFlags.Public | BindingFlags.Static, Type.EmptyTypes);
+        if (getInstance != null && !typeof(Component).IsAssignableFrom(singleton))
+        {
+            return getInstance.Invoke(null, null);
+        }
         string objectName = target;
         string typeName = null;
         int colon = target.IndexOf(':');
@@ -177,6 +192,13 @@ public static class Host
         {
             objectName = null;
             typeName = target;
+        }
+        int skip = 0;
+        int hash = objectName == null ? -1 : objectName.LastIndexOf('#');
+        if (hash > 0)
+        {
+            skip = int.Parse(objectName.Substring(hash + 1), CultureInfo.InvariantCulture) - 1;
+            objectName = objectName.Substring(0, hash);
         }
         Type type = typeName == null ? null : FindType(typeName);
         if (typeName != null && type == null)
@@ -192,14 +214,10 @@ public static class Host
                 {
                     continue;
                 }
-                if (type == null)
+                Component c = type == null ? null : go.GetComponent(type);
+                if ((type == null || c != null) && skip-- == 0)
                 {
-                    return go;
-                }
-                Component c = go.GetComponent(type);
-                if (c != null)
-                {
-                    return c;
+                    return type == null ? (object)go : c;
                 }
             }
         }
@@ -213,14 +231,21 @@ public static class Host
         return (T)found;
     }
 
-    /// <summary>The active button named so, or else the active button showing that label.</summary>
+    /// <summary>The active button named so, or else the active button showing that label (Name#N: the N-th).</summary>
     public static Button FindButton(string name)
     {
+        int skip = 0;
+        int hash = name.LastIndexOf('#');
+        if (hash > 0)
+        {
+            skip = int.Parse(name.Substring(hash + 1), CultureInfo.InvariantCulture) - 1;
+            name = name.Substring(0, hash);
+        }
         foreach (GameObject go in AllObjects())
         {
             Button button = go.GetComponent<Button>();
             Text label = button == null ? null : go.GetComponentInChildren<Text>();
-            if (go.activeInHierarchy && button != null && (go.name == name || (label != null && label.text == name)))
+            if (go.activeInHierarchy && button != null && (go.name == name || (label != null && label.text == name)) && skip-- == 0)
             {
                 return button;
             }

@@ -37,6 +37,7 @@
 //     (PauseMissionItem(Clone): button)
 //   Profile, Store, Settings (as in the menu), Jobs (UIJobs): BackButton
 using System.Collections.Generic;
+using System.Linq;
 using Jalnovio;
 using UnityEngine;
 using UnityEngine.UI;
@@ -71,6 +72,7 @@ public static class HudScene
         MenuScene.BuildStore(panels);
         MenuScene.BuildSettings(panels, false);
         BuildJobs(panels);
+        HudExtras.Build(root, panels);
 
         MenuScene.BuildModalWindow(root);
         BuildTutorialMarkers(root, missions, consistEditor, dashboard);
@@ -349,6 +351,12 @@ public static class HudScene
         UiPrefabs.Button(dealer.transform, "RideButton", "Ride", dealer.RideClick);
         UiPrefabs.BackButton(dealer.transform);
         UiPrefabs.Wire(dealer);
+        // The prices sit on their buttons; the info rows each kind of vehicle shows.
+        dealer.buyPriceUI.transform.SetParent(dealer.buyButton.transform, false);
+        dealer.unlockPriceUI.transform.SetParent(dealer.unlockButton.transform, false);
+        dealer.locoRows.AddRange(new[] { dealer.LocoPowerValueUI, dealer.LocoEffortValueUI, dealer.LocoSpeedValueUI, dealer.LocoMultipleValueUI }.Select(t => (RectTransform)t.transform));
+        dealer.pasWagonRows.Add((RectTransform)dealer.WagonComfortValueUI.transform);
+        dealer.freightWagonRows.AddRange(new[] { dealer.WagonCapacityValueUI, dealer.WagonCargoNamesUI }.Select(t => (RectTransform)t.transform));
         UnityEventTools.AddPersistentListener(dealer.buyButton.onClick, dealer.BuyVehicleClick);
         UnityEventTools.AddPersistentListener(dealer.unlockButton.onClick, dealer.UnlockVehicleClick);
     }

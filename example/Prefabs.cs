@@ -177,6 +177,8 @@ public static class Prefabs
 
         if (player)
         {
+            // The player's train meets the tutorial triggers.
+            body.tag = "Player";
             root.AddComponent<TrainWagonMissionSlot>();
             if (spec.loco)
             {

@@ -67,11 +67,11 @@ public class MGPaymentSystem
 
     /// <summary>
     /// Takes quantity x price from wallet if it holds enough, then sends PurchaseSuccessful to
-    /// target, else PurchaseFailed. A negative price means the item's coinPrice.
+    /// target, else PurchaseFailed. A price of 0 (not given) means the item's coinPrice.
     /// </summary>
-    public void InternalPurchase(Inapp item, ref int wallet, GameObject target, int quantity = 1, int price = -1)
+    public void InternalPurchase(Inapp item, ref int wallet, GameObject target, int quantity = 1, int price = 0)
     {
-        if (price < 0)
+        if (price <= 0)
         {
             price = item.coinPrice;
         }

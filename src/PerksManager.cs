@@ -20,15 +20,15 @@ public class PerksManager : Singleton<PerksManager>
     public int GetPerkLevel(PerkObject perkObject)
     {
         int ret;
-        GameController.Instance.currentProfile.perks.TryGetValue(perkObject.name, out ret);
+        GameController.Instance.currentProfile.perks.TryGetValue(perkObject.dictionaryKeyName, out ret);
         return ret;
     }
 
     public float GetPerkFactor(string perkName)
     {
         int perkLevel = GetPerkLevel(perkName);
-        // Matches on the asset name, while GetPerkSO and AddPerkPoint use dictionaryKeyName.
-        PerkObject perk = perksSO.FirstOrDefault(n => perkName == n.name);
+        // Matches on dictionaryKeyName, the key AddPerkPoint writes and GetPerkSO looks up.
+        PerkObject perk = perksSO.FirstOrDefault(n => perkName == n.dictionaryKeyName);
 
         if (perk != null)
         {
@@ -43,9 +43,9 @@ public class PerksManager : Singleton<PerksManager>
 
     public float GetPerkFactor(PerkObject perkObject)
     {
-        // Reads the level by perkName but matches the asset by name.
-        int perkLevel = GetPerkLevel(perkObject.perkName);
-        PerkObject perk = perksSO.FirstOrDefault(n => perkObject.name == n.name);
+        // Reads the level and matches the asset by dictionaryKeyName, like AddPerkPoint.
+        int perkLevel = GetPerkLevel(perkObject.dictionaryKeyName);
+        PerkObject perk = perksSO.FirstOrDefault(n => perkObject.dictionaryKeyName == n.dictionaryKeyName);
 
         if (perk != null)
         {

@@ -124,7 +124,7 @@ public class UIPasJobs : SimplePanel
 		modal.Initialize();
 
 		if (Singleton<GameController>.Instance.currentProfile.CurrentMissions != null && Singleton<GameController>.Instance.currentProfile.CurrentMissions.Count > 0) {
-			modal.SetDescription("I'm stuck in a Russian qa sweatshop, send help!");
+			modal.SetDescription("You can't start a Passenger mission while you have active Freight missions");
 			modal.AddButton(this.modalButtonPrefab, "Ok", new UnityEngine.Events.UnityEvent(), "OkButton");
 			modal.Show();
 		} else if (!Singleton<GameController>.Instance.currentProfile.playerSquad.IsPasSquad()) {
@@ -132,7 +132,7 @@ public class UIPasJobs : SimplePanel
 			modal.AddButton(this.modalButtonPrefab, "Ok", new UnityEngine.Events.UnityEvent(), "OkButton");
 			modal.Show();
 		} else if (Singleton<GameController>.Instance.currentProfile.currentPasMission != null) {
-			modal.SetDescription("Programmers couldn't be arsed to implement this one, but tap cancel anyway.");
+			modal.SetDescription("You can perform only one Passenger mission at a time.");
 			modal.AddButton(this.modalButtonPrefab, "Ok", new UnityEngine.Events.UnityEvent(), "OkButton");
 			modal.Show();
 		} else {

@@ -23,6 +23,26 @@ namespace UnityEngine
         /// <summary>Forgets every object (no messages), scenes, prefabs, time, input, PlayerPrefs cache, physics and tweens.</summary>
         public static void Reset()
         {
+            // As when the player quits: enabled scripts get OnDisable, so they leave the static
+            // events they joined (errors there are not reported).
+            bool logEnabled = Debug.logEnabled;
+            Debug.logEnabled = false;
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+            {
+                if (mb.enableCalled && !mb.destroyed)
+                {
+                    mb.enableCalled = false;
+                    MethodInfo m = FindMessage(mb.GetType(), "OnDisable");
+                    try
+                    {
+                        m?.Invoke(mb, null);
+                    }
+                    catch (TargetInvocationException)
+                    {
+                    }
+                }
+            }
+            Debug.logEnabled = logEnabled;
             foreach (GameObject go in objects)
             {
                 go.destroyed = true;
