@@ -36,6 +36,7 @@
 //   Pause (UIPause): ResumeButton, MenuButton, CancelMissionButton, dropdownContent
 //     (PauseMissionItem(Clone): button)
 //   Profile, Store, Settings (as in the menu), Jobs (UIJobs): BackButton
+//   The legacy panels, debug helpers, fade screen and tutorial trigger: see HudExtras.cs
 using System.Collections.Generic;
 using System.Linq;
 using Jalnovio;

@@ -123,8 +123,11 @@ public class ShopSettingsTests
             perk.name = perk.perkName;
         }
         profile.profileData.perkPoints = 5;
+        profile.profileData.playerExperience = 150;
         Host.Execute("click ProfileButton");
         Assert.Equal("5", Host.Execute("get perkPointsValueUI:Text text"));
+        Assert.Equal("2", Host.Execute("get levelValueUI:Text text"));
+        Assert.Equal("0.25", Host.Execute("get expSlider:Slider value"));
 
         // Good Record (fines) is the 4th row: three levels, then full.
         for (int i = 0; i < 4; i++)
