@@ -57,7 +57,7 @@ public static class Host
         "  quit                         leave\n" +
         "TARGET is a component type name (Type) or an object name with a type (Name:Type);\n" +
         "Name#n (also for click) is the n-th object of that name, Parent/Name one under Parent;\n" +
-        "a pointer argument is x,y (screen position).";
+        "a class with GetInstance() is its instance; a pointer argument is x,y (screen position).";
 
     /// <summary>Runs one command line and returns what it prints.</summary>
     public static string Execute(string line)
@@ -173,9 +173,18 @@ public static class Host
         return found;
     }
 
-    /// <summary>Name:Type, Type (a component type) or Name (a GameObject).</summary>
+    /// <summary>
+    /// Name:Type, Type (a component type) or Name (a GameObject); Name#N is the N-th object of
+    /// that name (from 1); a class with a static GetInstance() (GameSettings...) is its instance.
+    /// </summary>
     public static object Resolve(string target, bool activeOnly = false)
     {
+        Type singleton = FindType(target);
+        MethodInfo getInstance = singleton == null ? null : singleton.GetMethod("GetInstance", BindingFlags.Public | BindingFlags.Static, Type.EmptyTypes);
+        if (getInstance != null && !typeof(Component).IsAssignableFrom(singleton))
+        {
+            return getInstance.Invoke(null, null);
+        }
         string objectName = target;
         string typeName = null;
         int colon = target.IndexOf(':');
