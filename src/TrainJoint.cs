@@ -2,8 +2,9 @@ using UnityEngine;
 
 public class TrainJoint : MonoBehaviour {
     /// <summary>
-    /// Coupling needs two different squads, with this joint's squad Controlled and the other Ai.
-    /// The order matters, so only the controlled side acts.
+    /// Coupling needs two different squads, with this joint's squad Controlled and the other Free
+    /// (a detached or left player squad: the merge reads its profile entry and mission slots, which
+    /// AI squads lack). The order matters, so only the controlled side acts.
     /// </summary>
     private static bool MatchEachOther(TrainJoint primaryJoint, TrainJoint secondJoint, out TrainSquad primarySquad, out TrainSquad secondSquad) {
         primarySquad = null;
@@ -23,7 +24,7 @@ public class TrainJoint : MonoBehaviour {
         }
 
         if (primarySquad.state != TrainSquad.SquadState.Controlled ||
-            secondSquad.state != TrainSquad.SquadState.AI) {
+            secondSquad.state != TrainSquad.SquadState.Free) {
             return false;
         }
 

@@ -726,7 +726,9 @@ public class TrainSquad : MonoBehaviour
     }
 
     private void AttachSquadInProfile(TrainSquad gameSquad) {
-        playerSquad.playerRailVehicles.AddRange(gameSquad.playerSquad.playerRailVehicles);
+        // The profile list is rebuilt from the joined vehicles, so it keeps their front-to-back
+        // order also when the second squad came in at the front or reversed.
+        playerSquad.ReflectSquadFromGameToProfile(this);
         GameController.Instance.currentProfile.playerSquads.Remove(gameSquad.playerSquad);
     }
 
