@@ -74,6 +74,7 @@ public static class HudScene
 
         MenuScene.BuildModalWindow(root);
         BuildTutorialMarkers(root, missions, consistEditor, dashboard);
+        MapExtraRails.BuildHud(root);
         hud.SetActive(true);
     }
 
@@ -114,8 +115,7 @@ public static class HudScene
             TrainDashboard.Instance.HornOn();
             TrainDashboard.Instance.HornOff();
         });
-        // Nothing in the game raises the wipers switch (HUDEvents has no raiser for it).
-        dashboard.WipersButton = UiPrefabs.Button(rect, "WipersButton", "Wipers", null);
+        dashboard.WipersButton = UiPrefabs.Button(rect, "WipersButton", "Wipers", () => HUDEvents.Instance.WipersSwitch());
         dashboard.LoadCargoButton = UiPrefabs.Button(rect, "LoadCargoButton", "Load cargo", null);
         dashboard.LoadCargoButton.gameObject.SetActive(false);
         dashboard.UnloadCargoButton = UiPrefabs.Button(rect, "UnloadCargoButton", "Unload cargo", null);

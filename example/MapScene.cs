@@ -175,6 +175,7 @@ public static class MapScene
             BuildFreightPoints();
             BuildStations();
             BuildSignals();
+            MapExtraRails.Build(roadManagerGO.GetComponent<MGRoadManager>(), world);
             BuildCameras(cameras.transform, managers.transform);
 
             // Scene order: the managers first (SemaforManager before the signals, the road

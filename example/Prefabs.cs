@@ -110,6 +110,8 @@ public static class Prefabs
         train.AddComponent<EngineOverheat>();
         // The player's train follows the GPS route (MGNavigation) to the mission targets.
         train.AddComponent<MGVehicleNavigator>();
+        // Remembers a position of the train and brings it back there (a debug teleport).
+        train.AddComponent<NewTrainTeleport>();
         return train;
     }
 
@@ -192,6 +194,10 @@ public static class Prefabs
             {
                 Child(root.transform, cargoName, new Vector3(0f, 1.5f, 0f)).SetActive(false);
             }
+        }
+        if (spec.loco)
+        {
+            LocoFittings.Add((TrainLocomotivePseudoPhysic)vehicle, player, spec.length, spec.height);
         }
         return root;
     }

@@ -30,8 +30,8 @@ public class HUDEvents : Singleton<HUDEvents>
     public static event BrakeDynamicLeverMoveAction OnBrakeDynamicLeverMove;
 
     /// <summary>
-    /// BrakeLocoLeverMove, CompoundBrakeLeverMove, WipersSwitch, CameraChangedMode and
-    /// CameraUnderTunnel have listeners but no raiser in src.
+    /// BrakeLocoLeverMove, CompoundBrakeLeverMove, CameraChangedMode and CameraUnderTunnel have
+    /// listeners but no raiser in src; WipersSwitch is raised by the host's wipers button.
     /// </summary>
     public delegate void BrakeLocoLeverMoveAction(float value);
     public static event BrakeLocoLeverMoveAction OnBrakeLocoLeverMove;
@@ -218,6 +218,17 @@ public class HUDEvents : Singleton<HUDEvents>
         if (OnLightsStateChanged != null)
         {
             OnLightsStateChanged(on);
+        }
+    }
+
+    /// <summary>
+    /// Raised by the dashboard's wipers button.
+    /// </summary>
+    public void WipersSwitch()
+    {
+        if (OnWipersSwitch != null)
+        {
+            OnWipersSwitch();
         }
     }
 

@@ -589,7 +589,9 @@ public class RailwayLaneController : MonoBehaviour {
 
     public static void GiveMeNearestLaneAndPoint(Vector3 sourcePosition, Quaternion sourceRotation, TransformInfo recoveredInfo, bool railwayOnly = true)
     {
-        MGAiLane[] array = GameObject.FindObjectsOfType<MGAiLane>();
+        // Road and railway lanes are both MGAiLanes, so road lanes are left out here when
+        // railwayOnly is set.
+        MGAiLane[] array = System.Array.FindAll(GameObject.FindObjectsOfType<MGAiLane>(), lane => !railwayOnly || lane.isRailway);
         if (array == null || array.Length == 0)
         {
             return;

@@ -82,11 +82,11 @@ public class TrainAiManager : MonoBehaviour
     IEnumerator UpdateCoroutineFunction()
     {
         resetF();
-        WaitForSeconds waitBetweenSpawns = new WaitForSeconds(spawnTime);
         WaitForSeconds waitALittleBit = new WaitForSeconds(5);
         while (enablation)
         {
-            yield return waitBetweenSpawns;
+            // Built for each wait, since resetF draws a new spawnTime after every spawn.
+            yield return new WaitForSeconds(spawnTime);
 
             // Retries every 5 seconds until a spawn succeeds. Each refusal code is kept in
             // lastError.
