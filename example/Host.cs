@@ -19,6 +19,12 @@ public static class Host
     /// <summary>Starts the game from a clean engine; saves go under dataPath when given.</summary>
     public static void Boot(string dataPath = null)
     {
+        // A previous run's objects are destroyed with their messages first, so that their handlers
+        // leave the game's static events (Engine.Reset forgets objects without messages).
+        foreach (GameObject root in Engine.RootObjects())
+        {
+            UnityEngine.Object.DestroyImmediate(root);
+        }
         Engine.Reset();
         if (dataPath != null)
         {
