@@ -198,7 +198,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in behaviours.ToArray())
             {
-                if (!mb.started || mb.destroyed || !mb.m_Enabled || !mb.gameObject.activeInHierarchy)
+                if (!mb.started || mb.destroyed || !mb.m_Enabled || !mb.gameObject.activeInHierarchy || DestroyDue(mb))
                 {
                     continue;
                 }
@@ -304,6 +304,19 @@ namespace UnityEngine
         internal static void QueueDestroy(Object o, float t)
         {
             s_DestroyQueue.Add(new KeyValuePair<Object, double>(o, Time.timeD + t));
+        }
+
+        /// <summary>A script whose Destroy (without delay) is pending gets no more update messages.</summary>
+        static bool DestroyDue(MonoBehaviour mb)
+        {
+            foreach (KeyValuePair<Object, double> entry in s_DestroyQueue)
+            {
+                if ((ReferenceEquals(entry.Key, mb) || ReferenceEquals(entry.Key, mb.gameObject)) && entry.Value <= Time.timeD + 1e-5)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         static void ProcessDestroyQueue()
