@@ -49,7 +49,8 @@ public static class Host
         "  set TARGET MEMBER VALUE      write a field or property (what a scene sets)\n" +
         "  panels                       show the active panels and their texts\n" +
         "  quit                         leave\n" +
-        "TARGET is a component type name (Type) or an object name with a type (Name:Type).";
+        "TARGET is a component type name (Type), an object name with a type (Name:Type), or a plain\n" +
+        "class with GetInstance() (GameSettings).";
 
     /// <summary>Runs one command line and returns what it prints.</summary>
     public static string Execute(string line)
@@ -165,6 +166,12 @@ public static class Host
     /// <summary>Name:Type, Type (a component type) or Name (a GameObject).</summary>
     public static object Resolve(string target, bool activeOnly = false)
     {
+        // A plain class with GetInstance() (GameSettings...): its one instance.
+        Type plain = target.Contains(":") ? null : FindType(target);
+        if (plain != null && !typeof(UnityEngine.Object).IsAssignableFrom(plain) && plain.GetMethod("GetInstance", Type.EmptyTypes) != null)
+        {
+            return plain.GetMethod("GetInstance", Type.EmptyTypes).Invoke(null, null);
+        }
         string objectName = target;
         string typeName = null;
         int colon = target.IndexOf(':');

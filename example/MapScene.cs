@@ -183,6 +183,7 @@ public static class MapScene
             roadManagerGO.SetActive(true);
             movable.SetActive(true);
             cameras.SetActive(true);
+            MapTrackside.Build();
 
             BuildHud();
 

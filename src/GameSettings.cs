@@ -17,7 +17,8 @@ public class GameSettings
     const string metricsKey = "Metrics";
     const string graphicsQualityKey = "GraphicsQuality";
     const int defaultGraphicsQuality = 1;
-    const float kmToMiles = 0.621371f;
+    const float msToKmh = 3.6f;
+    const float msToMph = 2.23693632f;
 
     static GameSettings instance;
 
@@ -86,11 +87,12 @@ public class GameSettings
     }
 
     /// <summary>
-    /// Factor from km/h to the displayed speed unit: 1, or 0.621371 for mph.
+    /// Factor from m/s (the game's speeds and speed limits) to the displayed unit: 3.6 for km/h,
+    /// or 2.237 for mph.
     /// </summary>
     public float GetSpeedFactor()
     {
-        return GetMetrics() == 0 ? 1f : kmToMiles;
+        return GetMetrics() == 0 ? msToKmh : msToMph;
     }
 
     void Changed()

@@ -22,10 +22,25 @@ public static class RailwayEvents
 
     /// <summary>
     /// Turns a finished look-ahead into the obstacle events: the displayables are sorted nearest
-    /// first, so the first one holding an obstacle is reported with its stop offset.
+    /// first, so the first one holding an obstacle is reported with its stop offset. The switch
+    /// sign marks the first switch on the way, or hides when there is none.
     /// </summary>
     public static void ProbeFinished(RailwayProbeData probeData)
     {
+        if (RailwaySwitchSign.Instance != null)
+        {
+            RailwaySwitch next = probeData.switches.Count == 0 ? null
+                : MGRoadManager.GetInstance().allRailwaySwitch.Find(item => item.connection == probeData.switches[0]);
+            if (next == null)
+            {
+                RailwaySwitchSign.Instance.HideSwitch();
+            }
+            else
+            {
+                RailwaySwitchSign.Instance.ShowSwitch(next.transform);
+            }
+        }
+
         DisplayableInfotOnRailway nearest = probeData.displayables.Find(item => item.parent.HasObstacle());
         if (nearest == null)
         {

@@ -313,7 +313,7 @@ public class TrainDashboard : MonoBehaviour {
 	
     private void RefuelTrain() {
         GameController.Instance.CurrentTrainSquad.RefuelTrain();
-        float fuelAmount = GameController.Instance.CurrentTrainSquad.squadFuel;
+        float fuelAmount = GameController.Instance.CurrentTrainSquad.squadFuel / GameController.Instance.CurrentTrainSquad.maxSquadFuel;
         FuelSlider.fillAmount = fuelAmount;
     }
 
@@ -677,7 +677,7 @@ public class TrainDashboard : MonoBehaviour {
             }
 
             PasMissionInfo.gameObject.SetActive(false);
-            mission = null;
+            this.mission = null;
             displayedPasMissionElement = null;
             return;
         }
