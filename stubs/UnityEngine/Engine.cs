@@ -23,6 +23,15 @@ namespace UnityEngine
         /// <summary>Forgets every object (no messages), scenes, prefabs, time, input, PlayerPrefs cache, physics and tweens.</summary>
         public static void Reset()
         {
+            // The running game closes first: its behaviours get OnDisable, so the subscriptions
+            // they hold on static events end as on quit.
+            foreach (GameObject go in objects.ToArray())
+            {
+                if (!go.destroyed && !go.isAsset && go.transform.m_Parent is null)
+                {
+                    DeactivateTree(go);
+                }
+            }
             foreach (GameObject go in objects)
             {
                 go.destroyed = true;
