@@ -338,9 +338,10 @@ public class TrainDrivingTests
         Assert.Contains("description=\"No fuel\"", Host.Panels());
         Assert.Contains("Price=\"" + price + "\"", Host.Panels());
 
-        int coins = profile.profileData.coins;
+        // The emergency refuel is never refused (a Debet purchase): too few coins go into debt.
+        profile.profileData.coins = 100;
         Host.Execute("click refuel");
-        Assert.Equal(coins - price, profile.profileData.coins);
+        Assert.Equal(100 - price, profile.profileData.coins);
         Assert.Equal(loco.maxFuel, loco.GetCurrentFuelAmount());
         Assert.Equal(1f, Get("TrainDashboard", "FuelSlider.fillAmount"));
         Assert.Equal(((DieselLocoObject)loco.railVehicleSO).power, squad.maxEnginePower);
@@ -349,7 +350,7 @@ public class TrainDrivingTests
     [Fact]
     public void GameClockBurnsFuelByThrottleStep()
     {
-        TrainSquad squad = Play();
+        Play();
         PlayerDieselLoco loco = (PlayerDieselLoco)GameController.Instance.currentProfile.playerSquad.playerRailVehicles[0];
         Host.Execute("slider Throttle 0.25");
         Host.Execute("seconds 3");
