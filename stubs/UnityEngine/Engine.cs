@@ -20,7 +20,7 @@ namespace UnityEngine
             get { return Time.frameCount; }
         }
 
-        /// <summary>Forgets every object (no messages), scenes, prefabs, time, input, PlayerPrefs cache, physics and tweens.</summary>
+        /// <summary>Disables the running game (OnDisable only), then forgets every object, scenes, prefabs, time, input, PlayerPrefs cache, physics and tweens.</summary>
         public static void Reset()
         {
             // The running game closes first: its behaviours get OnDisable, so the subscriptions
