@@ -40,6 +40,7 @@ public static class Host
         "commands:\n" +
         "  frames N                     run N frames of 0.02 s\n" +
         "  seconds S                    run S seconds of game time\n" +
+        "  realtime S                   run S seconds of game time at wall-clock pace (for AI threads)\n" +
         "  call TARGET METHOD [ARGS]    call a public method of a scene component\n" +
         "  click NAME                   click the button on the object NAME (or with that label)\n" +
         "  slider NAME VALUE            set the slider on NAME\n" +
@@ -70,6 +71,9 @@ public static class Host
                     return "time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture);
                 case "seconds":
                     Engine.RunSeconds(float.Parse(parts[1], CultureInfo.InvariantCulture), FrameTime);
+                    return "time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture);
+                case "realtime":
+                    RunRealtime(float.Parse(parts[1], CultureInfo.InvariantCulture));
                     return "time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture);
                 case "call":
                     return Call(parts[1], parts[2], parts.Skip(3).ToArray());
@@ -103,6 +107,25 @@ public static class Host
         {
             Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
             return "error: " + inner.GetType().Name + ": " + inner.Message;
+        }
+    }
+
+    /// <summary>
+    /// Frames of FrameTime, each starting no earlier than FrameTime of wall-clock time after the
+    /// last, so threads that count real time (MGAiScheduler) keep pace with the game.
+    /// </summary>
+    public static void RunRealtime(float seconds)
+    {
+        int frames = (int)Math.Ceiling(seconds / FrameTime - 1e-4);
+        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        for (int i = 0; i < frames; i++)
+        {
+            int wait = (int)(i * FrameTime * 1000) - (int)clock.ElapsedMilliseconds;
+            if (wait > 0)
+            {
+                System.Threading.Thread.Sleep(wait);
+            }
+            Engine.Step(FrameTime);
         }
     }
 
@@ -261,6 +284,11 @@ public static class Host
         if (type.IsEnum)
         {
             return Enum.Parse(type, text, true);
+        }
+        if (type == typeof(Vector3))
+        {
+            float[] xyz = text.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+            return new Vector3(xyz[0], xyz[1], xyz[2]);
         }
         if (type == typeof(UnityEngine.EventSystems.PointerEventData))
         {

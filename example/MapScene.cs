@@ -73,6 +73,7 @@ public static class MapScene
     public static void Build()
     {
         new Builder().Build();
+        MapRoads.Build();
     }
 
     /// <summary>

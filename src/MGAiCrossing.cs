@@ -39,6 +39,8 @@ public class MGAiCrossing : MonoBehaviour {
 	/// </summary>
 	void Start () {
 		if (useTrafficLights) {
+			// The lights hang under one object, shown only while the player is within 1000.
+			mLightParentObject = trafficLightQueue[0].lights[0].transform.parent.gameObject;
 			for (int i = 0; i < trafficLightQueue.Length; i++) {
 				for (int j = 0; j < trafficLightQueue[i].lights.Length; j++) {
 					if (trafficLightQueue[i].lights[j] != null) {

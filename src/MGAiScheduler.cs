@@ -22,6 +22,7 @@ public class MGAiScheduler : MonoBehaviour
     public int maxMainThreadUpdatesPerFrame = 10;
     private float time;
     private int index;
+    private volatile bool mStopped;
 
 	void Awake ()
     {
@@ -29,6 +30,8 @@ public class MGAiScheduler : MonoBehaviour
         {
             instance = this;
             mAiThread = new Thread(AiUpdate);
+            // A background thread never keeps the process alive.
+            mAiThread.IsBackground = true;
             mAiThread.Start();
         }
         else
@@ -121,7 +124,11 @@ public class MGAiScheduler : MonoBehaviour
         // The first pass keeps the default deltaTime of 0.02, because there is no earlier
         // timestamp yet.
         bool isFirstFrame = false;
-        while (true)
+        // The loop ends once this scheduler is destroyed (OnDestroy, or an engine reset that
+        // drops every object). An exception ends the thread, as in Unity, and Update restarts it.
+        try
+        {
+        while (!mStopped && this != null)
         {
             DateTime currentTimestamp = DateTime.Now;
             if (isFirstFrame)
@@ -157,7 +164,11 @@ public class MGAiScheduler : MonoBehaviour
 
             Thread.Sleep((int)(1000 * sleepTime));
         }
-			
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+        }
     }
 
     void Update()
@@ -175,6 +186,7 @@ public class MGAiScheduler : MonoBehaviour
 		if(!mAiThread.IsAlive)
 		{
 			mAiThread = new Thread(AiUpdate);
+			mAiThread.IsBackground = true;
 			mAiThread.Start();
 		}
 
@@ -203,13 +215,18 @@ public class MGAiScheduler : MonoBehaviour
         if ((mAiThread != null)&& (mAiThread.IsAlive))
         {
             // The thread must be stopped before the lists are cleared and instance is set to null,
-            // because the loop reads instance.
-            mAiThread.Abort();
+            // because the loop reads instance. It ends at its next pass (Thread.Abort is not
+            // available on .NET).
+            mStopped = true;
             mAiThread.Join();
         }
         mAiLanes.Clear();
         mAiCrossroads.Clear();
         mCars.Clear();
-        instance = null;
+        // A duplicate destroyed by Awake leaves the running instance in place.
+        if (instance == this)
+        {
+            instance = null;
+        }
     }
 }

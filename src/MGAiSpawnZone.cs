@@ -134,12 +134,12 @@ public class MGAiSpawnZone : MonoBehaviour {
 			MGAiCar car = go.GetComponent<MGAiCar>();
 			int attempts = 0;
 			// Outside cities, city-only cars and cars under 90% of the limit on a left lane are
-			// swapped back into the pool, up to 10 times. With a 100 limit, a car maxing at 85 is
-			// refused on a left lane.
+			// swapped back into the pool, up to 10 times. Both speeds are in m/s: with a 100 kph
+			// limit (27.8 m/s), a car maxing at 24 m/s is refused on a left lane.
 			while ( !isCity &&
 				(
 					car.cityOnly ||
-					( car.GetMaxSpeed() < .9f * lane.speedLimit && lane.IsLeft )
+					( car.GetMaxSpeed() < .9f * lane.SpeedLimit( distance ) && lane.IsLeft )
 				) &&
 				attempts < 10 ) {
 				MGAIPoolManager.GetInstance().SetItem( go ); //put it back in the mgaipm queue because we're gonna get a new one

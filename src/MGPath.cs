@@ -46,8 +46,9 @@ public class MGPath
 
     public void PrepareGetPath()
     {
-        // A path with fewer than two points leaves data null and _data empty.
-        if (_basePath.Length < 2)
+        // A path with fewer than three points leaves data null and _data empty: the last point
+        // only gives the end's direction, so two points make no path.
+        if (_basePath.Length < 3)
             return;
 
         // A closed path, whose first point equals its last, gives empty data. _data stays empty.
@@ -83,12 +84,6 @@ public class MGPath
             lastPosition = data[i - 1].position;
         }
 
-        if (data.Length > 1)
-        {
-            // The first entry copies the second entry's direction, because its own direction was
-            // computed from the raw start.
-            data[0].direction = data[1].direction;
-        }
         // Data has one slot per input point, but only Length-1 are filled. The last slot stays
         // null.
         data[_basePath.Length - 2] = new MGPathData();
@@ -101,11 +96,16 @@ public class MGPath
         }
         else
         {
-            // This needs at least three input points. With two, index Length-3 is -1.
+            // With three input points this reads the first point.
             data[_basePath.Length - 2].direction = (_basePath[_basePath.Length - 3] - _basePath[_basePath.Length - 2]).normalized;
             data[_basePath.Length - 2].position = _basePath[_basePath.Length - 2];
             data[_basePath.Length - 2].fixedAngle = false;
         }
+
+        // The first entry copies the second entry's direction, because its own direction was
+        // computed from the raw start. The second entry exists from here on, also with three
+        // points, where it is the end entry.
+        data[0].direction = data[1].direction;
 
         float normalAngle = 0.0f;
         float newAngle = 0.0f;

@@ -43,7 +43,10 @@ namespace UnityEngine
             PlayerPrefs.Reset();
             Application.quitRequested = false;
             inFrame = false;
+            editMode = false;
             Physics.Reset();
+            SystemInfo.unsupportedRenderTextureFormats.Clear();
+            Camera.all.Clear();
             LeanTween.Reset();
             AppStoreStandIn.AppStore.Reset();
         }
@@ -121,13 +124,27 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        /// <summary>Whether any component of go is of the type (checked before the costlier activity tests).</summary>
+        static bool HasComponentOfType(GameObject go, Type type)
+        {
+            List<Component> components = go.components;
+            for (int k = 0; k < components.Count; k++)
+            {
+                if (type.IsInstanceOfType(components[k]))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         /// <summary>GameObjects (type GameObject) or components of a type on live, active scene objects.</summary>
         internal static IEnumerable<Object> SceneObjectsOfType(Type type)
         {
             for (int i = 0; i < objects.Count; i++)
             {
                 GameObject go = objects[i];
-                if (go.destroyed || !go.activeInHierarchy || go.isAsset)
+                if (go.destroyed || (type != typeof(GameObject) && !HasComponentOfType(go, type)) || !go.activeInHierarchy || go.isAsset)
                 {
                     continue;
                 }
@@ -199,8 +216,28 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Host: while true, scripts are not awoken or enabled (except [ExecuteInEditMode] ones),
+        /// as in the editor outside play mode, e.g. while an editor tool generates objects.
+        /// </summary>
+        public static bool editMode;
+
+        /// <summary>Host: leaves edit mode; the scripts of the active objects awake and enable, as when play starts.</summary>
+        public static void EndEditMode()
+        {
+            editMode = false;
+            foreach (GameObject root in RootObjects())
+            {
+                ActivateTree(root);
+            }
+        }
+
         internal static void AwakeAndEnable(MonoBehaviour mb)
         {
+            if (editMode && !mb.GetType().IsDefined(typeof(ExecuteInEditMode), true))
+            {
+                return;
+            }
             if (!mb.awoken)
             {
                 mb.awoken = true;

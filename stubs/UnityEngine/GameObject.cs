@@ -149,6 +149,14 @@ namespace UnityEngine
             {
                 Engine.behaviours.Add(mb);
             }
+            else if (c is Collider collider)
+            {
+                Physics.colliders.Add(collider);
+            }
+            else if (c is Camera camera)
+            {
+                Camera.all.Add(camera);
+            }
         }
 
         void ReplaceTransform(Transform nt)

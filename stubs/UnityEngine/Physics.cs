@@ -358,10 +358,28 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Every collider made (GameObject.Attach), so queries need not search the scene; destroyed ones are dropped when met.</summary>
+        internal static readonly List<Collider> colliders = new List<Collider>();
+
+        /// <summary>The colliders on active scene objects, as FindObjectsOfType would give them.</summary>
+        private static Collider[] SceneColliders()
+        {
+            colliders.RemoveAll(c => c.destroyed);
+            List<Collider> result = new List<Collider>();
+            foreach (Collider c in colliders)
+            {
+                if (c.gameObject.activeInHierarchy && !c.gameObject.isAsset)
+                {
+                    result.Add(c);
+                }
+            }
+            return result.ToArray();
+        }
+
         /// <summary>Enabled colliders on active scene objects in layerMask, triggers as queryTriggerInteraction says.</summary>
         private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            foreach (Collider c in SceneColliders())
             {
                 if (!c.enabled || (c.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore))
                 {
@@ -394,7 +412,7 @@ namespace UnityEngine
             List<PhysicsShape> shapes = new List<PhysicsShape>();
             List<Bounds> bounds = new List<Bounds>();
             List<Rigidbody> bodies = new List<Rigidbody>();
-            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            foreach (Collider c in SceneColliders())
             {
                 PhysicsShape shape;
                 if (!c.enabled || !c.GetShape(out shape))
@@ -482,6 +500,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             contacts = new Dictionary<long, ContactPair>();
+            colliders.Clear();
         }
 
         private static long PairKey(int idA, int idB)

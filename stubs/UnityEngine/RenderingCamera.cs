@@ -7,6 +7,9 @@ namespace UnityEngine
     /// </summary>
     public class Camera : Behaviour
     {
+        /// <summary>Every camera made, in the order made (a faster lookup than a scene search); destroyed ones are dropped when met.</summary>
+        internal static readonly System.Collections.Generic.List<Camera> all = new System.Collections.Generic.List<Camera>();
+
         [SerializeField]
         private float m_FieldOfView = 60f;
 
@@ -18,9 +21,10 @@ namespace UnityEngine
         {
             get
             {
-                foreach (Camera camera in Object.FindObjectsOfType<Camera>())
+                all.RemoveAll(c => c.destroyed);
+                foreach (Camera camera in all)
                 {
-                    if (camera.enabled && camera.gameObject.activeInHierarchy && camera.CompareTag("MainCamera"))
+                    if (camera.enabled && camera.gameObject.activeInHierarchy && !camera.gameObject.isAsset && camera.CompareTag("MainCamera"))
                     {
                         return camera;
                     }

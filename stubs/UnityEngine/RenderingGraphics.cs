@@ -413,10 +413,13 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        /// <summary>Every format counts as supported.</summary>
+        /// <summary>Host: the render texture formats this device lacks (none unless set; cleared by Engine.Reset).</summary>
+        public static readonly System.Collections.Generic.List<RenderTextureFormat> unsupportedRenderTextureFormats = new System.Collections.Generic.List<RenderTextureFormat>();
+
+        /// <summary>Every format counts as supported unless the host listed it as unsupported.</summary>
         public static bool SupportsRenderTextureFormat(RenderTextureFormat format)
         {
-            return true;
+            return !unsupportedRenderTextureFormats.Contains(format);
         }
     }
 
