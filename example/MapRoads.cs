@@ -40,9 +40,9 @@ public static class MapRoads
     /// <summary>Corner radius of the centre line, and the half distance between the two lanes.</summary>
     public const float CornerRadius = 16f;
     public const float HalfLane = 2f;
-    /// <summary>Mill Lane (z), the one-lane shortcut from Station Road to the Avenue, and its turn radius.</summary>
+    /// <summary>Mill Lane (z), the one-lane shortcut between the right lanes of Station Road and the Avenue, and its turn radius.</summary>
     public const float MillZ = 110f;
-    public const float TurnRadius = 15f;
+    public const float TurnRadius = 19f;
     /// <summary>Cross Street (AICar traffic) crosses the railway at the switch of the terminal at z 400.</summary>
     public const float CrossZ = 405f;
     public const int CrossYard = 5;
@@ -139,7 +139,8 @@ public static class MapRoads
         /// The loop runs anticlockwise seen from above: north on the Avenue (east side), west on
         /// Market Street over the railway, south on Station Road, east on Depot Road. Each side is
         /// a one-way roadway of two lanes; a lane runs from the end of the last corner to the end
-        /// of its own corner. Station Road forks into Mill Lane, which joins the Avenue.
+        /// of its own corner. Cars keep right (MGAiCar leaves the left lane when not overtaking),
+        /// so Mill Lane leaves Station Road from its right lane and joins the Avenue's.
         /// </summary>
         void BuildTown()
         {
@@ -176,7 +177,7 @@ public static class MapRoads
             };
             BuildLights(market, mCross);
 
-            // The fork: straight on down Station Road, or (left lane only) left into Mill Lane, a
+            // The fork: straight on down Station Road, or (right lane only) left into Mill Lane, a
             // turn that takes one car at a time.
             MGAiCrossing fork = Crossing("MillFork", new Vector3(WestX, 0f, MillZ + 5f));
             MGAiLane[] sThrough =
@@ -184,15 +185,15 @@ public static class MapRoads
                 CrossingLane(fork.transform, "StationThroughL", Offset(stationThrough, HalfLane)),
                 CrossingLane(fork.transform, "StationThroughR", Offset(stationThrough, -HalfLane)),
             };
-            float turnX = WestX + HalfLane;
+            float turnX = WestX - HalfLane;
             MGAiLane millTurn = CrossingLane(fork.transform, "MillTurn", Arc(new Vector3(turnX + TurnRadius, 0f, MillZ + TurnRadius), TurnRadius, 180f, 270f));
             millTurn.hasThroughputLimit = true;
 
             MGAIRoadway millRoadway = OneWay("Road_MillLane");
-            float mergeX = EastX - HalfLane;
+            float mergeX = EastX + HalfLane;
             MGAiLane millLane = Lane(millRoadway, "MillLane", Line(new Vector3(turnX + TurnRadius, 0f, MillZ), new Vector3(mergeX - TurnRadius, 0f, MillZ)));
 
-            // The junction: Mill Lane merges into the Avenue's left lane and gives way to it.
+            // The junction: Mill Lane merges into the Avenue's right lane and gives way to it.
             MGAiCrossing junction = Crossing("MillJunction", new Vector3(EastX, 0f, MillZ + 5f));
             MGAiLane[] aThrough =
             {
@@ -202,7 +203,7 @@ public static class MapRoads
             MGAiLane merge = CrossingLane(junction.transform, "MillMerge",
                 Join(Arc(new Vector3(mergeX - TurnRadius, 0f, MillZ + TurnRadius), TurnRadius, 270f, 360f),
                     Line(new Vector3(mergeX, 0f, MillZ + TurnRadius), new Vector3(mergeX, 0f, MillZ + TurnRadius + 5f))));
-            merge.primaryLanesInts.Add(lanes.IndexOf(aThrough[0]));
+            merge.primaryLanesInts.Add(lanes.IndexOf(aThrough[1]));
             merge.stoppingPointTf = 0.05f;
 
             for (int i = 0; i < 2; i++)
@@ -218,10 +219,10 @@ public static class MapRoads
                 Connect(sSouth[i], depot[i]);
                 Connect(depot[i], aSouth[i]);
             }
-            Connect(sNorth[0], millTurn);
+            Connect(sNorth[1], millTurn);
             Connect(millTurn, millLane);
             Connect(millLane, merge);
-            Connect(merge, aNorth[0]);
+            Connect(merge, aNorth[1]);
         }
 
         /// <summary>
