@@ -161,9 +161,16 @@ public class RoadTrafficTests
         Host.Execute("seconds 2.5");
         Assert.Equal(Lane("CrossEastX"), car.info.spline);
         Assert.Equal(car.info.position - MGStreamManager.positionOffset, car.transform.position);
-        Host.Execute("seconds 8");
-        Assert.False(car.gameObject.activeSelf);
-        Assert.Contains(car, AICarManager.Instance.availableAICars);
+        // 200 of street at 20 a second from its start: then the dead end takes it back (a crowd
+        // point may take it out again at once, so each frame is watched).
+        bool pooled = false;
+        for (int i = 0; i < 450 && !pooled; i++)
+        {
+            Host.Execute("frames 1");
+            pooled = !car.gameObject.activeSelf && AICarManager.Instance.availableAICars.Contains(car);
+        }
+        Assert.True(pooled);
+        Assert.InRange(Time.time, 12.5f, 13.6f);
     }
 
     [Fact]
@@ -268,7 +275,7 @@ public class RoadTrafficTests
         Assert.True(Lane("AvenueThroughR").IsCarOnCrossroad);
         Assert.True(merging.IsWaiting());
         Assert.InRange(merging.CurrentLaneDistance, 0f, 2f);
-        Host.RunRealtime(7f);
+        Host.RunRealtime(5f);
         Assert.False(merging.IsWaiting());
         Assert.True(merging.CurrentLane != Lane("MillMerge") || merging.CurrentLaneDistance > 10f);
     }
@@ -315,6 +322,7 @@ public class RoadTrafficTests
         Host.Execute("set MarketCrossing:MGAiCrossing trafficLightQueue[0].lightChangeTime 0");
         Host.Execute("seconds 4");
         MGAiCar first = Place("Sedan", "MarketEastR", 2f);
+        MGAiCar near = Place("Van", "StationSouthR", 90f);
         Host.RunRealtime(4f);
         Assert.True(first.IsWaiting());
         // A car 5.5 behind it (centre to centre) sees it and brakes.
@@ -326,8 +334,6 @@ public class RoadTrafficTests
         Assert.NotEqual(first.GetComponentInChildren<MeshRenderer>().material.color, second.GetComponentInChildren<MeshRenderer>().material.color);
 
         // Near the camera the engine sound plays, louder with speed.
-        MGAiCar near = Place("Van", "StationSouthR", 120f);
-        Host.RunRealtime(2f);
         AudioSource sound = near.GetComponentInChildren<AudioSource>();
         Assert.True(sound.enabled && sound.isPlaying);
         Assert.True(near.Speed > 1f);
@@ -508,7 +514,7 @@ public class RoadTrafficTests
         // one turns into Mill Lane, the others go on, as the turn takes a car every 8 s.
         MGAiCar[] cars = new[] { 190f, 175f, 160f, 145f }.Select((d, i) => Place(new[] { "Sedan", "Van", "Van", "Sedan" }[i], "StationNorthR", d)).ToArray();
         System.Collections.Generic.HashSet<MGAiCar> turned = new System.Collections.Generic.HashSet<MGAiCar>();
-        for (int i = 0; i < 20; i++)
+        for (int i = 0; i < 14; i++)
         {
             Host.RunRealtime(0.5f);
             turned.UnionWith(cars.Where(c => c.CurrentLane == Lane("MillTurn") || c.CurrentLane == Lane("MillLane")));
