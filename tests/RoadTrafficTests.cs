@@ -341,6 +341,29 @@ public class RoadTrafficTests
     }
 
     [Fact]
+    public void IndicatorBlinksForALaneChangeOnlyNearTheCamera()
+    {
+        Play(true);
+        MGAiCar car = Place("Sedan", "StationSouthR", 120f);
+        car.IsOvertaking = true;
+        Host.Execute("frames 5");
+        // Kinematic (far from the camera by its settings): the indicator is switched off.
+        Assert.False(car.leftIndicators.activeSelf);
+        car.physicsActivationDistance = 1000f;
+        car.IsOvertaking = false;
+        car.IsOvertaking = true;
+        Host.Execute("frames 5");
+        Assert.True(car.physicsOn);
+        Assert.True(car.leftIndicators.activeSelf && !car.rightIndicators.activeSelf);
+        Host.Execute("seconds 1.1");
+        Assert.False(car.leftIndicators.activeSelf);
+        Host.Execute("seconds 1");
+        // A lane change's blinking stops after 2 s.
+        Assert.False(car.leftIndicators.activeSelf);
+        Assert.Null(Host.Read(car, "currentIndicators"));
+    }
+
+    [Fact]
     public void ClusteringAndPathSimplificationRunOnTheMapData()
     {
         Play(true);
@@ -365,6 +388,9 @@ public class RoadTrafficTests
         Assert.True(manager.HasHash(avenue.roadHash));
         avenue.SetPoints();
         Assert.Equal(3, avenue.GetPoints().Count);
+        // A copy of the road's spline moved 2 to its right.
+        FluffyUnderware.Curvy.CurvySpline right = MGAiRoad.CreateDisplacedSpline(avenue.spline, 2f, "AvenueRight");
+        Assert.Equal(avenue.GetPoints().Select(p => p + new Vector3(2f, 0f, 0f)), right.ControlPoints.Select(c => c.position));
         MGCrossRoadPoints signs = (MGCrossRoadPoints)Host.Resolve("MarketSigns:MGCrossRoadPoints");
         Assert.Equal(2, signs.inPoints.Length);
         Assert.Equal(2, signs.outPoints.Length);
