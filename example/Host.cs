@@ -19,6 +19,12 @@ public static class Host
     /// <summary>Starts the game from a clean engine; saves go under dataPath when given.</summary>
     public static void Boot(string dataPath = null)
     {
+        // A previous run ends as quitting would: its objects get OnDisable, so the game's static
+        // events drop the old scenes' handlers.
+        foreach (GameObject root in Engine.RootObjects())
+        {
+            UnityEngine.Object.DestroyImmediate(root);
+        }
         Engine.Reset();
         if (dataPath != null)
         {
@@ -40,7 +46,9 @@ public static class Host
         "commands:\n" +
         "  frames N                     run N frames of 0.02 s\n" +
         "  seconds S                    run S seconds of game time\n" +
-        "  call TARGET METHOD [ARGS]    call a public method of a scene component\n" +
+        "  call TARGET METHOD [ARGS]    call a public method of a scene component or static class;\n" +
+        "                               METHOD may be a member path (a.b.Method), an ARG \"TARGET PATH\"\n" +
+        "                               (a member's value) or a data path (Data/Wagons/Hopper)\n" +
         "  click NAME                   click the button on the object NAME (or with that label)\n" +
         "  slider NAME VALUE            set the slider on NAME\n" +
         "  toggle NAME on|off           set the toggle on NAME\n" +
@@ -230,12 +238,35 @@ public static class Host
 
     static string Call(string target, string method, string[] args)
     {
-        object obj = Resolve(target);
-        MethodInfo info = obj.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+        // A scene object, or else a static class (PlayerPrefs, MapScene...); a dotted METHOD
+        // calls on the object its path reads (currentProfile.playerSquad.SpawnTrain).
+        object obj = null;
+        Type staticType = null;
+        try
+        {
+            obj = Resolve(target);
+        }
+        catch (ArgumentException)
+        {
+            staticType = FindType(target);
+            if (staticType == null)
+            {
+                throw;
+            }
+        }
+        bool isStatic = obj == null;
+        int dot = method.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            obj = Read(obj, method.Substring(0, dot));
+            method = method.Substring(dot + 1);
+            isStatic = false;
+        }
+        MethodInfo info = (isStatic ? staticType : obj.GetType()).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
             .FirstOrDefault(m => m.Name == method && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
         if (info == null)
         {
-            throw new ArgumentException("no method " + method + " with " + args.Length + " arguments on " + obj.GetType().Name);
+            throw new ArgumentException("no method " + method + " with " + args.Length + " arguments on " + (isStatic ? staticType : obj.GetType()).Name);
         }
         ParameterInfo[] parameters = info.GetParameters();
         object[] values = new object[parameters.Length];
@@ -262,9 +293,36 @@ public static class Host
         {
             return Enum.Parse(type, text, true);
         }
+        if (text.Contains(' ') && !type.IsPrimitive)
+        {
+            // "TARGET MEMBER.PATH": the value a member of a scene object holds.
+            string[] parts = text.Split(' ');
+            return Read(Resolve(parts[0]), parts[1]);
+        }
+        if (typeof(ScriptableObject).IsAssignableFrom(type))
+        {
+            // A data asset by its Resources path (Data/Wagons/Hopper).
+            return Resources.Load(text, type);
+        }
         if (type == typeof(UnityEngine.EventSystems.PointerEventData))
         {
-            return new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+            // "x,y" is the pointer's screen position, "x,y,dx,dy" adds its movement and
+            // "x,y,dx,dy,id" the finger; any other word gives (0, 0).
+            UnityEngine.EventSystems.PointerEventData pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+            float[] v = text.Split(',').Select(n => float.TryParse(n, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : 0f).ToArray();
+            if (v.Length >= 2)
+            {
+                pointer.position = new Vector2(v[0], v[1]);
+            }
+            if (v.Length >= 4)
+            {
+                pointer.delta = new Vector2(v[2], v[3]);
+            }
+            if (v.Length >= 5)
+            {
+                pointer.pointerId = (int)v[4];
+            }
+            return pointer;
         }
         if (typeof(UnityEngine.Object).IsAssignableFrom(type))
         {

@@ -399,9 +399,7 @@ public static class HudScene
         pause.modalButtonWithPricePrefab = UiPrefabs.ModalPriceButton;
         pause.modalCancelButtonPrefab = UiPrefabs.ModalGrayButton;
         pause.dropdownList = UiPrefabs.Node(pause.transform, "dropdownList").gameObject.AddComponent<UIDropDownList>();
-        // Resume leaves through PanelsManager, which closes the panel and unpauses the game
-        // (UIPause.ResumeGame alone would close it behind the manager's back).
-        UiPrefabs.Button(pause.transform, "ResumeButton", "Resume", () => PanelsManager.Instance.Back());
+        UiPrefabs.Button(pause.transform, "ResumeButton", "Resume", pause.ResumeGame);
         UiPrefabs.Button(pause.transform, "MenuButton", "Menu", pause.GoToMenu);
         UiPrefabs.Button(pause.transform, "CancelMissionButton", "Cancel mission", pause.ClickCancel);
         UiPrefabs.Wire(pause);

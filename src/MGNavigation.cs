@@ -275,9 +275,8 @@ public class MGNavigation : MonoBehaviour
     {
         if (GetInstance().isComputing && pathfindingThread != null && pathfindingThread.IsAlive)
         {
-            // A search still running is aborted and joined first, so two threads never write the
-            // shared static pathEdges, startNode and endNode at once.
-            pathfindingThread.Abort();
+            // A search still running is joined first (Thread.Abort is not supported on .NET), so
+            // two threads never write the shared static pathEdges, startNode and endNode at once.
             pathfindingThread.Join();
         }
         // On a switch from vehicle to map view the remaining distance is taken from the vehicle

@@ -103,16 +103,19 @@ public class MapPinchRect : MonoBehaviour, IDragHandler, IPointerDownHandler, IP
         {
             // Gliding shrinks x toward zero by floatDrag.x per second and scales y by the same
             // ratio. For example, x 10 with a rate of 100 and dt 0.02 becomes 8, a factor of 0.8.
-            // A sign flip stops the glide at zero.
+            // A sign flip stops the glide at zero. A purely vertical glide (x 0, which would give
+            // 0/0) shrinks y by floatDrag.y instead.
             if (prevousMovement.sqrMagnitude > 0.1f)
             {
-                float k = Mathf.Sign(prevousMovement.x);
-                float x2 = prevousMovement.x - k * Mathf.Abs(floatDrag.x) * Time.unscaledDeltaTime;
+                bool vertical = prevousMovement.x == 0;
+                float x1 = vertical ? prevousMovement.y : prevousMovement.x;
+                float k = Mathf.Sign(x1);
+                float x2 = x1 - k * Mathf.Abs(vertical ? floatDrag.y : floatDrag.x) * Time.unscaledDeltaTime;
                 if (k != Mathf.Sign(x2))
                 {
                     x2 = 0;
                 }
-                x2 = x2 / prevousMovement.x;
+                x2 = x2 / x1;
                 prevousMovement *= x2;
                 GameEvents.Instance.MoveMapCamera(prevousMovement);
             }

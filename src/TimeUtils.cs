@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Time formatting, and the game clock: one component in the game scene raises
-/// GameEvents.TimeChanged once per second of game time, which is the tick fuel is burned on.
+/// GameEvents.TimeChanged once per second of game time, which is the tick fuel is burned on, and
+/// counts down the time left of the loaded freight jobs.
 /// </summary>
 public class TimeUtils : MonoBehaviour
 {
@@ -18,6 +19,17 @@ public class TimeUtils : MonoBehaviour
         while (timer >= 1f)
         {
             timer -= 1f;
+            Profile profile = Singleton<GameController>.Instance == null ? null : Singleton<GameController>.Instance.currentProfile;
+            if (profile != null && profile.CurrentMissions != null)
+            {
+                foreach (MissionSlot mission in profile.CurrentMissions)
+                {
+                    if (mission.missionState == MissionSlot.MissionState.TrainLoaded)
+                    {
+                        mission.missionTimeLeft--;
+                    }
+                }
+            }
             Singleton<GameEvents>.Instance.TimeChanged();
         }
     }

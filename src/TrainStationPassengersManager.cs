@@ -42,6 +42,13 @@ public class TrainStationPassengersManager : Singleton<TrainStationPassengersMan
             return;
         }
         mission.PlatformActivator();
+        // A train already standing at the armed platform (the first station of a job picked
+        // there) arrives as one that stops at it.
+        TrainPseudoPhysic train = Singleton<GameController>.Instance.CurrentTrainPP;
+        if (train != null && train.Speed == 0f)
+        {
+            TrainStopMoving();
+        }
         if (!mission.IsFirstStation())
         {
             secondsCounter += Time.deltaTime;

@@ -70,19 +70,21 @@ public class UIFreightMissionBegin : Panel {
   
   void ShowPanel(Dictionary<string, object> panelParams = null) {
     mission = Singleton<GameController>.Instance.currentProfile.missionNow;
+    // Checked before the state is read: with no mission the panel stays hidden.
+    if(mission == null) {
+      Debug.LogError("Mission = null!");
+      return;
+    } else {
+      if(mission.product == null) {
+        Debug.LogError("Mission product = null!");
+      }
+    }
+
     // TrainEmpty opens the panel in loading mode. Any other state opens it in unloading mode.
     if(mission.missionState == MissionSlot.MissionState.TrainEmpty) {
       missionBegin = true;
     } else {
       missionBegin = false;
-    }
-
-    if(mission == null) {
-      Debug.LogError("Mission = null!");
-    } else {
-      if(mission.product == null) {
-        Debug.LogError("Mission product = null!");
-      }
     }
 
     if(missionBegin) {

@@ -85,7 +85,9 @@ public class UIMissionCompleted : Panel, IPointerDownHandler {
 
     public override void Resume()
     {
-        ShowPanel(null);
+        // Coming back from a panel opened over the results shows them again; ShowPanel is not
+        // run again, since it needs the mission parameters and grants the reward.
+        gameObject.SetActive(true);
         base.Open(null);
     }
 

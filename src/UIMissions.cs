@@ -441,9 +441,10 @@ public class UIMissions : SimplePanel {
 
         Singleton<GameEvents>.Instance.DisplayFreightMission(freightMission);
         Singleton<GameEvents>.Instance.GPSToFreightMissionDestination(freightMission);
-        // The rebuild drops the picked job from the list. It also clears pasMission, while
-        // freightMission keeps pointing at the job just started.
+        // The rebuild drops the picked job from the list. It also clears pasMission, and the
+        // taken job is deselected, so pressing Select again cannot take it a second time.
         DisplayFreightMissions(currentFreightMissionPointIndex);
+        freightMission = null;
     }
 
     private MissionPointObject GetNearestFreightMissionPoint() {

@@ -16,7 +16,8 @@ public class UIPasMissionCompleted : SimplePanel
 
 	public override void Resume()
 	{
-		ShowPanel();
+		// Shows the texts filled on Open again; ShowPanel needs the mission parameters.
+		gameObject.SetActive(true);
 	}
 
 	public override void Pause()

@@ -71,9 +71,12 @@ public class UIPause: Panel
 		OpenPanel();
 	}
 
+	/// <summary>
+	/// Leaves through PanelsManager, which closes this panel and unpauses the game.
+	/// </summary>
 	public void ResumeGame()
 	{
-		Close();
+		PanelsManager.Instance.Back();
 	}
 
 	public void GoToMenu()

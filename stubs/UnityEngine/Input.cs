@@ -39,10 +39,8 @@ namespace UnityEngine
         /// <summary>Mouse position in pixels; the host may set it.</summary>
         public static Vector3 mousePosition { get; set; }
 
-        public static int touchCount
-        {
-            get { return 0; }
-        }
+        /// <summary>Fingers on the screen; the host sets it while it feeds touch pointer events.</summary>
+        public static int touchCount { get; set; }
 
         internal static void BeginFrame()
         {
@@ -59,6 +57,7 @@ namespace UnityEngine
             s_Down.Clear();
             s_Up.Clear();
             mousePosition = Vector3.zero;
+            touchCount = 0;
         }
     }
 
