@@ -268,6 +268,11 @@ public static class Host
         {
             throw new ArgumentException("no method " + method + " with " + args.Length + " arguments on " + (isStatic ? staticType : obj.GetType()).Name);
         }
+        if (obj == null && !info.IsStatic)
+        {
+            // A plain class's one instance (GameSettings.GetInstance()).
+            obj = staticType.GetMethod("GetInstance", Type.EmptyTypes).Invoke(null, null);
+        }
         ParameterInfo[] parameters = info.GetParameters();
         object[] values = new object[parameters.Length];
         for (int i = 0; i < parameters.Length; i++)

@@ -62,6 +62,7 @@ public static class HudScene
         UIWorkshop workshop = BuildWorkshop(panels);
         UISquadGarage consistEditor = BuildConsistEditor(panels, workshop);
         UIMissions missions = BuildMissions(panels, consistEditor);
+        MissionMap.Build(missions);
         BuildDealer(panels, consistEditor);
         BuildMissionCompleted(panels);
         BuildFreightMissionBegin(panels);

@@ -184,6 +184,11 @@ public class MGNavigation : MonoBehaviour
     }
     private void OnDestroy()
     {
+        // A search still running reads instance on its thread, so it is joined first.
+        if (pathfindingThread != null && pathfindingThread.IsAlive)
+        {
+            pathfindingThread.Join();
+        }
         instance = null;
     }
     private void OnEnable()

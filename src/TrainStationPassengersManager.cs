@@ -23,11 +23,25 @@ public class TrainStationPassengersManager : Singleton<TrainStationPassengersMan
     void OnEnable()
     {
         TrainEvents.OnLocoStopMoving += TrainStopMoving;
+        GameEvents.OnCancelPasMission += CancelPasMission;
     }
 
     void OnDisable()
     {
         TrainEvents.OnLocoStopMoving -= TrainStopMoving;
+        GameEvents.OnCancelPasMission -= CancelPasMission;
+    }
+
+    /// <summary>
+    /// A job cancelled during a stop ends station mode, as closing the doors would.
+    /// </summary>
+    void CancelPasMission(PasMission mission)
+    {
+        if (trainAtPlatform)
+        {
+            trainAtPlatform = false;
+            Singleton<TrainEvents>.Instance.StationModeDisable();
+        }
     }
 
     /// <summary>

@@ -1,8 +1,42 @@
+using Jalnovio;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
-/// A mission marker on the map (GameController.LogMissionPoint keeps the list).
+/// A mission marker on the map of the mission board, for a freight point or a passenger station
+/// (GameController.LogMissionPoint keeps the list while it is shown). A click shows that point's
+/// jobs on the board.
 /// </summary>
-public class UIMissionPoint : MonoBehaviour
+public class UIMissionPoint : MonoBehaviour, IPointerClickHandler
 {
+    /// <summary>
+    /// The freight point marked, or null for a station.
+    /// </summary>
+    public MapMissionPoint freightPoint;
+
+    public PasMapMissionPoint station;
+
+    public UIMissions board;
+
+    void OnEnable()
+    {
+        Singleton<GameController>.Instance.LogMissionPoint(this);
+    }
+
+    void OnDisable()
+    {
+        Singleton<GameController>.Instance.LogOutMissionPoint(this);
+    }
+
+    public void OnPointerClick(PointerEventData eventData)
+    {
+        if (station != null)
+        {
+            board.DisplayPasMissions(Singleton<GameController>.Instance.pasMissionPointList.IndexOf(station.pasMissionPoint));
+        }
+        else
+        {
+            board.DisplayFreightMissions(Singleton<GameController>.Instance.missionPointList.IndexOf(freightPoint.missionPoint));
+        }
+    }
 }

@@ -471,11 +471,14 @@ public class UIMissions : SimplePanel {
         Singleton<GameEvents>.Instance.SelectMissionPoints(null, false);
 
         // Same override as the passenger list: outside states 0 and 3 the board is locked to
-        // startFreightMissionPointIndex.
+        // startFreightMissionPointIndex. Otherwise the point asked for is shown, as in
+        // DisplayPasMissions (a point clicked on the map too).
         if (PlayerPrefs.GetInt("FirstPasMission") != 0 && PlayerPrefs.GetInt("FirstPasMission") != 3) {
             currentFreightMissionPointIndex = startFreightMissionPointIndex;
         } else if(freightMissionPointIndexArg == -1) {
             currentFreightMissionPointIndex = TracksManager.Instance.GetNearestFreightMissionPointIndex(Vector3.zero);
+        } else {
+            currentFreightMissionPointIndex = freightMissionPointIndexArg;
         }
 
 		sortedSlots.Clear();

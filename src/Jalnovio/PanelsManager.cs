@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -79,7 +80,9 @@ namespace Jalnovio
 
         /// <summary>
         /// Closes the open panels (so the game is unpaused) and loads the scene. Every scene but
-        /// "Menu" is a game scene: once it has loaded, GameEvents.GameSceneLoaded is raised.
+        /// "Menu" is a game scene: at the end of its first frame (its Start methods have spawned
+        /// the train and the world follows the floating origin), GameEvents.GameSceneLoaded is
+        /// raised, so the train's parts hear it and a restored job's GPS route is drawn.
         /// </summary>
         public void OpenScene(string sceneName)
         {
@@ -94,6 +97,12 @@ namespace Jalnovio
         static void GameSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             SceneManager.sceneLoaded -= GameSceneLoaded;
+            Singleton<GameController>.Instance.StartCoroutine(RaiseGameSceneLoaded());
+        }
+
+        static IEnumerator RaiseGameSceneLoaded()
+        {
+            yield return new WaitForEndOfFrame();
             GameEvents.Instance.GameSceneLoaded();
         }
     }
