@@ -194,7 +194,9 @@ public class MissionTests
         Assert.Equal(MissionSlot.MissionState.TrainEmpty, job.missionState);
         Assert.Equal(job.id, Profile.selectedFreightMissionID);
         Assert.DoesNotContain(BoardItems(), i => i.freightMission == job);
-        Assert.Same(job, Siding(job.missionPoint, job.sourceTrackNo).GetComponent<TrainStartMissionPoint>().missionSlot);
+        TrainStartMissionPoint start = Siding(job.missionPoint, job.sourceTrackNo).GetComponent<TrainStartMissionPoint>();
+        Assert.Same(job, start.missionSlot);
+        Assert.True(start.IsInvoking("ActivateMarker"));
         Assert.Same(job, Siding(job.destination, job.destinationTrackNo).GetComponent<TrainEndMissionPoint>().missionSlot);
 
         // The job just taken is no longer selected: Select again does not take it twice.
@@ -474,6 +476,7 @@ public class MissionTests
         Assert.True(marker.activeSelf);
         Assert.Equal("True", Run("get PasMissionInfo activeSelf"));
         Run("click PauseButton");
+        Assert.Contains("stationNameUI=\"Millbrook\"", Host.Panels());
         Run("click CancelMissionButton");
         Assert.Contains("Price=\"" + penalty + "\"", Dialog());
         Run("click Yes");
