@@ -19,10 +19,10 @@ public class TimeUtils : MonoBehaviour
         while (timer >= 1f)
         {
             timer -= 1f;
-            Profile profile = Singleton<GameController>.Instance == null ? null : Singleton<GameController>.Instance.currentProfile;
-            if (profile != null && profile.CurrentMissions != null)
+            // CurrentMissions is made when the first freight job is taken.
+            if (Singleton<GameController>.Instance.currentProfile.CurrentMissions != null)
             {
-                foreach (MissionSlot mission in profile.CurrentMissions)
+                foreach (MissionSlot mission in Singleton<GameController>.Instance.currentProfile.CurrentMissions)
                 {
                     if (mission.missionState == MissionSlot.MissionState.TrainLoaded)
                     {
