@@ -23,11 +23,25 @@ public class TrainStationPassengersManager : Singleton<TrainStationPassengersMan
     void OnEnable()
     {
         TrainEvents.OnLocoStopMoving += TrainStopMoving;
+        GameEvents.OnCancelPasMission += CancelPasMission;
     }
 
     void OnDisable()
     {
         TrainEvents.OnLocoStopMoving -= TrainStopMoving;
+        GameEvents.OnCancelPasMission -= CancelPasMission;
+    }
+
+    /// <summary>
+    /// A job cancelled during a stop ends station mode, as closing the doors would.
+    /// </summary>
+    void CancelPasMission(PasMission mission)
+    {
+        if (trainAtPlatform)
+        {
+            trainAtPlatform = false;
+            Singleton<TrainEvents>.Instance.StationModeDisable();
+        }
     }
 
     /// <summary>
@@ -42,6 +56,13 @@ public class TrainStationPassengersManager : Singleton<TrainStationPassengersMan
             return;
         }
         mission.PlatformActivator();
+        // A train already standing at the armed platform (the first station of a job picked
+        // there) arrives as one that stops at it.
+        TrainPseudoPhysic train = Singleton<GameController>.Instance.CurrentTrainPP;
+        if (train != null && train.Speed == 0f)
+        {
+            TrainStopMoving();
+        }
         if (!mission.IsFirstStation())
         {
             secondsCounter += Time.deltaTime;

@@ -441,9 +441,10 @@ public class UIMissions : SimplePanel {
 
         Singleton<GameEvents>.Instance.DisplayFreightMission(freightMission);
         Singleton<GameEvents>.Instance.GPSToFreightMissionDestination(freightMission);
-        // The rebuild drops the picked job from the list. It also clears pasMission, while
-        // freightMission keeps pointing at the job just started.
+        // The rebuild drops the picked job from the list. It also clears pasMission, and the
+        // taken job is deselected, so pressing Select again cannot take it a second time.
         DisplayFreightMissions(currentFreightMissionPointIndex);
+        freightMission = null;
     }
 
     private MissionPointObject GetNearestFreightMissionPoint() {
@@ -470,11 +471,14 @@ public class UIMissions : SimplePanel {
         Singleton<GameEvents>.Instance.SelectMissionPoints(null, false);
 
         // Same override as the passenger list: outside states 0 and 3 the board is locked to
-        // startFreightMissionPointIndex.
+        // startFreightMissionPointIndex. Otherwise the point asked for is shown, as in
+        // DisplayPasMissions (a point clicked on the map too).
         if (PlayerPrefs.GetInt("FirstPasMission") != 0 && PlayerPrefs.GetInt("FirstPasMission") != 3) {
             currentFreightMissionPointIndex = startFreightMissionPointIndex;
         } else if(freightMissionPointIndexArg == -1) {
             currentFreightMissionPointIndex = TracksManager.Instance.GetNearestFreightMissionPointIndex(Vector3.zero);
+        } else {
+            currentFreightMissionPointIndex = freightMissionPointIndexArg;
         }
 
 		sortedSlots.Clear();

@@ -290,6 +290,11 @@ public class TrainDrivingTests
         Host.Execute("click Yes");
         Profile profile = GameController.Instance.currentProfile;
         Assert.NotNull(profile.currentPasMission);
+        // The job starts at the platform the train stands at: doors open and close first.
+        Host.Execute("seconds 2");
+        Host.Execute("click OpenDoorsButton");
+        Host.Execute("seconds 9");
+        Host.Execute("click CloseDoorsButton");
         int coins = profile.profileData.coins;
 
         Host.Execute("slider Throttle 1");
