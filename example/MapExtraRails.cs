@@ -79,7 +79,7 @@ public static class MapExtraRails
             if (previous != null)
             {
                 // The lane further on (+z) runs into the one before it.
-                Connect(manager, End(lane), Start(previous));
+                Connect(manager, MapScene.Builder.End(lane), MapScene.Builder.Start(previous));
             }
             previous = lane;
         }
@@ -102,8 +102,8 @@ public static class MapExtraRails
             tableStart, TurntableCentre + new Vector3(0f, 0f, TurntableLength * 0.5f));
 
         RailwaySwitchConnection tracks = manager.allRailwaySwitchConnections[lead.EndConnectionInt];
-        AddPoint(manager, tracks, tracks.internalConnections, Start(track3), lead.EndConnectionInt);
-        Connect(manager, End(track3), Start(table));
+        AddPoint(manager, tracks, tracks.internalConnections, MapScene.Builder.Start(track3), lead.EndConnectionInt);
+        Connect(manager, MapScene.Builder.End(track3), MapScene.Builder.Start(table));
 
         GameObject go = Child(world, "Turntable");
         go.transform.position = TurntableCentre;
@@ -186,7 +186,7 @@ public static class MapExtraRails
         lane.speedLimit = like.speedLimit;
         lane.laneIndex = roadway.lanes.Count;
         lane.parentRoadway = roadway;
-        lane.linearSpline = Bake(corners);
+        lane.linearSpline = MapScene.Builder.Bake(corners);
         lane.connectedLanes = new List<MGAiLane>();
         lane.connectedLanesInts = new List<int>();
         lane.navigationConnections = new List<MGAiLane>();
@@ -198,41 +198,6 @@ public static class MapExtraRails
         roadway.lanes.Add(lane);
         manager.allAvailableLanes.Add(lane);
         return lane;
-    }
-
-    static MGLinearSpline Bake(Vector3[] corners)
-    {
-        List<Vector3> points = new List<Vector3> { corners[0] };
-        for (int i = 1; i < corners.Length; i++)
-        {
-            int steps = Mathf.Max(1, Mathf.CeilToInt(Vector3.Distance(corners[i - 1], corners[i]) / 50f));
-            for (int k = 1; k <= steps; k++)
-            {
-                points.Add(Vector3.Lerp(corners[i - 1], corners[i], (float)k / steps));
-            }
-        }
-        MGLinearSpline spline = new MGLinearSpline(null);
-        float distance = 0f;
-        for (int i = 0; i < points.Count; i++)
-        {
-            distance += i > 0 ? Vector3.Distance(points[i - 1], points[i]) : 0f;
-            spline.mControlPoints.Add(new MGLinearSpline.ControlPoint(points[i], distance, 0f));
-        }
-        foreach (MGLinearSpline.ControlPoint point in spline.mControlPoints)
-        {
-            point.tf = point.distance / distance;
-        }
-        return spline;
-    }
-
-    static RailwaySwitchConnectionPointInfo Start(MGAiLane lane)
-    {
-        return new RailwaySwitchConnectionPointInfo(lane, true);
-    }
-
-    static RailwaySwitchConnectionPointInfo End(MGAiLane lane)
-    {
-        return new RailwaySwitchConnectionPointInfo(lane, false);
     }
 
     /// <summary>A plain joint: one lane end on each side of a new connection.</summary>

@@ -400,7 +400,7 @@ public static class MapRoads
             MGAiLane lane = NewLane(Child(roadway.transform, "Lane_" + name), false);
             lane.laneIndex = roadway.lanes.Count;
             lane.parentRoadway = roadway;
-            lane.linearSpline = Bake(points);
+            lane.linearSpline = MapScene.Builder.BakePoints(points);
             roadway.lanes.Add(lane);
             return lane;
         }
@@ -420,7 +420,7 @@ public static class MapRoads
         MGAiLane CrossingLane(Transform crossing, string name, List<Vector3> points)
         {
             MGAiLane lane = NewLane(Child(crossing, "Lane_" + name), true);
-            lane.linearSpline = Bake(points);
+            lane.linearSpline = MapScene.Builder.BakePoints(points);
             return lane;
         }
 
@@ -508,26 +508,6 @@ public static class MapRoads
                 result.Add(points[i] + new Vector3(-tangent.z, 0f, tangent.x) * d);
             }
             return result;
-        }
-
-        /// <summary>Control points with cumulative distance and tf by distance.</summary>
-        static MGLinearSpline Bake(List<Vector3> points)
-        {
-            MGLinearSpline spline = new MGLinearSpline(null);
-            float distance = 0f;
-            for (int i = 0; i < points.Count; i++)
-            {
-                if (i > 0)
-                {
-                    distance += Vector3.Distance(points[i - 1], points[i]);
-                }
-                spline.mControlPoints.Add(new MGLinearSpline.ControlPoint(points[i], distance, 0f));
-            }
-            foreach (MGLinearSpline.ControlPoint point in spline.mControlPoints)
-            {
-                point.tf = point.distance / distance;
-            }
-            return spline;
         }
 
         static GameObject Child(Transform parent, string name)

@@ -148,7 +148,7 @@ public static class MapScene
     }
 
     /// <summary>Builds one scene; holds the lanes and connections while they are numbered.</summary>
-    class Builder
+    internal class Builder
     {
         readonly List<MGAiLane> lanes = new List<MGAiLane>();
         readonly List<RailwaySwitchConnection> connections = new List<RailwaySwitchConnection>();
@@ -357,7 +357,7 @@ public static class MapScene
             return lane;
         }
 
-        static MGLinearSpline Bake(Vector3[] corners)
+        internal static MGLinearSpline Bake(Vector3[] corners)
         {
             List<Vector3> points = new List<Vector3> { corners[0] };
             for (int i = 1; i < corners.Length; i++)
@@ -369,6 +369,12 @@ public static class MapScene
                     points.Add(Vector3.Lerp(corners[i - 1], corners[i], (float)k / steps));
                 }
             }
+            return BakePoints(points);
+        }
+
+        /// <summary>Control points with cumulative distance and tf by distance.</summary>
+        internal static MGLinearSpline BakePoints(List<Vector3> points)
+        {
             MGLinearSpline spline = new MGLinearSpline(null);
             float distance = 0f;
             for (int i = 0; i < points.Count; i++)
@@ -386,12 +392,12 @@ public static class MapScene
             return spline;
         }
 
-        static RailwaySwitchConnectionPointInfo Start(MGAiLane lane)
+        internal static RailwaySwitchConnectionPointInfo Start(MGAiLane lane)
         {
             return new RailwaySwitchConnectionPointInfo(lane, true);
         }
 
-        static RailwaySwitchConnectionPointInfo End(MGAiLane lane)
+        internal static RailwaySwitchConnectionPointInfo End(MGAiLane lane)
         {
             return new RailwaySwitchConnectionPointInfo(lane, false);
         }

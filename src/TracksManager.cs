@@ -67,22 +67,31 @@ public class TracksManager : Singleton<TracksManager>
     /// </summary>
     public int GetNearestFreightMissionPointIndex(Vector3 position)
     {
-        MapMissionPoint nearest = null;
-        float nearestDistance = float.MaxValue;
-        foreach (MapMissionPoint mapPoint in freightMissionPoints)
-        {
-            float distance = Vector3.Distance(mapPoint.transform.position, position);
-            if (distance < nearestDistance)
-            {
-                nearestDistance = distance;
-                nearest = mapPoint;
-            }
-        }
+        MapMissionPoint nearest = Nearest(freightMissionPoints, position);
         if (nearest == null)
         {
             return -1;
         }
         return Singleton<GameController>.Instance.missionPointList.IndexOf(nearest.missionPoint);
+    }
+
+    /// <summary>
+    /// The point nearest to position, or null for an empty list; the station manager uses it too.
+    /// </summary>
+    public static T Nearest<T>(List<T> points, Vector3 position) where T : Component
+    {
+        T nearest = null;
+        float nearestDistance = float.MaxValue;
+        foreach (T point in points)
+        {
+            float distance = Vector3.Distance(point.transform.position, position);
+            if (distance < nearestDistance)
+            {
+                nearestDistance = distance;
+                nearest = point;
+            }
+        }
+        return nearest;
     }
 
     MapMissionPoint GetMapMissionPoint(MissionPointObject point)

@@ -146,17 +146,7 @@ public class TrainStationPassengersManager : Singleton<TrainStationPassengersMan
     /// </summary>
     public int GetNearestPasMissionPointIndex(Vector3 position)
     {
-        PasMapMissionPoint nearest = null;
-        float nearestDistance = float.MaxValue;
-        foreach (PasMapMissionPoint mapPoint in pasMapMissionPoints)
-        {
-            float distance = Vector3.Distance(mapPoint.transform.position, position);
-            if (distance < nearestDistance)
-            {
-                nearestDistance = distance;
-                nearest = mapPoint;
-            }
-        }
+        PasMapMissionPoint nearest = TracksManager.Nearest(pasMapMissionPoints, position);
         if (nearest == null)
         {
             return -1;
