@@ -187,14 +187,7 @@ public static class MapExtraRails
         lane.laneIndex = roadway.lanes.Count;
         lane.parentRoadway = roadway;
         lane.linearSpline = MapScene.Builder.Bake(corners);
-        lane.connectedLanes = new List<MGAiLane>();
-        lane.connectedLanesInts = new List<int>();
-        lane.navigationConnections = new List<MGAiLane>();
-        lane.navigationConnectionsInts = new List<int>();
-        lane.primaryLanes = new List<MGAiLane>();
-        lane.primaryLanesInts = new List<int>();
-        lane.speedLimitOverrides = new List<MGAiLane.SpeedLimitOverride>();
-        lane.displayableInfos = new List<DisplayableInfotOnRailway>();
+        MapScene.Builder.EmptyLists(lane);
         roadway.lanes.Add(lane);
         manager.allAvailableLanes.Add(lane);
         return lane;

@@ -344,6 +344,15 @@ public static class MapScene
             lane.laneIndex = roadway.lanes.Count;
             lane.parentRoadway = roadway;
             lane.linearSpline = Bake(corners);
+            EmptyLists(lane);
+            roadway.lanes.Add(lane);
+            lanes.Add(lane);
+            return lane;
+        }
+
+        /// <summary>The lane's lists start empty, as a scene saves them.</summary>
+        internal static void EmptyLists(MGAiLane lane)
+        {
             lane.connectedLanes = new List<MGAiLane>();
             lane.connectedLanesInts = new List<int>();
             lane.navigationConnections = new List<MGAiLane>();
@@ -352,9 +361,6 @@ public static class MapScene
             lane.primaryLanesInts = new List<int>();
             lane.speedLimitOverrides = new List<MGAiLane.SpeedLimitOverride>();
             lane.displayableInfos = new List<DisplayableInfotOnRailway>();
-            roadway.lanes.Add(lane);
-            lanes.Add(lane);
-            return lane;
         }
 
         internal static MGLinearSpline Bake(Vector3[] corners)
