@@ -37,6 +37,8 @@ public class MissionTests
 
     static float Distance()
     {
+        // The GPS searches its path on a worker thread: wait (wall clock, no frames) for it to end.
+        System.Threading.SpinWait.SpinUntil(() => Host.Execute("get MGNavigation isComputing") == "False", 10000);
         return Number("call MGNavigation GetPlayerDistanceToTarget");
     }
 
@@ -69,6 +71,8 @@ public class MissionTests
     static void OpenBoard()
     {
         Run("call PanelsManager Close");
+        // The board draws its jobs at random as it opens: one seed gives every run the same jobs.
+        Random.InitState(7);
         Run("click MissionsButton");
     }
 
