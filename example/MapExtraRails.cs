@@ -9,7 +9,6 @@
 // (TurnButton).
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Builds the extra track, the turntable and the AI trains into the map.
@@ -237,39 +236,5 @@ public static class MapExtraRails
         GameObject go = new GameObject(name);
         go.transform.SetParent(parent, false);
         return go;
-    }
-}
-
-/// <summary>
-/// The turntable's HUD button (the panel is not in the game's sources): shown while the table
-/// reports a stopped loco wholly on it and not turning; a click turns the table.
-/// </summary>
-public class TurntablePanel : MonoBehaviour
-{
-    public Button turnButton;
-    PoorTurntable turntable;
-
-    void OnEnable()
-    {
-        HUDEvents.OnTurntableStateChanged += StateChanged;
-        HUDEvents.OnTurntableExit += StateChanged;
-    }
-
-    void OnDisable()
-    {
-        HUDEvents.OnTurntableStateChanged -= StateChanged;
-        HUDEvents.OnTurntableExit -= StateChanged;
-    }
-
-    void StateChanged(PoorTurntable table)
-    {
-        turntable = table;
-        turnButton.gameObject.SetActive(table.squadInside && table.trainIsStopped && !table.rotating);
-    }
-
-    public void Turn()
-    {
-        turnButton.gameObject.SetActive(false);
-        turntable.RotateMePleaseRight();
     }
 }
