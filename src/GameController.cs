@@ -119,6 +119,20 @@ public class GameController : Singleton<GameController>
     }
 
     /// <summary>
+    /// Colours the logged markers: the first and last selected point active, the points between
+    /// them intermediate, the rest (all of them when nothing is selected) inactive.
+    /// </summary>
+    void SelectMissionPoints(List<IMissionPointObject> missionPointsSO, bool pasMode)
+    {
+        foreach (UIMissionPoint marker in uiMissionPoints)
+        {
+            int index = missionPointsSO == null ? -1 : missionPointsSO.IndexOf(marker.Point);
+            marker.GetComponent<UnityEngine.UI.Image>().color = index < 0 ? inactiveMissionPointColor
+                : index == 0 || index == missionPointsSO.Count - 1 ? activeMissionPointColor : intermediateMissionPointColor;
+        }
+    }
+
+    /// <summary>
     /// Throws if no controlled train exists, because CurrentTrainPP is then null.
     /// </summary>
     public TrainLocomotivePseudoPhysic LeadingLocomotive { get { return CurrentTrainPP._squad.GetMainLoco; } } 
@@ -194,6 +208,7 @@ public class GameController : Singleton<GameController>
         GameEvents.OnTrainReadyForUnloadCargo += SetMissionNow;
         GameEvents.OnDisplayFreightMission += SetDisplayFreightMission;
         GameEvents.OnGameStateChange += GameStateChange;
+        GameEvents.OnSelectMissionPoints += SelectMissionPoints;
         // Every panel shown pauses the game and every panel hidden resumes it, so with nested
         // panels the first hide already unpauses.
         Jalnovio.PanelsManager.OnShowPanel += PauseGame;
@@ -213,6 +228,7 @@ public class GameController : Singleton<GameController>
         GameEvents.OnTrainReadyForUnloadCargo -= SetMissionNow;
         GameEvents.OnDisplayFreightMission -= SetDisplayFreightMission;
         GameEvents.OnGameStateChange -= GameStateChange;
+        GameEvents.OnSelectMissionPoints -= SelectMissionPoints;
         Jalnovio.PanelsManager.OnShowPanel -= PauseGame;
         Jalnovio.PanelsManager.OnHidePanel -= UnpauseGame;
         if (realtimeSecondsCoroutine != null)

@@ -18,6 +18,19 @@ public class UIMissionPoint : MonoBehaviour, IPointerClickHandler
 
     public UIMissions board;
 
+    /// <summary>
+    /// The point's asset (as the board's events name it) and its object on the map.
+    /// </summary>
+    public IMissionPointObject Point
+    {
+        get { return station != null ? (IMissionPointObject)station.pasMissionPoint : freightPoint.missionPoint; }
+    }
+
+    public Transform MapPoint
+    {
+        get { return station != null ? station.transform : freightPoint.transform; }
+    }
+
     void OnEnable()
     {
         Singleton<GameController>.Instance.LogMissionPoint(this);

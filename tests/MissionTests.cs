@@ -649,6 +649,16 @@ public class MissionTests
         Assert.Equal("Oakfield Steel Works", Run("get MissionPointNameUI:UIText text"));
         Assert.Equal(16, BoardItems().Count);
         Assert.Equal(16, GameController.Instance.uiMissionPoints.Count);
+
+        // A chosen city brings the map camera over its point; a chosen job colours its two markers.
+        Run("click NextCityButton");
+        Vector3 point = TracksManager.Instance.freightMissionPoints.Find(p => p.missionPoint.pointName == Run("get MissionPointNameUI:UIText text")).transform.position;
+        Vector3 mapCamera = CameraManager.Instance.mapCamera.transform.position;
+        Assert.Equal(new Vector2(point.x, point.z), new Vector2(mapCamera.x, mapCamera.z));
+        Run("click PrevCityButton");
+        Run("toggle MissionFreightItem(Clone) on");
+        Assert.Equal(GameController.Instance.activeMissionPointColor, GameObject.Find("MapPoint_OakfieldSteelWorks").GetComponent<Image>().color);
+        Assert.Equal(14, GameController.Instance.uiMissionPoints.Count(m => m.GetComponent<Image>().color.Equals(GameController.Instance.inactiveMissionPointColor)));
     }
 
     [Fact]
