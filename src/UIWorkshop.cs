@@ -406,6 +406,9 @@ public class UIWorkshop : SimplePanel
 
         TutorialManager.ShowTutorialPopup("EditSquad");
         TutorialManager.ShowTutorialPopup("BackToMissions");
+        // The last step after the first passenger job: back on the board, freight jobs open (state 0).
+        if (PlayerPrefs.GetInt("FirstPasMission") == 3)
+            PlayerPrefs.SetInt("FirstPasMission", 0);
     }
 
     public void OnlyRefresh()

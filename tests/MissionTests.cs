@@ -423,6 +423,19 @@ public class MissionTests
         Run("seconds 10");
         Assert.Equal(coins + profit + comfort + perk, Profile.profileData.coins);
         Assert.Equal(3, PlayerPrefs.GetInt("FirstPasMission"));
+
+        // The tutorial steps after it (dealer, consist editor, workshop) open the freight board.
+        foreach (string c in new[] { "click ContinueButton", "click MissionsButton", "click FreightTabButton" })
+            Run(c);
+        Assert.Empty(BoardItems());
+        foreach (string c in new[] { "click DealerButton", "click buyButton", "click BackButton", "click BackButton",
+            "click GarageButton", "click EditButton", "click SaveButton", "click BackButton" })
+            Run(c);
+        Assert.Equal(0, PlayerPrefs.GetInt("FirstPasMission"));
+        OpenBoard();
+        Run("click FreightTabButton");
+        Assert.NotEmpty(BoardItems());
+        Assert.Equal("True", Run("get NextCityButton activeSelf"));
     }
 
     [Fact]
