@@ -30,8 +30,8 @@ public class HUDEvents : Singleton<HUDEvents>
     public static event BrakeDynamicLeverMoveAction OnBrakeDynamicLeverMove;
 
     /// <summary>
-    /// BrakeLocoLeverMove, CompoundBrakeLeverMove, CameraChangedMode and CameraUnderTunnel have
-    /// listeners but no raiser in src; WipersSwitch is raised by the host's wipers button.
+    /// BrakeLocoLeverMove, CompoundBrakeLeverMove and CameraUnderTunnel have listeners but no
+    /// raiser in src; WipersSwitch is raised by the host's wipers button.
     /// </summary>
     public delegate void BrakeLocoLeverMoveAction(float value);
     public static event BrakeLocoLeverMoveAction OnBrakeLocoLeverMove;
@@ -269,6 +269,14 @@ public class HUDEvents : Singleton<HUDEvents>
         if (OnCameraChangeMode != null)
         {
             OnCameraChangeMode(value);
+        }
+    }
+
+    public void CameraChangedMode(CamSwitch.CamMode camMode)
+    {
+        if (OnCameraChangedMode != null)
+        {
+            OnCameraChangedMode(camMode);
         }
     }
 

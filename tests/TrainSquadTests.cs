@@ -304,6 +304,21 @@ public class TrainSquadTests
 
         Run("toggle Reverser off", "seconds 1");
         Assert.Equal(0f, loco.Body.transform.Find("Cab/Levers/Reverser").localEulerAngles.x, 1);
+
+        // The camera's mode button: outside, the levers hide and the step buttons move the
+        // camera along the train; back in the driver's view the levers show again.
+        CamSwitch cam = Camera.main.GetComponent<CamSwitch>();
+        GameObject handle = throttle.Find("Handle").gameObject;
+        Run("click CamChangeModeButton");
+        Assert.Equal(CamSwitch.CamMode.OUTSIDE, cam.camMode);
+        Assert.False(handle.activeSelf);
+        Run("click CamLastButton");
+        Assert.Equal(Train.vechicles[2].Body.transform, cam.transform.parent);
+        Run("click CamPrevButton");
+        Assert.Equal(Train.vechicles[1].Body.transform, cam.transform.parent);
+        Run("click CamChangeModeButton");
+        Assert.Equal(CamSwitch.CamMode.DRIVER, cam.camMode);
+        Assert.True(handle.activeSelf);
     }
 
     [Fact]
