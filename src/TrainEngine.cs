@@ -244,6 +244,8 @@ public class TrainEngine : MonoBehaviour {
         // Skipped while time is paused.
         if (Singleton<GameEvents>.Instance != null && Time.timeScale != 0) {
             Singleton<GameEvents>.Instance.SpeedChanged(currentSpeed);
+            // The units button picks 2 for mph; the other values show km/h.
+            TrainDashboard.Instance.SetSpeedText = kmPHOrMPH == 2 ? Mathf.Abs(currentSpeedMPH) + " mph" : Mathf.Abs(currentSpeedKmPH) + " km/h";
         }
     }
 

@@ -129,9 +129,13 @@ public class TrainDrivingTests
         Host.Execute("seconds 5");
         Assert.True(Eng.currentEngineForce < 0f && Eng.currentSpeed < 0f);
 
+        // The speed text, in km/h and after the units button in mph.
         Assert.Equal(1, Eng.kmPHOrMPH);
+        Assert.Equal(Mathf.Abs(Eng.currentSpeedKmPH) + " km/h", Host.Execute("get TrainDashboard SpeedText.text"));
         Host.Execute("click SpeedButton");
         Assert.Equal(2, Eng.kmPHOrMPH);
+        Host.Execute("frames 1");
+        Assert.Equal(Mathf.Abs(Eng.currentSpeedMPH) + " mph", Host.Execute("get TrainDashboard SpeedText.text"));
     }
 
     // ---- J3 rails ----
