@@ -152,7 +152,12 @@ public static class HudScene
         UiPrefabs.OpenButton(buttons, "StoreButton", "Store", "Store");
         UiPrefabs.OpenButton(buttons, "SettingsButton", "Settings", "Settings");
 
-        // Speed, forces, time scale, camera buttons and the fuel gauge.
+        // The time scale runs from normal to four times as fast.
+        dashboard.TimeScaleSlider = UiPrefabs.Add<Slider>(rect, "TimeScaleSlider");
+        dashboard.TimeScaleSlider.minValue = 1f;
+        dashboard.TimeScaleSlider.maxValue = 4f;
+
+        // Speed, forces, time scale text, camera buttons and the fuel gauge.
         UiPrefabs.Wire(dashboard);
         dashboard.FuelSlider.fillAmount = 1f;
         return dashboard;

@@ -58,6 +58,8 @@ public class GameController : Singleton<GameController>
 
     public bool cheatsEnabled;
     bool gamePaused;
+    // The scale chosen on the dashboard's slider, which a resume restores.
+    float timeScale = 1;
 
     Coroutine realtimeSecondsCoroutine;
 
@@ -198,6 +200,7 @@ public class GameController : Singleton<GameController>
         // panels the first hide already unpauses.
         Jalnovio.PanelsManager.OnShowPanel += PauseGame;
         Jalnovio.PanelsManager.OnHidePanel += UnpauseGame;
+        HUDEvents.OnTimeScaleChanged += TimeScaleChanged;
 
         Debug.Log("GC on enable");
         // Started anew on each enable and stopped on disable, so only one playtime counter runs at
@@ -215,6 +218,7 @@ public class GameController : Singleton<GameController>
         GameEvents.OnGameStateChange -= GameStateChange;
         Jalnovio.PanelsManager.OnShowPanel -= PauseGame;
         Jalnovio.PanelsManager.OnHidePanel -= UnpauseGame;
+        HUDEvents.OnTimeScaleChanged -= TimeScaleChanged;
         if (realtimeSecondsCoroutine != null)
         {
             StopCoroutine(realtimeSecondsCoroutine);
@@ -545,9 +549,20 @@ public class GameController : Singleton<GameController>
 
     public void UnpauseGame()
     {
-        Time.timeScale = 1;
+        Time.timeScale = timeScale;
         gamePaused = false;
         Singleton<GameEvents>.Instance.GameUnpaused();
+    }
+
+    /// <summary>
+    /// A scale chosen during a pause waits for the resume.
+    /// </summary>
+    void TimeScaleChanged(float value)
+    {
+        timeScale = value;
+        if (!gamePaused)
+            Time.timeScale = value;
+        TrainDashboard.Instance.SetTimeScaleText = value.ToString("0.0") + "x";
     }
 
     void SetMissionNow(MissionSlot mission)

@@ -496,12 +496,17 @@ public class MissionTests
     {
         Boot();
         Run("call PanelsManager Close");
+        // The time scale slider's choice outlasts the pause.
+        Run("slider TimeScaleSlider 2");
+        Assert.Equal(2f, Time.timeScale);
+        Assert.Equal("2.0x", Run("get TrainDashboard timeScaleText.text"));
         Run("click PauseButton");
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal("True", Run("get Pause:UIPause noMissionsContainer.gameObject.activeSelf"));
         Run("click ResumeButton");
-        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(2f, Time.timeScale);
         Assert.DoesNotContain("[Pause]", Host.Panels());
+        Run("slider TimeScaleSlider 1");
 
         FreightConsist();
         OpenBoard();
