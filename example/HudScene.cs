@@ -157,7 +157,14 @@ public static class HudScene
         dashboard.TimeScaleSlider.minValue = 1f;
         dashboard.TimeScaleSlider.maxValue = 4f;
 
-        // Speed, forces, time scale text, camera buttons and the fuel gauge.
+        // The camera's step buttons sit in the holder that the dashboard shows and hides.
+        dashboard.CamButtonsRectTransform = UiPrefabs.Node(rect, "CamButtonsRectTransform");
+        dashboard.CamFirstButton = UiPrefabs.Add<Button>(dashboard.CamButtonsRectTransform, "CamFirstButton");
+        dashboard.CamPrevButton = UiPrefabs.Add<Button>(dashboard.CamButtonsRectTransform, "CamPrevButton");
+        dashboard.CamNextButton = UiPrefabs.Add<Button>(dashboard.CamButtonsRectTransform, "CamNextButton");
+        dashboard.CamLastButton = UiPrefabs.Add<Button>(dashboard.CamButtonsRectTransform, "CamLastButton");
+
+        // Speed, forces, time scale text, the mode button and the fuel gauge.
         UiPrefabs.Wire(dashboard);
         dashboard.FuelSlider.fillAmount = 1f;
         return dashboard;
