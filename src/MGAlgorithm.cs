@@ -312,9 +312,8 @@ public class MGAlgorithm
 				}
 			}
 			
-			// Only unclassified points are claimed; noise points reached here stay noise, since
-			// their id is -1, not 0.
-			if (npEl.ClusterId == 0)
+			// Unclassified (0) and noise (-1) points reached here join the cluster as border points.
+			if (npEl.ClusterId <= 0)
 			{
 				npEl.ClusterId = c;
 			}

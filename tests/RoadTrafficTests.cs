@@ -373,6 +373,8 @@ public class RoadTrafficTests
         Assert.Equal("107", Host.Execute("call RoadTools Dbscan 60 2 0"));
         Assert.Equal("", Host.Execute("call RoadTools Dbscan 50 2 0"));
         Assert.Equal("107", Host.Execute("call RoadTools Dbscan 50 2 5"));
+        // The chain's two ends (noise at first, then reached from a core point) join as border points.
+        Assert.Equal("107", Host.Execute("call RoadTools Dbscan 60 3 5"));
         // The Avenue runs straight, then turns onto Market Street: kept are its start, the start
         // of the bend and the last point before its end.
         Assert.Equal("(42,134) (42,324) (27.1,341.7)", Host.Execute("call RoadTools Simplify AvenueNorthR"));
