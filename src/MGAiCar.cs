@@ -462,11 +462,10 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
             return;
         }
 
+        // The speed cap (limit, single-lane roads, the followed vehicle's speed) holds the
+        // throttle and brake set below.
+        float maxSpeed = Mathf.Min(mMaxSpeed, CurrentSpeedLimit);
         if (CurrentLane != null) {
-            // This cap is computed in a local variable and is not stored or passed on, so it has
-            // no effect on the inputs set below.
-            float maxSpeed = Mathf.Min(mMaxSpeed, CurrentSpeedLimit);
-
             if (CurrentLane.parentRoadway == null || CurrentLane.parentRoadway.laneCount == 1) {
                 maxSpeed = Mathf.Min(maxSpeed, 13);
             }
@@ -548,6 +547,11 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
                     }
                 }
             }
+        }
+
+        if (Speed > maxSpeed) {
+            mThrottleInput = 0f;
+            mBrakeInput = 1f;
         }
 
         if (mIsRaycastHit) {

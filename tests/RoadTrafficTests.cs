@@ -259,7 +259,11 @@ public class RoadTrafficTests
             overtook = sedan.IsOvertaking;
         }
         Assert.True(overtook);
-        Host.RunRealtime(3f);
+        // It keeps to the tractor's speed until the tractor is out of its path, then passes.
+        for (int i = 0; i < 10 && sedan.GetPosition().z < tractor.GetPosition().z; i++)
+        {
+            Host.RunRealtime(1f);
+        }
         // Past the tractor, on the left.
         Assert.True(sedan.GetPosition().z > tractor.GetPosition().z);
         Assert.True(sedan.transform.position.x < MapRoads.EastX);
@@ -320,24 +324,29 @@ public class RoadTrafficTests
     {
         Play(true);
         Host.Execute("set MarketCrossing:MGAiCrossing trafficLightQueue[0].lightChangeTime 0");
+        // The street stays red while the queue forms.
+        Host.Execute("set MarketCrossing:MGAiCrossing trafficLightQueue[1].lightChangeTime 30");
         Host.Execute("seconds 4");
         MGAiCar first = Place("Sedan", "MarketEastR", 2f);
         MGAiCar near = Place("Van", "StationSouthR", 90f);
         Host.RunRealtime(4f);
         Assert.True(first.IsWaiting());
-        // A car 5.5 behind it (centre to centre) sees it and brakes.
-        MGAiLane east = Lane("MarketEastR");
-        MGAiCar second = Place("Van", "MarketEastR", east.linearSpline.GetProjectionLaneDistance(first.transform.position + new Vector3(5.5f, 0f, 0f), 0.1f));
-        Host.RunRealtime(2f);
-        Assert.Equal(1f, second.GetComponent<MGKinematicCarController>().brake);
-        Assert.InRange(Vector3.Distance(first.transform.position, second.transform.position), 5f, 6f);
-        Assert.NotEqual(first.GetComponentInChildren<MeshRenderer>().material.color, second.GetComponentInChildren<MeshRenderer>().material.color);
-
         // Near the camera the engine sound plays, louder with speed.
         AudioSource sound = near.GetComponentInChildren<AudioSource>();
         Assert.True(sound.enabled && sound.isPlaying);
         Assert.True(near.Speed > 1f);
         Assert.InRange(sound.volume, 0.51f, 1f);
+        // A van coming round from the Avenue sees it and stops behind it, more than a car length
+        // (4.2) away centre to centre; then a sedan stops behind the standing van.
+        MGAiLane north = Lane("AvenueNorthR");
+        MGAiCar second = Place("Van", "AvenueNorthR", north.linearSpline.Length - 10f);
+        Host.RunRealtime(5f);
+        Assert.Equal(1f, second.GetComponent<MGKinematicCarController>().brake);
+        Assert.InRange(Vector3.Distance(first.transform.position, second.transform.position), 4.5f, 8f);
+        MGAiCar third = Place("Sedan", "AvenueNorthR", north.linearSpline.Length - 10f);
+        Host.RunRealtime(5f);
+        Assert.InRange(Vector3.Distance(second.transform.position, third.transform.position), 4.5f, 8f);
+        Assert.NotEqual(first.GetComponentInChildren<MeshRenderer>().material.color, second.GetComponentInChildren<MeshRenderer>().material.color);
     }
 
     [Fact]
