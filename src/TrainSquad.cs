@@ -276,10 +276,8 @@ public class TrainSquad : MonoBehaviour
                 maxEnginePower += so.power;
                 maxEngineForce += so.tractiveEffortStart;
                 maxLocosServiceBrakeForce += so.BrakeForce;
-                // This reads the running sum of locomotive brake force, so each locomotive also
-                // adds again the force of the ones before it. With a 0 maxSpeed the division gives
-                // infinity or NaN.
-                maxDynamicBrakeEfficiency += 0.3f * maxLocosServiceBrakeForce / maxSpeed;
+                // With a 0 maxSpeed the division gives infinity or NaN.
+                maxDynamicBrakeEfficiency += 0.3f * so.BrakeForce / maxSpeed;
             }
         }
 

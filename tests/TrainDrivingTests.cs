@@ -91,6 +91,13 @@ public class TrainDrivingTests
         Assert.Equal(loco.BrakeForce, squad.maxLocosServiceBrakeForce, 0.01f);
         Assert.Equal(profile.playerRailVehicles.Skip(1).Sum(v => v.railVehicleSO.BrakeForce), squad.maxWaggonsServiceBrakeForce, 0.01f);
         Assert.Equal(0.3f * loco.BrakeForce / squad.maxSpeed, squad.maxDynamicBrakeEfficiency, 0.001f);
+
+        // A second loco of the model adds its own dynamic brake: 1.296 each for the DU1800.
+        PlayerDieselLoco second = new PlayerDieselLoco(loco);
+        second.Refuel();
+        profile.ConnectOneVehicle(second, false);
+        profile.SpawnTrain();
+        Assert.Equal(2 * 1.296f, GameController.Instance.CurrentTrainSquad.maxDynamicBrakeEfficiency, 0.001f);
     }
 
     // ---- J2 drive ----
