@@ -519,7 +519,7 @@ public class RailwayLaneController : MonoBehaviour {
         }
         int indexA = 0;
         int indexB = 1;
-        // At an end point the first segment, 0 to 1, is used.
+        // At an end point the segment at that end is used: 0 to 1 at the first, the last two at the last.
         if (num == 0)
         {
             indexA = 0;
@@ -527,8 +527,8 @@ public class RailwayLaneController : MonoBehaviour {
         }
         else if (num == linearSpline.mControlPoints.Count - 1)
         {
-            indexA = 0;
-            indexB = 1;
+            indexA = num - 1;
+            indexB = num;
         }
         else
         {
@@ -628,6 +628,8 @@ public class RailwayLaneController : MonoBehaviour {
         // The travel direction is reversed when the source faced more than 90° away from the
         // spline tangent.
         recoveredInfo.revertedSplineDirection = Vector3.Angle(vector3, sourceRotation * Vector3.forward) > 90f;
+        // roadPosition counts along the travel direction, so a reverted one is measured from the lane's end.
+        recoveredInfo.RoadPositionFromSplinePosition();
         recoveredInfo.calculatePositionAndRotation();
     }
 }

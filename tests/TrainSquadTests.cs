@@ -349,20 +349,33 @@ public class TrainSquadTests
         Assert.Equal(saved.roadPosition, restored.roadPosition, 2);
     }
 
+    /// <summary>The front axle's lane and track z.</summary>
+    static void AssertFrontAt(string lane, float z)
+    {
+        Assert.Equal(lane, Train.GetFirstAxle.Controller.info.spline.name);
+        Assert.Equal(z, FrontZ(Train), 0);
+    }
+
     [Fact]
     public void TeleportBringsTrainBackAndOnlyOntoRailwayLanes()
     {
         Play();
-        Run("slider Throttle 1", "seconds 10", "call NewTrainTeleport getPositionFromTrain");
-        float z = FrontZ(Train);
-        Run("seconds 5");
-        Assert.True(FrontZ(Train) > z + 20f);
+        Run("set NewTrainTeleport RespPosition 0,0,1179", "call NewTrainTeleport teleport");
+        AssertFrontAt("Lane_Main1", 1179f);
+        Run("call NewTrainTeleport getPositionFromTrain", "slider Throttle 1", "seconds 10");
+        Assert.True(FrontZ(Train) > 1200f);
         Run("call NewTrainTeleport teleport");
-        Assert.Equal(z, FrontZ(Train), 0);
+        AssertFrontAt("Lane_Main1", 1179f);
+
+        // Near a lane's last point, and on the second track (its lanes run -z) heading +z.
+        Run("set NewTrainTeleport RespPosition 0,0,2380", "call NewTrainTeleport teleport");
+        AssertFrontAt("Lane_Main2", 2380f);
+        Run("set NewTrainTeleport RespPosition -10,0,700", "call NewTrainTeleport teleport");
+        AssertFrontAt("Lane_Main1B", 700f);
 
         // Nearer the road beside the line than any track: the train still goes onto a track.
         NewTrainTeleport teleport = Train.GetComponent<NewTrainTeleport>();
-        teleport.RespPosition = new Vector3(MapScene.RoadX + 18f, 0f, z);
+        teleport.RespPosition = new Vector3(MapScene.RoadX + 18f, 0f, 1179f);
         Run("call NewTrainTeleport teleport");
         Assert.True(Train.GetFirstAxle.Controller.info.spline.isRailway);
     }
