@@ -205,18 +205,14 @@ public static class MapExtraRails
 
     /// <summary>
     /// Puts a lane end on a side of the connection (index in the manager's list): the lane names
-    /// the connection, and route search may go between it and every lane already there.
+    /// the connection, and route search may go between it and every lane on the other side (the
+    /// trunk and each branch, never branch to branch).
     /// </summary>
     static void AddPoint(MGRoadManager manager, RailwaySwitchConnection connection, List<RailwaySwitchConnectionPointInfo> side, RailwaySwitchConnectionPointInfo point, int index)
     {
         List<MGAiLane> lanes = manager.allAvailableLanes;
         point.laneInt = lanes.IndexOf(point.lane);
-        foreach (RailwaySwitchConnectionPointInfo other in connection.externalConnections)
-        {
-            other.lane.navigationConnectionsInts.Add(point.laneInt);
-            point.lane.navigationConnectionsInts.Add(other.laneInt);
-        }
-        foreach (RailwaySwitchConnectionPointInfo other in connection.internalConnections)
+        foreach (RailwaySwitchConnectionPointInfo other in side == connection.internalConnections ? connection.externalConnections : connection.internalConnections)
         {
             other.lane.navigationConnectionsInts.Add(point.laneInt);
             point.lane.navigationConnectionsInts.Add(other.laneInt);

@@ -440,8 +440,9 @@ public static class MapScene
                 {
                     point.lane.EndConnectionInt = index;
                 }
-                // Route search may go from any lane at the node to any other.
-                foreach (RailwaySwitchConnectionPointInfo other in all)
+                // Route search goes from a lane on one side of the node to each on the other: the
+                // trunk to each branch and back, never branch to branch.
+                foreach (RailwaySwitchConnectionPointInfo other in connection.internalConnections.Contains(point) ? external : internals)
                 {
                     if (other.lane != point.lane)
                     {

@@ -546,6 +546,20 @@ public class MissionTests
         Run("call PanelsManager Close");
         Assert.Equal("VEHICLE", Run("call MGNavigation GetCurrentDrawMode"));
         Assert.Equal(Navigation().lineWidth, LineRendererWidth());
+
+        // Stopped on the main line past the yard's switch (off the route), a new route goes back
+        // over the switch (Main1, Main0, the lead), not from Main1 straight into the lead.
+        foreach (string command in new[] { "slider Throttle 0.5", "seconds 28", "slider Throttle 0", "slider CompoundServiceBrake 1",
+            "seconds 20", "slider CompoundServiceBrake 0" })
+        {
+            Run(command);
+        }
+        Distance();
+        Assert.True(MGNavigation.ContainsLane(MapScene.Lane(MapScene.MainLaneName(1))));
+        Assert.True(MGNavigation.ContainsLane(MapScene.Lane(MapScene.MainLaneName(0))));
+        Run("set NewTrainTeleport RespPosition 0,0," + MapScene.PlayerSpawnZ);
+        Run("call NewTrainTeleport teleport");
+        Run("seconds 1");
         float start = Distance();
         Assert.InRange(start, 440f, 470f);
         MGAiLane siding = MapScene.Lane(MapScene.YardLaneName(5, "Track" + (job.sourceTrackNo + 1)));
@@ -561,8 +575,7 @@ public class MissionTests
         DriveIn(5, job.sourceTrackNo, true);
         Assert.False(MGNavigation.IsActive());
 
-        // Loaded: routed to the destination; backing out onto the main line the other way is
-        // off that route, so a new one is found from there.
+        // Loaded: routed to the destination back over the yard's switch (the lead, Main0, on).
         Run("click LoadCargoButton");
         for (int i = 0; i < 3; i++)
         {
@@ -571,7 +584,7 @@ public class MissionTests
         }
         Run("click OkButton");
         Assert.True(MGNavigation.IsActive());
-        Assert.False(MGNavigation.ContainsLane(MapScene.Lane(MapScene.MainLaneName(0))));
+        Assert.True(MGNavigation.ContainsLane(MapScene.Lane(MapScene.MainLaneName(0))));
         DriveIn(5, job.sourceTrackNo, false);
         Assert.True(MGNavigation.ContainsLane(MapScene.Lane(MapScene.MainLaneName(0))));
         Assert.InRange(Distance(), SidingEnd(job) - FrontZ() - 10f, SidingEnd(job) - FrontZ() + 30f);
