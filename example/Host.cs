@@ -325,7 +325,7 @@ public static class Host
         }
         MethodInfo info = (isStatic ? staticType : obj.GetType()).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
             .FirstOrDefault(m => m.Name == method && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
-        if (info == null)
+        if (info == null || IsReflection(info.DeclaringType) || IsReflection(info.ReturnType))
         {
             throw new ArgumentException("no method " + method + " with " + args.Length + " arguments on " + (isStatic ? staticType : obj.GetType()).Name);
         }
@@ -424,8 +424,21 @@ public static class Host
             {
                 obj = ((System.Collections.IList)obj)[index];
             }
+            if (obj != null && IsReflection(obj.GetType()))
+            {
+                throw new ArgumentException("no member " + name + ": reflection is out of reach");
+            }
         }
         return obj;
+    }
+
+    /// <summary>
+    /// Types, assemblies, fields and other members: typed commands never reach them, so nothing
+    /// typed can set the app-store stand-in's answer.
+    /// </summary>
+    static bool IsReflection(Type type)
+    {
+        return typeof(MemberInfo).IsAssignableFrom(type) || (type.Namespace ?? "").StartsWith("System.Reflection");
     }
 
     static object Member(object obj, string name)

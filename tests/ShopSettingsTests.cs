@@ -101,6 +101,10 @@ public class ShopSettingsTests
         Run("click StoreButton", "call Gems100:GemsBox OnPointerClick null");
         Assert.Equal(25, profile.profileData.gems);
         Assert.StartsWith("error", Host.Execute("call AppStore SetAnswerPaidForTests true"));
+        // Nor through reflection: its answer field is out of reach of a member path.
+        int store = Array.IndexOf(typeof(Transform).Assembly.GetTypes(), typeof(AppStoreStandIn.AppStore));
+        Assert.StartsWith("error", Host.Execute("call GameController transform.GetType.Assembly.GetTypes[" + store
+            + "].DeclaredFields[1].SetValue null \"GameController gameObject.activeSelf\""));
         Host.Execute("call Gems100:GemsBox OnPointerClick null");
         Assert.Equal(25, profile.profileData.gems);
 
