@@ -328,9 +328,9 @@ public class TrainEngine : MonoBehaviour {
             // offset is under 300.
             if (currentObstacleDistance > 0 && obstacleSubstracted < 300) {
                 if (obstacleSubstracted > 0) {
-                    // Triggers when speed + 5 exceeds a third of the clearance; at 60 clearance
-                    // that means speeds above 15.
-                    if (currentSpeed + 5f > obstacleSubstracted / 3) {
+                    // Triggers when the speed, either way, plus 5 exceeds a third of the
+                    // clearance; at 60 clearance that means speeds above 15.
+                    if (Mathf.Abs(currentSpeed) + 5f > obstacleSubstracted / 3) {
                         TotalMoveForce = 0;
                         // Force to stop within the clearance from v² = 2ad, plus 5. Mass 1000,
                         // speed 10 and clearance 50 give 1005. It can only raise the existing

@@ -237,10 +237,16 @@ public class TrainDrivingTests
         TrainSquad squad = Play();
         Host.Execute("toggle Reverser off");
         Host.Execute("slider Throttle 1");
-        Host.Execute("seconds 60");
+        // The probe brakes the reversing train well before the buffer, so it creeps to the stop.
+        RunUntil(() => Eng.currentObstacleDistance > 0f && Eng.currentObstacleDistance - Eng.currentObstacleOffset < 16f, 60f);
+        Assert.InRange(Eng.currentSpeed, -10f, -0.01f);
+        float lastSpeed = 0f;
+        RunUntil(() => { if (Eng.currentSpeed != 0f) lastSpeed = Eng.currentSpeed; return Eng.currentSpeed == 0f; }, 60f);
+        Assert.InRange(lastSpeed, -2f, 0f);
+        Host.Execute("seconds 10");
         Assert.Equal(0f, Eng.currentSpeed, 0.01f);
         Assert.Equal(RailwayObstacle.LaneEndingObstacle.GetOffset(), Eng.currentObstacleOffset);
-        Assert.InRange(TailZ(squad), 4f, 5f);
+        Assert.Equal(5f, TailZ(squad), 0.5f);
     }
 
     // ---- J6 signals ----
