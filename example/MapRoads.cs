@@ -107,8 +107,9 @@ public static class MapRoads
             new GameObject("MGAiScheduler").AddComponent<MGAiScheduler>();
             new GameObject("MGAiSpawnZoneManager").AddComponent<MGAiSpawnZoneManager>();
 
-            // The zone takes the loop's lanes; the camera (0, 6, -25 in the scene) is inside its
-            // boundary, so it spawns where the camera cannot see and despawns far cars.
+            // The zone takes the loop's lanes; the camera (0, 6, -25 in the scene, plus the offset in
+            // track space) is inside its boundary while the train is in the town, so it spawns where
+            // the camera cannot see and despawns far cars.
             GameObject zoneGO = new GameObject("TownZone");
             zoneGO.transform.position = new Vector3(5f, 0f, 30f);
             MGAiSpawnZone zone = zoneGO.AddComponent<MGAiSpawnZone>();

@@ -207,13 +207,15 @@ public class RoadTrafficTests
         MGAiCar[] cars = Object.FindObjectsOfType<MGAiCar>();
         Assert.NotEmpty(cars);
         Transform cam = Camera.main.transform;
+        // The cars are in track space, where the camera is at its scene position plus the offset.
+        Vector3 camPos = cam.position + MGStreamManager.positionOffset;
         Assert.All(cars, c =>
         {
-            Vector3 to = c.transform.position - cam.position;
+            Vector3 to = c.transform.position - camPos;
             bool inView = Vector2.Angle(new Vector2(cam.forward.x, cam.forward.z), new Vector2(to.x, to.z)) <= 80f;
             // In view only where the warehouse hides it.
-            Assert.True(!inView || Physics.Raycast(cam.position, to + 3f * Vector3.up, to.magnitude, 1 << MapRoads.BuildingLayer), c.transform.position.ToString());
-            Assert.True(Vector2.Distance(new Vector2(cam.position.x, cam.position.z), new Vector2(c.transform.position.x, c.transform.position.z)) > 15f);
+            Assert.True(!inView || Physics.Raycast(camPos, to + 3f * Vector3.up, to.magnitude, 1 << MapRoads.BuildingLayer), c.transform.position.ToString());
+            Assert.True(Vector2.Distance(new Vector2(camPos.x, camPos.z), new Vector2(c.transform.position.x, c.transform.position.z)) > 15f);
         });
         Host.Execute("seconds 4");
         Host.Execute("click BackButton");
@@ -229,6 +231,20 @@ public class RoadTrafficTests
         Assert.Equal(16, MGAIPoolManager.GetInstance().queue.Count);
         Assert.All(cars, c => Assert.False(c.gameObject.activeSelf));
         Assert.Equal("0", Host.Execute("get MGAiScheduler debugCarCount"));
+
+        // The train leaves the town (the camera stays near the scene origin, the offset moves on):
+        // the zone switches off with its cars back in the pool, and on again when it is back.
+        Host.Execute("set \"Main Camera:UnityEngine.Transform\" position 0,6,-25");
+        Host.Execute("slider Throttle 1");
+        Host.Execute("seconds 120");
+        Assert.True(MGStreamManager.positionOffset.z > 2500f);
+        Assert.Equal("False", Host.Execute("get TownZone:MGAiSpawnZone mIsActive"));
+        Assert.Equal("0", Host.Execute("get TownZone:MGAiSpawnZone mSpawnedVehicles.Count"));
+        Assert.Equal(16, MGAIPoolManager.GetInstance().queue.Count);
+        Host.Execute("set NewTrainTeleport RespPosition 0,0,290");
+        Host.Execute("call NewTrainTeleport teleport");
+        Host.Execute("seconds 1");
+        Assert.Equal("True", Host.Execute("get TownZone:MGAiSpawnZone mIsActive"));
     }
 
     [Fact]
