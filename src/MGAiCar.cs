@@ -361,7 +361,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
     void CheckPhysics() {
         Camera mainCam = Camera.main;
         if (mainCam != null) {
-            float camDist = Vector3.Distance(mainCam.transform.position, transform.position);
+            float camDist = Vector3.Distance(mainCam.transform.position + MGStreamManager.positionOffset, transform.position);
             if (camDist < physicsActivationDistance) {
                 if (mIsKinematic) {
                     mRigidbody.isKinematic = false;

@@ -344,7 +344,7 @@ public class RoadTrafficTests
         Host.Execute("set MarketCrossing:MGAiCrossing trafficLightQueue[1].lightChangeTime 30");
         Host.Execute("seconds 4");
         MGAiCar first = Place("Sedan", "MarketEastR", 2f);
-        MGAiCar near = Place("Van", "StationSouthR", 90f);
+        MGAiCar near = Place("Van", "StationNorthR", 30f);
         Host.RunRealtime(4f);
         Assert.True(first.IsWaiting());
         // Near the camera the engine sound plays, louder with speed.
