@@ -225,6 +225,7 @@ public class TrainSquad : MonoBehaviour
         TrainEvents.OnFuelEnd += FuelEnd;
         TrainEvents.OnRefuelTrain += RefuelTrain;
         TrainEvents.OnPlayerTrainSpawn += FuelReset;
+        GameEvents.OnTrainLoaded += TrainLoaded;
 
         // A squad made with CreateNewSquad() has no vehicles yet, so the list setup waits for
         // whoever adds them.
@@ -239,6 +240,7 @@ public class TrainSquad : MonoBehaviour
         TrainEvents.OnFuelEnd -= FuelEnd;
         TrainEvents.OnRefuelTrain -= RefuelTrain;
         TrainEvents.OnPlayerTrainSpawn -= FuelReset;
+        GameEvents.OnTrainLoaded -= TrainLoaded;
     }
 
     private void Start() {
@@ -254,6 +256,10 @@ public class TrainSquad : MonoBehaviour
     }
 
     private void FuelEnd() {
+        RecalculateConstraints();
+    }
+
+    private void TrainLoaded(MissionSlot mission) {
         RecalculateConstraints();
     }
 

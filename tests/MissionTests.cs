@@ -275,6 +275,11 @@ public class MissionTests
         }
         Run("click OkButton");
         Assert.Equal(MissionSlot.MissionState.TrainLoaded, job.missionState);
+        // The train drives with the cargo's mass from the moment it is loaded, as after a reload.
+        float loaded = Profile.playerSquad.GetTotalMass();
+        Assert.Equal(loaded, Number("get GameController CurrentTrainSquad.totalMass"), 3);
+        Run("seconds 30");
+        Assert.Equal(loaded, Number("get GameController CurrentTrainSquad.totalMass"), 3);
         List<PlayerWagon> wagons = Profile.playerSquad.playerRailVehicles.OfType<PlayerWagon>().ToList();
         Assert.Equal(job.cargoMass, wagons.Sum(w => w.currentProductAmount), 3);
         Assert.All(wagons, w => Assert.Same(job, w.mission));
