@@ -88,9 +88,12 @@ public static class Host
                 case "call":
                     return Call(parts[1], parts[2], parts.Skip(3).ToArray());
                 case "click":
-                    FindButton(parts[1]).onClick.Invoke();
+                    // As a pointer clicks: a button that is not active and interactable refuses it.
+                    Button button = FindButton(parts[1]);
+                    bool interactable = button.IsActive() && button.IsInteractable();
+                    button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
                     Engine.RunFrames(1, FrameTime);
-                    return "clicked " + parts[1];
+                    return interactable ? "clicked " + parts[1] : "refused: " + parts[1] + " is not interactable";
                 case "slider":
                     FindComponent<Slider>(parts[1]).value = float.Parse(parts[2], CultureInfo.InvariantCulture);
                     Engine.RunFrames(1, FrameTime);

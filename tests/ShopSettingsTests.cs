@@ -250,9 +250,13 @@ public class ShopSettingsTests
         Host.Execute("key Home");
         Assert.Contains("[MissionCompleted]", Host.Panels());
         Assert.Equal(5000 + profit, profile.profileData.coins);
+        // Continue refuses a click until the panel's animation ends, as a pointer's would be.
+        Assert.Equal("False", Host.Execute("get ContinueButton:Button interactable"));
+        Assert.Equal("refused: ContinueButton is not interactable", Host.Execute("click ContinueButton"));
+        Assert.Contains("[MissionCompleted]", Host.Panels());
 
         // The old profile panel's tabs and close.
-        Run("click ContinueButton", "click OldProfileButton", "click AssistantsTabButton");
+        Run("seconds 10", "click ContinueButton", "click OldProfileButton", "click AssistantsTabButton");
         Assert.True(Active("assistantsPanel") && !Active("perksPanel"));
         Host.Execute("click CloseButton");
         Assert.Equal("", Host.Panels());
