@@ -331,7 +331,7 @@ public static class MapScene
         }
 
         /// <summary>
-        /// A lane along the polyline through corners, baked into control points at most 50 apart
+        /// A lane along the polyline through corners, baked into control points at most 5 apart
         /// (cumulative distance, tf by distance).
         /// </summary>
         MGAiLane Lane(MGAIRoadway roadway, string name, bool railway, params Vector3[] corners)
@@ -369,7 +369,7 @@ public static class MapScene
             for (int i = 1; i < corners.Length; i++)
             {
                 float length = Vector3.Distance(corners[i - 1], corners[i]);
-                int steps = Mathf.Max(1, Mathf.CeilToInt(length / 50f));
+                int steps = Mathf.Max(1, Mathf.CeilToInt(length / 5f));
                 for (int k = 1; k <= steps; k++)
                 {
                     points.Add(Vector3.Lerp(corners[i - 1], corners[i], (float)k / steps));

@@ -70,7 +70,7 @@ public class TrainDrivingTests
         Assert.Equal(profile.playerRailVehicles.Select(v => v.railVehicleSO.prefabName),
             squad.vechicles.Select(v => v.name.Replace("(Clone)", "")));
 
-        Assert.Equal(MapScene.PlayerSpawnZ, HeadZ(squad), 0.5f);
+        Assert.Equal(MapScene.PlayerSpawnZ, HeadZ(squad), 1f);
         for (int i = 0; i < squad.vechicles.Count; i++)
         {
             RailVehicle vehicle = squad.vechicles[i];

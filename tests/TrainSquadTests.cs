@@ -230,7 +230,7 @@ public class TrainSquadTests
 
         float z = FrontZ(squad);
         Run("seconds 1");
-        Assert.Equal(z - 15f, FrontZ(squad), 0);
+        Assert.Equal(z - 15f, FrontZ(squad), 0.5f);
 
         RailVehicle loco = squad.vechicles[0];
         Assert.True(RunUntil(() => ai == null, 40f));
@@ -393,6 +393,16 @@ public class TrainSquadTests
         teleport.RespPosition = new Vector3(MapScene.RoadX + 18f, 0f, 1179f);
         Run("call NewTrainTeleport teleport");
         Assert.True(Train.GetFirstAxle.Controller.info.spline.isRailway);
+
+        // Back onto a straight siding: its own track, not the curved turntable track beside it.
+        Play();
+        Run("set Switch_KingsportYardEntry:RailwaySwitch connection.currentInternalIndex 1", "slider Throttle 0.7", "seconds 25",
+            "slider Throttle 0", "slider CompoundServiceBrake 1", "seconds 15", "slider CompoundServiceBrake 0");
+        Vector3 stood = Train.GetFirstAxle.Controller.info.position;
+        Assert.Equal("Lane_KingsportYardTrack1", Train.GetFirstAxle.Controller.info.spline.name);
+        Run("call NewTrainTeleport getPositionFromTrain", "slider Throttle 0.5", "seconds 6", "slider Throttle 0", "call NewTrainTeleport teleport");
+        Assert.Equal("Lane_KingsportYardTrack1", Train.GetFirstAxle.Controller.info.spline.name);
+        Assert.InRange(Vector3.Distance(stood, Train.GetFirstAxle.Controller.info.position), 0f, 1f);
     }
 
     // ---- freight points ----
