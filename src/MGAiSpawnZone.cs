@@ -24,6 +24,8 @@ public class MGAiSpawnZone : MonoBehaviour {
 	public bool isCity = false;
 	private bool mIsActive;
 	private Camera mCam;
+	// The camera in the lanes' space: its scene position plus the floating origin's offset.
+	private Vector3 CamPosition { get { return mCam.transform.position + MGStreamManager.positionOffset; } }
     static public List<MGAiSpawnZone> spawnZones = new List<MGAiSpawnZone>();
 	
 	private float timer;
@@ -52,15 +54,16 @@ public class MGAiSpawnZone : MonoBehaviour {
 	private bool IsOccluded( Transform camTrans, Vector3 position ) {
 		// Aim 3 units above the lane so low ground clutter alone does not count as cover.
 		position += Vector3.up * 3f;
-		Vector3 origin = camTrans.position + MGStreamManager.positionOffset;
+		Vector3 camPos = camTrans.position + MGStreamManager.positionOffset;
+		Vector3 origin = camPos;
 		Vector3 direction = position - origin;
 		Vector3 directionNorm = direction.normalized;
 		if ( Physics.Raycast( origin, directionNorm, direction.magnitude, occlusionCheckLayers, QueryTriggerInteraction.Ignore ) ) {
-			origin = camTrans.position + MGStreamManager.positionOffset + 3f * camTrans.right;
+			origin = camPos + 3f * camTrans.right;
 			direction = position - origin;
 			directionNorm = direction.normalized;
 			if ( Physics.Raycast( origin, directionNorm, direction.magnitude, occlusionCheckLayers, QueryTriggerInteraction.Ignore ) ) {
-				origin = camTrans.position + MGStreamManager.positionOffset - 3f * camTrans.right;
+				origin = camPos - 3f * camTrans.right;
 				direction = position - origin;
 				directionNorm = direction.normalized;
 				if ( Physics.Raycast( origin, directionNorm, direction.magnitude, occlusionCheckLayers, QueryTriggerInteraction.Ignore ) ) {
@@ -112,7 +115,7 @@ public class MGAiSpawnZone : MonoBehaviour {
 				continue;
 			}
 			Vector3 spawnTangent = lane.linearSpline.GetTangentByDistance( distance );
-			Vector3 camPos = mCam.transform.position + MGStreamManager.positionOffset;
+			Vector3 camPos = CamPosition;
 			float camToSpawnDist = Vector2.Distance( camPos.xz(), spawnPos.xz() );
 			float camToSpawnAngle = Vector2.Angle( mCam.transform.forward.xz(), spawnPos.xz() - camPos.xz() );
 			// Rejected when the lane has no valid connections, or when within
@@ -177,15 +180,16 @@ public class MGAiSpawnZone : MonoBehaviour {
 			return;
 		}
 		int tries = 0;
+		Vector3 camPos = CamPosition;
 		// Checks at most four cars per tick, starting from the newest, so removal by index stays
 		// valid.
 		for ( int i = mSpawnedVehicles.Count - 1; i > -1 && tries < 4; i--, tries++ ) {
 			MGAiCar car = mSpawnedVehicles[ i ].GetComponent<MGAiCar>();
-			float dist = Vector2.Distance( car.transform.position.xz(), ( mCam.transform.position + MGStreamManager.positionOffset ).xz() );
+			float dist = Vector2.Distance( car.transform.position.xz(), camPos.xz() );
 			// An active car stays if it is within despawnDistance, or if it is in view or
 			// protected and within unconditionalDespawnDist; an inactive car is always returned.
 			if ( ( dist <= despawnDistance && car.gameObject.activeSelf ) ||
-				( Vector2.Angle( mCam.transform.forward.xz(), car.transform.position.xz() - ( mCam.transform.position + MGStreamManager.positionOffset ).xz() ) <= minCameraToSpawnPointAngle || car.isProtected ) &&
+				( Vector2.Angle( mCam.transform.forward.xz(), car.transform.position.xz() - camPos.xz() ) <= minCameraToSpawnPointAngle || car.isProtected ) &&
 				car.gameObject.activeSelf && dist <= unconditionalDespawnDist ) {
 				continue;
 			}
@@ -218,12 +222,12 @@ public class MGAiSpawnZone : MonoBehaviour {
             // On the tick the camera enters, the zone only activates; spawning starts the next
             // tick.
             if ( mIsActive ) {
-                if ( mCam == null || !Contains( mCam.transform.position + MGStreamManager.positionOffset, boundarySize ) ) {
+                if ( mCam == null || !Contains( CamPosition, boundarySize ) ) {
                     mIsActive = false;
                 } else {
                     SpawnVehicles();
                 }
-            } else if ( mCam != null && Contains( mCam.transform.position + MGStreamManager.positionOffset, boundarySize ) ) {
+            } else if ( mCam != null && Contains( CamPosition, boundarySize ) ) {
                 mIsActive = true;
             }
             if ( mSpawnedVehicles.Count > 0 ) {
