@@ -40,6 +40,7 @@ public static class MapRoadPrefabs
         car.raycastLayerMask = 1 << MapRoads.AiCarLayer;
         car.raycastArcCenter = new Vector3(0f, 0.5f, 1.8f);
         car.raycastArcRadius = 0.6f;
+        car.maxRaycastDistance = 20f;
         car.revRaycast = new MGAiCar.RaycastPoint();
         car.overtakeRaycastPoints = new MGAiCar.RaycastPoint[0];
         car.audioSourcePrefab = EngineSound();

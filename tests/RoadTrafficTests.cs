@@ -260,6 +260,23 @@ public class RoadTrafficTests
         // It drove round the corner onto Market Street, westward.
         Assert.InRange(car.transform.position.z, MapRoads.NorthZ, MapRoads.NorthZ + 3f);
         Assert.True(car.GetForward().x < -0.9f);
+
+        // A sedan coming up at the limit (its top speed forced above it) behind a standing van
+        // stops more than a car length (4.2) behind it, centre to centre.
+        MGAiCar van = Place("Van", "AvenueSouthR", 260f);
+        van.GetComponent<MGKinematicCarController>().maxSpeedForward = 0f;
+        foreach (GameObject item in MGAIPoolManager.GetInstance().queue)
+        {
+            item.GetComponent<MGAiCar>().lowestMaxSpeed = 19f;
+            item.GetComponent<MGAiCar>().highestMaxSpeed = 20f;
+        }
+        MGAiCar sedan = Place("Sedan", "AvenueSouthR", 190f);
+        for (int i = 0; i < 20; i++)
+        {
+            Host.RunRealtime(0.5f);
+            Assert.True(van.transform.position.z - sedan.transform.position.z > 4.2f);
+        }
+        Assert.InRange(van.transform.position.z - sedan.transform.position.z, 4.2f, 10f);
     }
 
     [Fact]
