@@ -357,9 +357,9 @@ public class TrainEngine : MonoBehaviour {
             currentSpeed += currentDeltaSpeed;
         }
 
-        // If braking outweighs motive force and speed reached or crossed zero this frame, speed is
-        // held at zero rather than reversing.
-        if (Mathf.Abs(currentTotalBrakingForce) > Mathf.Abs(TotalMoveForce) && previousSpeed * currentSpeed <= 0) {
+        // If braking and drag outweigh motive force and speed reached or crossed zero this frame,
+        // speed is held at zero rather than reversing.
+        if (Mathf.Abs(currentTotalBrakingForce) + currentDragForce > Mathf.Abs(TotalMoveForce) && previousSpeed * currentSpeed <= 0) {
             currentSpeed = 0;
         }
 

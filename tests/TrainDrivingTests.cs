@@ -106,6 +106,12 @@ public class TrainDrivingTests
     public void DashboardLeversSetEngineForcesAndSpeed()
     {
         TrainSquad squad = Play();
+        // Throttle and brakes at zero: drag holds the standing train still, frame after frame.
+        for (int i = 0; i < 10; i++)
+        {
+            Host.Execute("frames 1");
+            Assert.Equal(0f, Eng.currentSpeed);
+        }
         Host.Execute("slider Throttle 1");
         Host.Execute("seconds 2.5");
         // The throttle follows the lever at 1/5 per second; at low speed the force is capped at
@@ -224,6 +230,7 @@ public class TrainDrivingTests
             Assert.Equal(MapTrackside.ObstacleZ - 50f, HeadZ(squad), 0.5f);
             Host.Execute("seconds 10");
             Assert.Equal(MapTrackside.ObstacleZ - 50f, HeadZ(squad), 0.5f);
+            Assert.Equal(0f, Eng.currentSpeed);
         }
         finally
         {
