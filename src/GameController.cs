@@ -166,8 +166,8 @@ public class GameController : Singleton<GameController>
     }
 
     /// <summary>
-    /// Getter returns null when no train is found; the setter writes into the current train and
-    /// throws when there is none.
+    /// Getter returns null when no train is found; the setter caches the given train's physics
+    /// as the current train, with its squad.
     /// </summary>
     public TrainSquad CurrentTrainSquad
     {
@@ -179,6 +179,7 @@ public class GameController : Singleton<GameController>
         }
         set
         {
+            CurrentTrainPP = value.GetComponent<TrainPseudoPhysic>();
             CurrentTrainPP._squad = value;
         }
     }
@@ -353,6 +354,7 @@ public class GameController : Singleton<GameController>
             if (vehicle.railVehicleSO == null)
             {
                 Debug.LogError("railVehicle.railVehicleObject == null !!");
+                continue;
             }
 
             string actualPrefabName = vehicle.railVehicleSO.prefabName;

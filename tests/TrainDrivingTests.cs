@@ -98,6 +98,9 @@ public class TrainDrivingTests
         profile.ConnectOneVehicle(second, false);
         profile.SpawnTrain();
         Assert.Equal(2 * 1.296f, GameController.Instance.CurrentTrainSquad.maxDynamicBrakeEfficiency, 0.001f);
+        // The new train's physics is the current train at once; the old one keeps its own squad.
+        Assert.Same(GameController.Instance.CurrentTrainSquad.GetComponent<TrainPseudoPhysic>(), GameController.Instance.CurrentTrainPP);
+        Assert.Same(squad, squad.GetComponent<TrainPseudoPhysic>()._squad);
     }
 
     // ---- J2 drive ----
