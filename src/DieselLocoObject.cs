@@ -15,11 +15,11 @@ public class DieselLocoObject : LocoObject {
     public float fuelConsumptionMax;
 
     /// <summary>
-    /// Counts the profile's locomotives that use this asset; the cast throws for a locomotive asset
-    /// of another type.
+    /// Counts the profile's locomotives that use this asset; a locomotive asset of another type
+    /// is not counted.
     /// </summary>
     public override int GetVehiclesCount() {      
-        return Jalnovio.Singleton<GameController>.Instance.currentProfile.playerLocos.Where(w => (DieselLocoObject)w.railVehicleSO == this).Count();
+        return Jalnovio.Singleton<GameController>.Instance.currentProfile.playerLocos.Where(w => w.railVehicleSO as DieselLocoObject == this).Count();
     }
     /// <summary>
     /// Reaching the level unlocks it; below that, the profile lock table entry at this asset's
@@ -29,7 +29,7 @@ public class DieselLocoObject : LocoObject {
         if(level <= Jalnovio.Singleton<GameController>.Instance.GetPlayerLevel()) {
             return false;
         }
-        return Jalnovio.Singleton<GameController>.Instance.currentProfile.locoLockTable[Jalnovio.Singleton<GameController>.Instance.locoList.FindIndex(w => (DieselLocoObject)w == this)];
+        return Jalnovio.Singleton<GameController>.Instance.currentProfile.locoLockTable[Jalnovio.Singleton<GameController>.Instance.locoList.FindIndex(w => w as DieselLocoObject == this)];
     }
 
 }

@@ -101,7 +101,18 @@ public class TrainDrivingTests
         // The new train's physics is the current train at once; the old one keeps its own squad.
         Assert.Same(GameController.Instance.CurrentTrainSquad.GetComponent<TrainPseudoPhysic>(), GameController.Instance.CurrentTrainPP);
         Assert.Same(squad, squad.GetComponent<TrainPseudoPhysic>()._squad);
+
+        // A locomotive of another type in the profile and the loco list is passed over.
+        OtherLocoObject other = ScriptableObject.CreateInstance<OtherLocoObject>();
+        GameController.Instance.currentProfile.playerLocos.Add(new OtherPlayerLoco { railVehicleSO = other });
+        GameController.Instance.locoList[0] = other;
+        Assert.Equal(1, loco.GetVehiclesCount());
+        Assert.Equal(GameController.Instance.currentProfile.locoLockTable[2], ((DieselLocoObject)GameController.Instance.locoList[2]).IsLocked());
     }
+
+    class OtherLocoObject : LocoObject { }
+
+    class OtherPlayerLoco : PlayerLoco { }
 
     // ---- J2 drive ----
 
