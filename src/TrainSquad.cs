@@ -359,13 +359,14 @@ public class TrainSquad : MonoBehaviour
     /// Set paramateres forom data SO railvehicle
     /// </summary>
     public void Initialise() {
+        squadFuel = 0;
+        maxSquadFuel = 0;
         for (int i = 0; i < vechicles.Count; i++) {
             if (vechicles[i] is TrainLocomotivePseudoPhysic) { // jeśli lokomotywa
                 TrainLocomotivePseudoPhysic loc = (TrainLocomotivePseudoPhysic)vechicles[i];
                 loc.LoadDataFromSO(loc.data);
                 if (loc.GetComponent<TrainFuel>() != null) {
-                    // The sums are added onto what the fields already hold, so calling this again
-                    // counts the fuel twice until UpdateFuel replaces the totals.
+                    // The sums start from zero above, so calling this again counts the fuel once.
                     squadFuel += loc.GetComponent<TrainFuel>().currentFuel;
                     maxSquadFuel += loc.GetComponent<TrainFuel>().maxFuel;
                 }
@@ -421,8 +422,9 @@ public class TrainSquad : MonoBehaviour
         if (state != SquadState.Controlled)
             return;
 
-        // locoFuel[0] is read before the Count check, so a controlled squad with no TrainFuel
-        // components throws here.
+        // A controlled squad with no TrainFuel components has no fuel to sum.
+        if (locoFuel.Count == 0)
+            return;
         float fuel = locoFuel[0].currentFuel;
         float maxFuel = locoFuel[0].maxFuel;
         if (locoFuel.Count > 0) {

@@ -402,6 +402,14 @@ public class TrainDrivingTests
         // Step ceil(0.25 * 10) = 3 burns 10 per minute, a sixtieth each second.
         Assert.Equal(10f, before - loco.GetCurrentFuelAmount(), 0.01f);
         Assert.Equal(loco.GetCurrentFuelAmount() / loco.maxFuel, Get("TrainDashboard", "FuelSlider.fillAmount"), 0.001f);
+
+        // Locos without a fuel component: a time change passes the squad by, with no fuel end.
+        TrainSquad squad = GameController.Instance.CurrentTrainSquad;
+        UnityEngine.Object.DestroyImmediate(squad.GetMainLoco.GetComponent<TrainFuel>());
+        squad.RefreshWagonsList();
+        Jalnovio.Singleton<GameEvents>.Instance.TimeChanged();
+        Host.Execute("seconds 2");
+        Assert.DoesNotContain("No fuel", Host.Panels());
     }
 
     // ---- J9 engine overheat ----
