@@ -93,7 +93,9 @@ public class LocoSoundController: MonoBehaviour
 		allAudioSources = new List<AudioSource> ();
 		trainEngine = GetComponentInParent<TrainEngine> ();
 		if (trainEngine == null) {
-			// Only this component is destroyed, so Update never runs without a TrainEngine.
+			// Only this component is destroyed, and disabled first, so Update never runs without
+			// a TrainEngine.
+			enabled = false;
 			Destroy (this);
 		} else {
 			locoMultiple = GetComponent<LocoMultiple> ();
@@ -125,7 +127,10 @@ public class LocoSoundController: MonoBehaviour
 	void RefuelTrain ()
 	{
 		// Unlike FuelEnd this has no null check, so it assumes Start has already created the
-		// sources.
+		// sources. Sources left off by a pause while out of fuel are turned on again, unless the
+		// game is still paused (LatePause does it then).
+		if (!Singleton<GameController>.Instance.IsGamePaused ())
+			AudioMaintain (true);
 		engineSource.Play ();
 		turboSource.Play ();
 		noFuel = false;

@@ -322,6 +322,19 @@ public class TrainSquadTests
     }
 
     [Fact]
+    public void EngineSoundComesBackWhenRefuelledAfterAPauseWithoutFuel()
+    {
+        Play();
+        RailVehicle loco = Train.GetMainLoco;
+        ((PlayerDieselLoco)CurrentProfile.playerSquad.playerRailVehicles[0]).SetCurrentFuelAmount(1f);
+        // Out of fuel the sources stay off over a pause; the window's refuel turns them on.
+        Run("slider Throttle 1", "seconds 4", "click cancel", "click PauseButton", "click ResumeButton", "seconds 1");
+        Assert.False(Sound(loco, "Engine").isPlaying);
+        Run("seconds 5", "click refuel", "seconds 1");
+        Assert.True(Sound(loco, "Engine").isPlaying);
+    }
+
+    [Fact]
     public void SecondLocoIsSlaveWithoutCabControlsAndLights()
     {
         Play();
