@@ -90,8 +90,8 @@ public class EngineOverheat : MonoBehaviour {
 			}
 		}
 		
-		// Average over diesel locos only; a squad without one gives zero divided by zero, so NaN.
-		totalDamage = tempTotalDamageValue / tempVechiclesCount;
+		// Average over diesel locos only; a squad without one has no damage.
+		totalDamage = tempVechiclesCount > 0 ? tempTotalDamageValue / tempVechiclesCount : 0;
 		
 		Jalnovio.Singleton<TrainEvents>.Instance.EngineTotalDamageChanged(totalDamage);
 	}
@@ -113,7 +113,7 @@ public class EngineOverheat : MonoBehaviour {
 			}
 		}
 		
-		totalDamage = tempTotalDamageValue / tempVechiclesCount;
+		totalDamage = tempVechiclesCount > 0 ? tempTotalDamageValue / tempVechiclesCount : 0;
 		
 		Jalnovio.Singleton<TrainEvents>.Instance.EngineTotalDamageChanged(totalDamage);
 	}

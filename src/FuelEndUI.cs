@@ -100,9 +100,9 @@ public class FuelEndUI : MonoBehaviour, IPointerDownHandler {
 
     private void GetLocosFuel()
     {
-        // Width counts every locomotive, e.g. 3 locomotives with spacing 10 and gauge width 100
-        // give 330.
-        mainCanvas.SetWidth(GameController.Instance.CurrentTrainSquad.onlyLocomotives.Count *
+        // Width counts every fuelled locomotive, e.g. 3 of them with spacing 10 and gauge width
+        // 100 give 330.
+        mainCanvas.SetWidth(GetRealLocoCount() *
             (mainCanvas.GetComponent<HorizontalLayoutGroup>().spacing + fuelIndicatorPrefab.GetComponent<RectTransform>().rect.width));
 
         for (int i = 0; i < GameController.Instance.CurrentTrainSquad.onlyLocomotives.Count; i++)

@@ -110,8 +110,10 @@ public class SpeedLimitUI : MonoBehaviour
     {
         currentSpeedLimitValue = speedLimit;
 
-        // A new limit clears the flag, so speeding under the new limit is fined again.
+        // A new limit clears the flag, so speeding under the new limit is fined again, and the
+        // interval starts anew with that fine.
         speedExceeded = false;
+        StopCoroutine("ResetSpeedCheck");
 
         currentSpeedLimit = (int) (Mathf.Round (speedLimit* speedFactor ));
 

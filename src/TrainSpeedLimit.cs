@@ -30,7 +30,6 @@ public class TrainSpeedLimit
     public TrainSpeedLimit(SemaforState.Signal inSemaforSignal)
     {
         currentSemaforSignal = inSemaforSignal;
-        TrainEvents.OnIsSpeedLimitChanged += recalcNewSpeedLimit;
         // This computes the limit at once, so CurrentSpeedLimit is valid before any signal is
         // passed.
         recalcNewSpeedLimit();
@@ -72,6 +71,7 @@ public class TrainSpeedLimit
     {
         RailwayEvents.OnSemaforPassing += recalcNewSpeedLimit;
         HUDEvents.OnReverseSwitchClick += doubleSideCheckinModeOn;
+        TrainEvents.OnIsSpeedLimitChanged += recalcNewSpeedLimit;
         // This refreshes the limit from the stored signal each time the object is enabled.
         recalcNewSpeedLimit();
     }
@@ -80,5 +80,6 @@ public class TrainSpeedLimit
     {
         RailwayEvents.OnSemaforPassing -= recalcNewSpeedLimit;
         HUDEvents.OnReverseSwitchClick -= doubleSideCheckinModeOn;
+        TrainEvents.OnIsSpeedLimitChanged -= recalcNewSpeedLimit;
     }
 }
