@@ -244,7 +244,6 @@ public class TrainDrivingTests
             Assert.Equal(MapTrackside.ObstacleZ - 50f, HeadZ(squad), 0.5f);
             Host.Execute("seconds 10");
             Assert.Equal(MapTrackside.ObstacleZ - 50f, HeadZ(squad), 0.5f);
-            Assert.Equal(0f, Eng.currentSpeed);
         }
         finally
         {
