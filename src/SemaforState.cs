@@ -57,9 +57,9 @@ public class SemaforState : DisplayableObjectOnRailway
         // Makes sure the material table exists before it is indexed.
         SemaforDisplay.SemaforCompleteLights.Initialise();
         isOpened = open;
-        // A closed signal shows Clear; an open one shows signalOpen, not the sig argument, which
+        // A closed signal shows Stop; an open one shows signalOpen, not the sig argument, which
         // is unused.
-        currentLightComplete = isOpened ? SemaforDisplay.SemaforCompleteLights.LightCompletes[(int)signalOpen] : SemaforDisplay.SemaforCompleteLights.LightCompletes[(int)Signal.Clear];//jak zamknięty to wyswietl clear
+        currentLightComplete = isOpened ? SemaforDisplay.SemaforCompleteLights.LightCompletes[(int)signalOpen] : SemaforDisplay.SemaforCompleteLights.LightCompletes[(int)Signal.Stop];
         foreach (SemaforDisplay disp in displayers)
         {
             disp.SetSignal(currentLightComplete);

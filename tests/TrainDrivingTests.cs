@@ -340,6 +340,10 @@ public class TrainDrivingTests
         Host.Execute("seconds 2");
         Assert.Equal("STOP", Host.Execute("get SpeedLimitUI text.text"));
         Assert.Equal(coins - (int)(GameData.Inapp(GameData.Inapps.SpeedingPenalty).coinPrice * 0.6f), profile.profileData.coins);
+
+        // Closed, a signal shows Stop whatever its open aspect.
+        Host.Execute("call Signal0:SemaforTrigger semaforStateForward.SetSignal false Clear");
+        Assert.Equal("Stop", Host.Execute("get Signal0:SemaforTrigger semaforStateForward.currentLightComplete.signal"));
     }
 
     // ---- J8 fuel ----
