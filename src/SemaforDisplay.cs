@@ -120,7 +120,7 @@ public class SemaforDisplay : MonoBehaviour
         {
             Light2.GetComponent<MeshRenderer>().enabled = true;
         }
-        if (Light2 == null)
+        if (Light3 == null)
             return;
         Light3.material = complete.light[2].material;
         if (complete.light[2].pulsate)
