@@ -276,7 +276,7 @@ public class RailwayManager : MonoBehaviour
                 {
                     if (item.spline.gameObject != item.gameObject)
                     {
-                        if (item.spline.gameObject == null)
+                        if (item.spline.gameObject != null)
                         {
                             DestroyImmediate(item.spline.gameObject);
                         }
@@ -360,9 +360,9 @@ public class RailwayManager : MonoBehaviour
         foreach (RailwaySwitch item in switches)
         {
             // Each switch selects the last internal connection.
-            UndoRecorder.Record(this);
+            UndoRecorder.Record(item);
             item.connection.currentInternalIndex = item.connection.internalConnections.Count - 1;
-            UndoRecorder.DirtMe(this);
+            UndoRecorder.DirtMe(item);
         }
     }
     /// <summary>
