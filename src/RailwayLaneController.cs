@@ -48,12 +48,12 @@ public class RailwayLaneController : MonoBehaviour {
 
         public bool IndexToSpline()
         {
-            if (MGRoadManager.GetInstance().allAvailableLanes == null || splineIndex == -1)
+            // An index outside the list (-1, or a lane list changed since the save) finds no lane.
+            if (MGRoadManager.GetInstance().allAvailableLanes == null || splineIndex < 0 || splineIndex >= MGRoadManager.GetInstance().allAvailableLanes.Count)
             {
                 return false;
             }
 
-            // Only -1 is screened out, so any other splineIndex must lie within allAvailableLanes.
             MGAiLane _spline = MGRoadManager.GetInstance().allAvailableLanes[splineIndex];
             if (_spline == null)
             {

@@ -362,6 +362,14 @@ public class TrainSquadTests
         RailwayLaneController.TransformInfo restored = Train.GetFirstAxle.Controller.info;
         Assert.Equal(saved.spline.name, restored.spline.name);
         Assert.Equal(saved.roadPosition, restored.roadPosition, 2);
+
+        // Lane indexes this map no longer has (the scene changed since the save): the train is put
+        // on the nearest track instead.
+        Run("set GameController currentProfile.playerSquad.transformInfo.saveLaneIndex 99",
+            "set GameController currentProfile.playerSquad.transformInfo.splineIndex 9999",
+            "call GameController currentProfile.playerSquad.SpawnTrain");
+        Assert.Equal(saved.spline.name, Train.GetFirstAxle.Controller.info.spline.name);
+        Assert.Equal(saved.position.z, FrontZ(Train), 0);
     }
 
     /// <summary>The front axle's lane and track z.</summary>
