@@ -224,9 +224,11 @@ public class RailwayLaneController : MonoBehaviour {
         if (!this.TryFindPosition(this.info, inNewPosition, callsRailwayEvents))
         {
             // When no connected lane can take the position, it is held at the nearest end of the
-            // current lane, and the transform is written directly.
+            // current lane, and expectedPos and the transform (less the stream offset) are written
+            // directly.
             ClampPosition(this.info, inNewPosition, callsRailwayEvents);
-            base.transform.position = this.info.position;
+            this.expectedPos = this.info.position;
+            base.transform.position = this.info.position - MGStreamManager.positionOffset;
             base.transform.rotation = this.info.rotation;
             return false;
         }

@@ -152,7 +152,14 @@ public class TrainDrivingTests
     {
         TrainSquad squad = Play();
         int hits = 0;
-        TrainEvents.TrainHitObstacleAction onHit = () => hits++;
+        float shownGap = -1f;
+        // Where the tail axle is shown (scene position plus the stream offset) against its track
+        // position, in the frame it hits the lane end.
+        TrainEvents.TrainHitObstacleAction onHit = () =>
+        {
+            RailwayLaneController tail = squad.vechicles[squad.vechicles.Count - 1].AxleBack.Controller;
+            if (hits++ == 0) shownGap = Vector3.Distance(tail.transform.position + MGStreamManager.positionOffset, tail.info.position);
+        };
         TrainEvents.OnTrainHitObstacle += onHit;
         try
         {
@@ -173,6 +180,7 @@ public class TrainDrivingTests
             Assert.Equal(0f, Eng.InputThrottleState);
             Assert.Equal(0f, squad.vechicles[2].AxleBack.Controller.info.splinePosition, 0.01f);
             Assert.Equal(MapScene.YardSwitchZ[5], TailZ(squad), 0.01f);
+            Assert.Equal(0f, shownGap, 0.001f);
         }
         finally
         {
