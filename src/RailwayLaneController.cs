@@ -292,10 +292,9 @@ public class RailwayLaneController : MonoBehaviour {
         // Runs before the range check, so the probe sees the current lane from num up to the new
         // position, even when that position runs past the lane's end.
         probeData.ScanMGAILane(_info, speedSignPlus, num,newPos);
-        // Both bounds are exclusive here, unlike in TryFindPosition. A position of exactly 0 or
-        // exactly the lane length is handed on through a junction, and 0 goes to the previous
-        // lane.
-        if (0f < _info.splinePosition && _info.splinePosition < _info.spline.linearSpline.Length)
+        // Both bounds are inclusive, as in TryFindPosition: a position of exactly 0 or exactly the
+        // lane length stays on this lane (handed on, it would come back here through the junction).
+        if (0f <= _info.splinePosition && _info.splinePosition <= _info.spline.linearSpline.Length)
         {
             _info.calculatePositionAndRotation();
             if (_info.revertedSplineDirection)

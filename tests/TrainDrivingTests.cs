@@ -240,6 +240,17 @@ public class TrainDrivingTests
     }
 
     [Fact]
+    public void ProbeReachingExactlyALaneEndStopsThere()
+    {
+        TrainSquad squad = Play();
+        // From the front axle, exactly as far as its lane's end (the switch at z 400).
+        RailwayLaneController.TransformInfo front = squad.GetFirstAxle.Controller.info;
+        RailwayProbe.Instance.ProbeTheProbeByDistance(front, front.spline.linearSpline.Length - front.roadPosition);
+        Assert.Equal(front.spline, RailwayProbe.Instance.info.spline);
+        Assert.Equal(front.spline.linearSpline.Length, RailwayProbe.Instance.info.splinePosition);
+    }
+
+    [Fact]
     public void BackingTowardsABufferStopTheProbeStopsTheTrainFiveMetresShort()
     {
         TrainSquad squad = Play();
