@@ -465,7 +465,8 @@ public class RailwayLaneController : MonoBehaviour {
         bool onlyRailway = true;
         // Recorded before any change, so the edit can be undone as one step.
         UndoRecorder.Record(refTransform, "GiveMeNearestLaneAndPoint");
-        MGAiLane[] array = GameObject.FindObjectsOfType<MGAiLane>();
+        // Filtered here too, since the first lane is taken before the loop's railway check.
+        MGAiLane[] array = System.Array.FindAll(GameObject.FindObjectsOfType<MGAiLane>(), lane => !onlyRailway || lane.isRailway);
         if (array == null || array.Length == 0) {
             return;
         }
@@ -499,6 +500,8 @@ public class RailwayLaneController : MonoBehaviour {
         transformInfo.rotation = Quaternion.LookRotation(vector3);
         // Reverted when the transform faces more than 90° away from the tangent.
         transformInfo.revertedSplineDirection = Vector3.Angle(vector3, refTransform.forward) > 90f;
+        // roadPosition counts along the travel direction, so a reverted one is measured from the lane's end.
+        transformInfo.RoadPositionFromSplinePosition();
         transformInfo.calculatePositionAndRotation();
         UndoRecorder.DirtMe(refTransform);
     }

@@ -98,6 +98,14 @@ public class TrainDrivingTests
         profile.ConnectOneVehicle(second, false);
         profile.SpawnTrain();
         Assert.Equal(2 * 1.296f, GameController.Instance.CurrentTrainSquad.maxDynamicBrakeEfficiency, 0.001f);
+
+        // The spawn point turned round, no saved position: the train stands at it, heading -z.
+        Host.Execute("set \"PlayerSpawnPoint:UnityEngine.Transform\" eulerAngles 0,180,0");
+        Host.Execute("set GameController currentProfile.playerSquad.transformInfo null");
+        Host.Execute("call GameController currentProfile.playerSquad.SpawnTrain");
+        squad = GameController.Instance.CurrentTrainSquad;
+        Assert.True(squad.GetFirstAxle.Controller.info.revertedSplineDirection);
+        Assert.Equal(MapScene.PlayerSpawnZ, HeadZ(squad), 1f);
     }
 
     // ---- J2 drive ----
