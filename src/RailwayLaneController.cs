@@ -48,12 +48,12 @@ public class RailwayLaneController : MonoBehaviour {
 
         public bool IndexToSpline()
         {
-            if (MGRoadManager.GetInstance().allAvailableLanes == null || splineIndex == -1)
+            // An index outside the list (-1, or a lane list changed since the save) finds no lane.
+            if (MGRoadManager.GetInstance().allAvailableLanes == null || splineIndex < 0 || splineIndex >= MGRoadManager.GetInstance().allAvailableLanes.Count)
             {
                 return false;
             }
 
-            // Only -1 is screened out, so any other splineIndex must lie within allAvailableLanes.
             MGAiLane _spline = MGRoadManager.GetInstance().allAvailableLanes[splineIndex];
             if (_spline == null)
             {
@@ -224,9 +224,11 @@ public class RailwayLaneController : MonoBehaviour {
         if (!this.TryFindPosition(this.info, inNewPosition, callsRailwayEvents))
         {
             // When no connected lane can take the position, it is held at the nearest end of the
-            // current lane, and the transform is written directly.
+            // current lane, and expectedPos and the transform (less the stream offset) are written
+            // directly.
             ClampPosition(this.info, inNewPosition, callsRailwayEvents);
-            base.transform.position = this.info.position;
+            this.expectedPos = this.info.position;
+            base.transform.position = this.info.position - MGStreamManager.positionOffset;
             base.transform.rotation = this.info.rotation;
             return false;
         }
@@ -290,10 +292,9 @@ public class RailwayLaneController : MonoBehaviour {
         // Runs before the range check, so the probe sees the current lane from num up to the new
         // position, even when that position runs past the lane's end.
         probeData.ScanMGAILane(_info, speedSignPlus, num,newPos);
-        // Both bounds are exclusive here, unlike in TryFindPosition. A position of exactly 0 or
-        // exactly the lane length is handed on through a junction, and 0 goes to the previous
-        // lane.
-        if (0f < _info.splinePosition && _info.splinePosition < _info.spline.linearSpline.Length)
+        // Both bounds are inclusive, as in TryFindPosition: a position of exactly 0 or exactly the
+        // lane length stays on this lane (handed on, it would come back here through the junction).
+        if (0f <= _info.splinePosition && _info.splinePosition <= _info.spline.linearSpline.Length)
         {
             _info.calculatePositionAndRotation();
             if (_info.revertedSplineDirection)
@@ -464,7 +465,8 @@ public class RailwayLaneController : MonoBehaviour {
         bool onlyRailway = true;
         // Recorded before any change, so the edit can be undone as one step.
         UndoRecorder.Record(refTransform, "GiveMeNearestLaneAndPoint");
-        MGAiLane[] array = GameObject.FindObjectsOfType<MGAiLane>();
+        // Filtered here too, since the first lane is taken before the loop's railway check.
+        MGAiLane[] array = System.Array.FindAll(GameObject.FindObjectsOfType<MGAiLane>(), lane => !onlyRailway || lane.isRailway);
         if (array == null || array.Length == 0) {
             return;
         }
@@ -498,6 +500,8 @@ public class RailwayLaneController : MonoBehaviour {
         transformInfo.rotation = Quaternion.LookRotation(vector3);
         // Reverted when the transform faces more than 90° away from the tangent.
         transformInfo.revertedSplineDirection = Vector3.Angle(vector3, refTransform.forward) > 90f;
+        // roadPosition counts along the travel direction, so a reverted one is measured from the lane's end.
+        transformInfo.RoadPositionFromSplinePosition();
         transformInfo.calculatePositionAndRotation();
         UndoRecorder.DirtMe(refTransform);
     }

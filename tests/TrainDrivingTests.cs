@@ -108,6 +108,14 @@ public class TrainDrivingTests
         GameController.Instance.locoList[0] = other;
         Assert.Equal(1, loco.GetVehiclesCount());
         Assert.Equal(GameController.Instance.currentProfile.locoLockTable[2], ((DieselLocoObject)GameController.Instance.locoList[2]).IsLocked());
+
+        // The spawn point turned round, no saved position: the train stands at it, heading -z.
+        Host.Execute("set \"PlayerSpawnPoint:UnityEngine.Transform\" eulerAngles 0,180,0");
+        Host.Execute("set GameController currentProfile.playerSquad.transformInfo null");
+        Host.Execute("call GameController currentProfile.playerSquad.SpawnTrain");
+        squad = GameController.Instance.CurrentTrainSquad;
+        Assert.True(squad.GetFirstAxle.Controller.info.revertedSplineDirection);
+        Assert.Equal(MapScene.PlayerSpawnZ, HeadZ(squad), 1f);
     }
 
     class OtherLocoObject : LocoObject { }
@@ -172,7 +180,14 @@ public class TrainDrivingTests
     {
         TrainSquad squad = Play();
         int hits = 0;
-        TrainEvents.TrainHitObstacleAction onHit = () => hits++;
+        float shownGap = -1f;
+        // Where the tail axle is shown (scene position plus the stream offset) against its track
+        // position, in the frame it hits the lane end.
+        TrainEvents.TrainHitObstacleAction onHit = () =>
+        {
+            RailwayLaneController tail = squad.vechicles[squad.vechicles.Count - 1].AxleBack.Controller;
+            if (hits++ == 0) shownGap = Vector3.Distance(tail.transform.position + MGStreamManager.positionOffset, tail.info.position);
+        };
         TrainEvents.OnTrainHitObstacle += onHit;
         try
         {
@@ -193,6 +208,7 @@ public class TrainDrivingTests
             Assert.Equal(0f, Eng.InputThrottleState);
             Assert.Equal(0f, squad.vechicles[2].AxleBack.Controller.info.splinePosition, 0.01f);
             Assert.Equal(MapScene.YardSwitchZ[5], TailZ(squad), 0.01f);
+            Assert.Equal(0f, shownGap, 0.001f);
         }
         finally
         {
@@ -249,6 +265,17 @@ public class TrainDrivingTests
         {
             RailwayEvents.OnObstacleApproaching -= onApproach;
         }
+    }
+
+    [Fact]
+    public void ProbeReachingExactlyALaneEndStopsThere()
+    {
+        TrainSquad squad = Play();
+        // From the front axle, exactly as far as its lane's end (the switch at z 400).
+        RailwayLaneController.TransformInfo front = squad.GetFirstAxle.Controller.info;
+        RailwayProbe.Instance.ProbeTheProbeByDistance(front, front.spline.linearSpline.Length - front.roadPosition);
+        Assert.Equal(front.spline, RailwayProbe.Instance.info.spline);
+        Assert.Equal(front.spline.linearSpline.Length, RailwayProbe.Instance.info.splinePosition);
     }
 
     [Fact]
@@ -360,6 +387,10 @@ public class TrainDrivingTests
         Host.Execute("seconds 2");
         Assert.Equal("STOP", Host.Execute("get SpeedLimitUI text.text"));
         Assert.Equal(coins - (int)(GameData.Inapp(GameData.Inapps.SpeedingPenalty).coinPrice * 0.6f), profile.profileData.coins);
+
+        // Closed, a signal shows Stop whatever its open aspect.
+        Host.Execute("call Signal0:SemaforTrigger semaforStateForward.SetSignal false Clear");
+        Assert.Equal("Stop", Host.Execute("get Signal0:SemaforTrigger semaforStateForward.currentLightComplete.signal"));
     }
 
     // ---- J8 fuel ----
