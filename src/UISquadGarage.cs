@@ -528,11 +528,11 @@ public class UISquadGarage : SimplePanel
     {
         // The order of steps matches SaveClick, but the game is then resumed and all panels are
         // closed instead of going back.
-        if (GameController.Instance.CurrentTrainSquad != null && GameController.Instance.currentProfile.playerSquad.squadChanged)
-            Destroy(GameController.Instance.CurrentTrainSquad.gameObject);
-
         if (!CheckSquad())
             return;
+
+        if (GameController.Instance.CurrentTrainSquad != null && GameController.Instance.currentProfile.playerSquad.squadChanged)
+            Destroy(GameController.Instance.CurrentTrainSquad.gameObject);
 
         if (GameController.Instance.currentProfile.playerSquad.squadChanged || GameController.Instance.CurrentTrainSquad == null)
         {

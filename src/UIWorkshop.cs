@@ -707,17 +707,17 @@ public class UIWorkshop : SimplePanel
 
     public void Ride()
     {
+        if (!CheckSquad()) return;
+
         if (GameController.Instance.CurrentTrainSquad != null)
         {
             if (GameController.Instance.currentProfile.playerSquad.squadChanged)
             {
-                // The old train object is destroyed before the consist is validated, and only when
+                // The old train object is destroyed once the consist is validated, and only when
                 // the consist has changed.
                 Destroy(GameController.Instance.CurrentTrainSquad.gameObject);
             }
         }
-
-        if (!CheckSquad()) return;
 
         // A train is spawned when the consist changed or none exists. squadChanged is cleared only
         // after a respawn.

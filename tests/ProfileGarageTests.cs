@@ -386,11 +386,24 @@ public class ProfileGarageTests
         DragOut(Squad[0]);
         Run("click SaveButton");
         Assert.Equal("You need to have at least one locomotive in your consist", Dialog());
+        // Ride refuses the same consist and leaves the train in the world.
+        TrainSquad train = Object.FindObjectOfType<TrainSquad>();
+        Run("click Ok", "click RideButton", "frames 1");
+        Assert.Equal("You need to have at least one locomotive in your consist", Dialog());
+        Assert.True(train != null);
         Run("click Ok");
         DragOut(Squad[0]);
         Run("click SaveButton");
         Assert.Equal("You can't save an empty consist", Dialog());
         Assert.Contains("[ConsistEditor]", Host.Panels());
+
+        // So does the workshop's Ride, for a changed consist without a loco.
+        Run("click Ok", "click BackButton", "click Yes");
+        Squad.RemoveAt(0);
+        Current.playerSquad.squadChanged = true;
+        Run("click RideButton", "frames 1");
+        Assert.Equal("You need to have at least one locomotive in your consist", Dialog());
+        Assert.True(train != null);
     }
 
     [Fact]
