@@ -340,8 +340,8 @@ public class UILocoWagonDealer : Panel
 					cargoNames += product.productName + ", ";
 				}
 
-				//remove last ', '
-				cargoNames = cargoNames.Remove(cargoNames.Length - 2);
+				//remove last ', ' (none when no product was named)
+				if(cargoNames != string.Empty) cargoNames = cargoNames.Remove(cargoNames.Length - 2);
 				WagonCargoNamesUI.text = cargoNames;
 
 				InfoShowWagons(true, false);

@@ -73,6 +73,10 @@ public class ShopSettingsTests
         Assert.Equal(5000 - 2200, profile.profileData.coins);
         Assert.Equal(wagons + 2, profile.playerWagons.Count);
         Assert.Equal("2", Host.Execute("get VehicleItem(Clone)#4:VehicleItem vehicleCountUI.text"));
+
+        // A freight wagon with no named products shows no cargo names.
+        GameController.Instance.wagonList[0].products.Clear();
+        Assert.Equal("", Run("click LocosTabButton", "click WagonsTabButton", "get WagonCargoNamesUI:Text text"));
     }
 
     [Fact]
