@@ -50,6 +50,8 @@ public class UIGaragePanel : SimplePanel
 	override public void Resume()
 	{
 		ShowPanel(false);
+		// Pause destroyed the models: the shown loco comes back.
+		InstatntiateLoco();
 		base.Open();
 	}
 

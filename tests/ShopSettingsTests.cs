@@ -95,6 +95,10 @@ public class ShopSettingsTests
         Run("click BackButton", "click WagonDealerButton", "click Buy10Button");
         Assert.Equal(wagons + 3, profile.playerWagons.Count);
         Assert.Equal(500, profile.profileData.coins);
+
+        // The old garage shows its loco again when a panel opened over it goes back.
+        Run("click BackButton", "click OldGarageButton", "click OldDealerButton", "click BackButton", "frames 1");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<TrainLocomotivePseudoPhysic>(), l => l.gameObject.layer == 24);
     }
 
     [Fact]
