@@ -37,9 +37,8 @@ public class TutorialMarker : MonoBehaviour
         {
             for(int i = 0; i < arrows.Length; i++)
             {
-                // Any arrow already held here is overwritten, not returned, if the same step is
-                // displayed twice.
-                arrows[i].arrow = TutorialMarkerManager.Instance.GetArrow();
+                // An arrow already held here is kept when the same step is displayed twice.
+                if(arrows[i].arrow == null) arrows[i].arrow = TutorialMarkerManager.Instance.GetArrow();
             }
 
             SetArrowPosition();

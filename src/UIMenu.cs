@@ -105,7 +105,7 @@ public class UIMenu : Panel
     {
         // forceNewSave is set before PlayClick is retried. If that load also fails, this dialog is
         // shown again.
-        loadProfile.forceNewSave = true;
+        if (loadProfile != null) loadProfile.forceNewSave = true;
         PlayClick();
     }
 

@@ -176,6 +176,10 @@ public class UIProfileObsolete : Panel
                 currentCoins.text = coins.ToString();
             }
         }
+        else
+        {
+            currentCoins.text = coins.ToString();
+        }
     }
 
     private void Testing()
