@@ -73,6 +73,10 @@ public class ShopSettingsTests
         Assert.Equal(5000 - 2200, profile.profileData.coins);
         Assert.Equal(wagons + 2, profile.playerWagons.Count);
         Assert.Equal("2", Host.Execute("get VehicleItem(Clone)#4:VehicleItem vehicleCountUI.text"));
+
+        // A freight wagon with no named products shows no cargo names.
+        GameController.Instance.wagonList[0].products.Clear();
+        Assert.Equal("", Run("click LocosTabButton", "click WagonsTabButton", "get WagonCargoNamesUI:Text text"));
     }
 
     [Fact]
@@ -91,6 +95,10 @@ public class ShopSettingsTests
         Run("click BackButton", "click WagonDealerButton", "click Buy10Button");
         Assert.Equal(wagons + 3, profile.playerWagons.Count);
         Assert.Equal(500, profile.profileData.coins);
+
+        // The old garage shows its loco again when a panel opened over it goes back.
+        Run("click BackButton", "click OldGarageButton", "click OldDealerButton", "click BackButton", "frames 1");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<TrainLocomotivePseudoPhysic>(), l => l.gameObject.layer == 24);
     }
 
     [Fact]
