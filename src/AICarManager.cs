@@ -91,11 +91,13 @@ public class AICarCrowdPoint : MonoBehaviour
 
     public void SpawnNow()
     {
+        // A point with no lane within its radius has no infos: it spawns nothing.
+        if (infos.Length == 0) return;
         AICar car = AICarManager.Instance.GetAiCar();
         // When the pool is empty this spawn is skipped.
         if (car == null) return;
-        // infos must be non-empty here. The integer Random.Range excludes its upper bound, so
-        // every index is valid. TurnOn fills the car's own info from the chosen one.
+        // The integer Random.Range excludes its upper bound, so every index is valid. TurnOn
+        // fills the car's own info from the chosen one.
         car.TurnOn(20f,
             infos[Random.Range(0, infos.Length)]
             );

@@ -133,6 +133,12 @@ public class RoadTrafficTests
         // Crowd points along the highway (6500 long, every 6500/109), none on the short street.
         Assert.Equal(107, manager.crowdPoints.Length);
         Assert.All(manager.crowdPoints, p => Assert.Equal(2, p.infos.Length));
+        // A crowd point with no lane within its radius spawns nothing when its timer fires.
+        AICarCrowdPoint lonely = AICarCrowdPoint.Create(new Vector3(500f, 0f, -1000f), manager.crowdPoints[0].infos.Select(i => i.spline));
+        Assert.Empty(lonely.infos);
+        int free = manager.availableAICars.Count;
+        lonely.SpawnNow();
+        Assert.Equal(free, manager.availableAICars.Count);
         // One blocker, at the crossing that has a railway junction.
         AiCarCrossroadBlocker blocker = manager.crossroadColliders.Single(c => c != null);
         Assert.Equal(new[] { MapScene.Switch(MapRoads.CrossYard, "Entry") }, blocker.switches);
