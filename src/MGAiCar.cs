@@ -867,10 +867,10 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
             CheckRaycasts();
         }
 
-        // A car more than 200 units from its waypoint has lost its path. Only the GameObject is
-        // hidden; SetActive(false) is not called, so the lane and scheduler still list the car.
+        // A car more than 200 units from its waypoint has lost its path: it is switched off and
+        // leaves its lane and the scheduler, so it can be used again.
         if (waypointDist > 200) {
-            gameObject.SetActive(false);
+            SetActive(false);
         }
 
         CheckPhysics();
@@ -927,7 +927,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
             } else {
                 // Off roadways, that is at crossings, a turn signal is started when the lane bends
                 // by more than 60 degrees. The cross-product sign chooses left.
-                if (CurrentLane.parentRoadway == null && currentIndicators == null) {
+                if (CurrentLane != null && CurrentLane.parentRoadway == null && currentIndicators == null) {
                     Vector3 nextTan = CurrentLane.linearSpline.GetTangent(1);
                     Vector3 tan = CurrentLane.linearSpline.GetTangent(0);
                     if (Vector3.Dot(tan, nextTan) < 0.5f) {
@@ -998,7 +998,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
 
             SetSteeringValues(accumulatedDeltaTime);
 
-            if (mIsActive && CurrentLane.parentRoadway != null) {
+            if (mIsActive && CurrentLane != null && CurrentLane.parentRoadway != null) {
                 CheckOvertake();
                 CheckLaneChange();
             }

@@ -286,6 +286,24 @@ public class RoadTrafficTests
     }
 
     [Fact]
+    public void CarWithoutALaneBrakesAndACarFarFromItsWaypointIsSwitchedOff()
+    {
+        Play(true);
+        // A car left with no lane brakes; the scheduler's thread goes on driving the others.
+        MGAiCar lost = Place("Van", "AvenueSouthR", 100f);
+        lost.CurrentLane = null;
+        MGAiCar car = Place("Sedan", "AvenueSouthR", 30f);
+        Host.RunRealtime(1f);
+        Assert.True(car.CurrentLaneDistance > 31f);
+        // A car 300 from its waypoint has lost its path: it leaves its lane and the scheduler.
+        car.transform.position += new Vector3(0f, 0f, 300f);
+        Host.RunRealtime(0.5f);
+        Assert.False(car.IsActive || car.gameObject.activeSelf);
+        Assert.DoesNotContain(car, Lane("AvenueSouthR").CarsOnLane);
+        Assert.Equal("1", Host.Execute("get MGAiScheduler debugCarCount"));
+    }
+
+    [Fact]
     public void FasterCarOvertakesASlowTractorOnTheOneWayAvenue()
     {
         Play(true);
