@@ -181,9 +181,9 @@ public class MGAiSpawnZone : MonoBehaviour {
 		}
 		int tries = 0;
 		Vector3 camPos = CamPosition;
-		// Checks at most four cars per tick, starting from the newest, so removal by index stays
-		// valid.
-		for ( int i = mSpawnedVehicles.Count - 1; i > -1 && tries < 4; i--, tries++ ) {
+		// Checks every car and returns at most four per tick, starting from the newest, so removal
+		// by index stays valid.
+		for ( int i = mSpawnedVehicles.Count - 1; i > -1 && tries < 4; i-- ) {
 			MGAiCar car = mSpawnedVehicles[ i ].GetComponent<MGAiCar>();
 			float dist = Vector2.Distance( car.transform.position.xz(), camPos.xz() );
 			// An active car stays if it is within despawnDistance, or if it is in view or
@@ -196,6 +196,7 @@ public class MGAiSpawnZone : MonoBehaviour {
 			car.SetActive( false );
 			MGAIPoolManager.GetInstance().SetItem( car.gameObject );
 			mSpawnedVehicles.RemoveAt( i );
+			tries++;
 		}
 	}
 

@@ -254,6 +254,24 @@ public class RoadTrafficTests
     }
 
     [Fact]
+    public void ZoneReturnsAnOlderFarCarWhileTheFourNewestStay()
+    {
+        Play(true);
+        System.Collections.Generic.List<GameObject> spawned = (System.Collections.Generic.List<GameObject>)Host.Read(Host.Resolve("TownZone:MGAiSpawnZone"), "mSpawnedVehicles");
+        // The oldest on Depot Road, behind the camera and over 350 away; four newer ones near it.
+        MGAiCar far = Place("Van", "DepotRoadR", 30f);
+        spawned.Add(far.gameObject);
+        foreach (float d in new[] { 100f, 120f, 140f, 160f })
+        {
+            spawned.Add(Place("Sedan", "AvenueNorthR", d).gameObject);
+        }
+        Host.Execute("seconds 1");
+        Assert.False(far.gameObject.activeSelf);
+        Assert.Equal(4, spawned.Count);
+        Assert.Contains(far.gameObject, MGAIPoolManager.GetInstance().queue);
+    }
+
+    [Fact]
     public void CarFollowsWaypointsAndTakesTheConnectedLaneAtTheEnd()
     {
         Play(true);
