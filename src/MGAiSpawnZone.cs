@@ -239,8 +239,7 @@ public class MGAiSpawnZone : MonoBehaviour {
 
     private void OnDestroy() {
         if(MGAiSpawnZone.spawnZones != null && MGAiSpawnZone.spawnZones.Count > 0) {
-            // Clears the shared list for every zone, not only this one.
-            MGAiSpawnZone.spawnZones.Clear();
+            MGAiSpawnZone.spawnZones.Remove(this);
         }
     }
 }
