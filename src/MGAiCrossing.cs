@@ -39,11 +39,11 @@ public class MGAiCrossing : MonoBehaviour {
 	/// </summary>
 	void Start () {
 		if (useTrafficLights) {
-			// The lights hang under one object, shown only while the player is within 1000.
-			mLightParentObject = trafficLightQueue[0].lights[0].transform.parent.gameObject;
 			for (int i = 0; i < trafficLightQueue.Length; i++) {
 				for (int j = 0; j < trafficLightQueue[i].lights.Length; j++) {
 					if (trafficLightQueue[i].lights[j] != null) {
+						// The lights hang under one object, shown only while the player is within 1000.
+						mLightParentObject = trafficLightQueue[i].lights[j].transform.parent.gameObject;
 						trafficLightQueue[i].lights[j].Init(i == 0);
 					}
 				}
@@ -59,7 +59,9 @@ public class MGAiCrossing : MonoBehaviour {
 		// The outgoing group is toggled before the index advances, so each switch flips the old
 		// group and then the new one.
 		for (int i = 0; i < trafficLightQueue[mCurrentLightIndex].lights.Length; i++) {
-			trafficLightQueue[mCurrentLightIndex].lights[i].ChangeLight();
+			if (trafficLightQueue[mCurrentLightIndex].lights[i] != null) {
+				trafficLightQueue[mCurrentLightIndex].lights[i].ChangeLight();
+			}
 		}
 
 		mCurrentLightIndex++;
@@ -73,7 +75,9 @@ public class MGAiCrossing : MonoBehaviour {
 		mCurrentLightChangeTimer = 0;
 
 		for (int i = 0; i < trafficLightQueue[mCurrentLightIndex].lights.Length; i++) {
-			trafficLightQueue[mCurrentLightIndex].lights[i].ChangeLight();
+			if (trafficLightQueue[mCurrentLightIndex].lights[i] != null) {
+				trafficLightQueue[mCurrentLightIndex].lights[i].ChangeLight();
+			}
 		}
 	}
 
@@ -109,6 +113,9 @@ public class MGAiCrossing : MonoBehaviour {
 						for (int i = 0; i < trafficLightQueue.Length; i++) {
 							TrafficLightGroup group = trafficLightQueue[i];
 							for (int k = 0; k < group.lights.Length; k++) {
+								if (group.lights[k] == null) {
+									continue;
+								}
 								float dot = Vector3.Dot(group.lights[k].transform.forward, MGVehicleNavigator.vehicleForward);
 								if (dot < minAngle) {
 									minAngle = dot;

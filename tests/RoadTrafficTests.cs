@@ -381,10 +381,19 @@ public class RoadTrafficTests
         Assert.InRange(car.transform.position.x, 9f, 12.5f);
     }
 
-    [Fact]
-    public void TrainCrossingMarketStreetOnRedIsReported()
+    [Theory, InlineData(false), InlineData(true)]
+    public void TrainCrossingMarketStreetOnRedIsReported(bool emptySlots)
     {
         Play(true);
+        MGAiCrossing crossing = (MGAiCrossing)Host.Resolve("MarketCrossing:MGAiCrossing");
+        if (emptySlots)
+        {
+            // An empty slot in each light group, which Start tolerates, is skipped.
+            foreach (MGAiCrossing.TrafficLightGroup group in crossing.trafficLightQueue)
+            {
+                group.lights = new MGLights[] { null }.Concat(group.lights).ToArray();
+            }
+        }
         Host.Execute("slider Throttle 1");
         Host.Execute("seconds 16");
         Assert.True(MGStreamManager.positionOffset.z > MapRoads.NorthZ + 10f);
@@ -392,6 +401,8 @@ public class RoadTrafficTests
         Assert.Equal("True", Host.Execute("get MarketCrossing:MGAiCrossing mEnteredOnRed"));
         Assert.Equal("False", Host.Execute("get MarketCrossing:MGAiCrossing mContainsTruck"));
         Assert.False(((MGLights)Host.Resolve("RailLightSouth:MGLights")).isGreen);
+        RunUntil(23.5f);
+        Assert.True(((MGLights)Host.Resolve("RailLightSouth:MGLights")).isGreen);
     }
 
     [Fact]
