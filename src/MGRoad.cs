@@ -53,7 +53,7 @@ public class MGRoad : MGRoadObject
         // The id is cached on first use, so moving center afterwards does not change it.
         if (Id == string.Empty)
         {
-            Id = Mathf.RoundToInt(center.x).ToString() + "" + Mathf.RoundToInt(center.z).ToString();
+            Id = Mathf.RoundToInt(center.x).ToString() + "_" + Mathf.RoundToInt(center.z).ToString();
         }
         return Id;
     }

@@ -480,7 +480,13 @@ public class RoadTrafficTests
     {
         Play(true);
         MGRoadManager manager = MGRoadManager.GetInstance();
-        Assert.Equal(new[] { "0340", "-30115", "40115", "2405" }, manager.GetCrossRoads().Select(c => c.GetId()));
+        Assert.Equal(new[] { "0_340", "-30_115", "40_115", "2_405" }, manager.GetCrossRoads().Select(c => c.GetId()));
+        // Crossroads at x 12, z 3 and at x 1, z 23 get ids of their own.
+        Transform a = new GameObject("CrossroadA").AddComponent<MGCrossRoad>().transform;
+        Transform b = new GameObject("CrossroadB").AddComponent<MGCrossRoad>().transform;
+        a.position = new Vector3(12f, 0f, 3f);
+        b.position = new Vector3(1f, 0f, 23f);
+        Assert.NotEqual(a.GetComponent<MGCrossRoad>().GetId(), b.GetComponent<MGCrossRoad>().GetId());
         MGRoad avenue = manager.roads[0];
         Assert.True(manager.HasHash(avenue.roadHash));
         avenue.SetPoints();
