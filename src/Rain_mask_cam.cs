@@ -18,8 +18,7 @@ public class Rain_mask_cam : MonoBehaviour
             cam.enabled = true;
             texture = cam.targetTexture;
         }
-        // When the target format is unsupported, each supported fallback overwrites the last one.
-        // The final supported entry in the list wins.
+        // When the target format is unsupported, the first supported fallback in the list is taken.
         if (texture != null && !SystemInfo.SupportsRenderTextureFormat(texture.format))
         {
             for (var i = 0; i < formats.Length; i++)
@@ -27,6 +26,7 @@ public class Rain_mask_cam : MonoBehaviour
                 if (SystemInfo.SupportsRenderTextureFormat(formats[i]))
                 {
                     texture.format = formats[i];
+                    break;
                 }
                 else
                 {

@@ -543,12 +543,12 @@ public class RoadTrafficTests
     }
 
     [Fact]
-    public void RainMaskTakesTheLastSupportedFormatAndDecalToolsFlipTheMesh()
+    public void RainMaskTakesTheFirstSupportedFormatAndDecalToolsFlipTheMesh()
     {
         Host.Boot(StartTests.NewSaveFolder());
         SystemInfo.unsupportedRenderTextureFormats.AddRange(new[] { RenderTextureFormat.RHalf, RenderTextureFormat.RGB565 });
         Host.Execute("click PlayButton");
-        Assert.Equal(RenderTextureFormat.ARGB4444, ((Camera)Host.Resolve("RainMaskCamera:Camera")).targetTexture.format);
+        Assert.Equal(RenderTextureFormat.R8, ((Camera)Host.Resolve("RainMaskCamera:Camera")).targetTexture.format);
 
         Mesh mesh = ((MeshFilter)Host.Resolve("RoadDecal:MeshFilter")).sharedMesh;
         Host.Execute("call RoadDecal SendMessage RevertNormals");
