@@ -272,13 +272,13 @@ public class AICarManager : MonoBehaviour {
 			if (pathSpline == null) {
 				Debug.LogError ("spline of " + connectedRoad.name + " does not exist");
 			} else {
-				// pointCount - 1 points are placed, evenly spaced and excluding both ends. A
-				// length of 250 with spacing 60 gives pointCount 4 and a step of 50, so points
-				// land at 50, 100 and 150. Roads shorter than twice the spacing get none.
+				// pointCount points are placed, evenly spaced and excluding both ends. A length
+				// of 250 with spacing 60 gives pointCount 4 and a step of 50, so points land at
+				// 50, 100, 150 and 200. Roads shorter than the spacing get none.
 				int pointCount = (int) (pathSpline.Length / crowdPointsSpacing);
 				if (pointCount > 0) {
 					float sizeSpacing = pathSpline.Length / (pointCount + 1);
-					for (int i = 1; i < pointCount; i++) {
+					for (int i = 1; i <= pointCount; i++) {
 						float distance = i * sizeSpacing;
 						Vector3 intervalPosition = pathSpline.InterpolateByDistance (distance);
 						AICarCrowdPoint instCrowdPoint = AICarCrowdPoint.Create (intervalPosition, bindedLanes);

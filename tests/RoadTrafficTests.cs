@@ -131,7 +131,7 @@ public class RoadTrafficTests
         Assert.Equal(new[] { "Lane_CrossEastW", "Lane_CrossWestE" }, manager.spawnPoints.Select(p => p.info.spline.name));
         Assert.All(manager.spawnPoints, p => Assert.Equal(MapRoadsLaneIndex(p.info.spline), p.info.splineIndex));
         // Crowd points along the highway (6500 long, every 6500/109), none on the short street.
-        Assert.Equal(107, manager.crowdPoints.Length);
+        Assert.Equal(108, manager.crowdPoints.Length);
         Assert.All(manager.crowdPoints, p => Assert.Equal(2, p.infos.Length));
         // A crowd point with no lane within its radius spawns nothing when its timer fires.
         AICarCrowdPoint lonely = AICarCrowdPoint.Create(new Vector3(500f, 0f, -1000f), manager.crowdPoints[0].infos.Select(i => i.spline));
@@ -463,13 +463,13 @@ public class RoadTrafficTests
     {
         Play(true);
         // Crowd points are 59.6 apart: merged above that, each alone below.
-        Assert.Equal("107", Host.Execute("call RoadTools TreeMerge 60"));
-        Assert.Equal(107, Host.Execute("call RoadTools TreeMerge 50").Split(' ').Length);
-        Assert.Equal("107", Host.Execute("call RoadTools Dbscan 60 2 0"));
+        Assert.Equal("108", Host.Execute("call RoadTools TreeMerge 60"));
+        Assert.Equal(108, Host.Execute("call RoadTools TreeMerge 50").Split(' ').Length);
+        Assert.Equal("108", Host.Execute("call RoadTools Dbscan 60 2 0"));
         Assert.Equal("", Host.Execute("call RoadTools Dbscan 50 2 0"));
-        Assert.Equal("107", Host.Execute("call RoadTools Dbscan 50 2 5"));
+        Assert.Equal("108", Host.Execute("call RoadTools Dbscan 50 2 5"));
         // The chain's two ends (noise at first, then reached from a core point) join as border points.
-        Assert.Equal("107", Host.Execute("call RoadTools Dbscan 60 3 5"));
+        Assert.Equal("108", Host.Execute("call RoadTools Dbscan 60 3 5"));
         // The Avenue runs straight, then turns onto Market Street: kept are its start, the start
         // of the bend and the last point before its end.
         Assert.Equal("(42,134) (42,324) (27.1,341.7)", Host.Execute("call RoadTools Simplify AvenueNorthR"));
