@@ -125,10 +125,10 @@ public class AICar : MonoBehaviour
         {
             info.CopySettings(sourceInfo);
         }
+        // The car leaves the pool first, so a start beyond spawnDistanceMax sends it back there.
+        Available = false;
         // Rotation is snapped here, so a reused car does not turn in from the pose it had before.
         PlaceMe(true);
-
-        Available = false;
     }
     public void TurnOff()
     {
