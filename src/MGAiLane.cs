@@ -173,12 +173,11 @@ public class MGAiLane : MonoBehaviour {
             EndConnection = MGRoadManager.GetInstance().allRailwaySwitchConnections[EndConnectionInt];
         }
 
+        navigationConnections.Clear();
         for (int it = 0; it < navigationConnectionsInts.Count; it++)
         {
             if (navigationConnectionsInts[it] >= 0 && navigationConnectionsInts[it] < MGRoadManager.GetInstance().allAvailableLanes.Count)
             {
-                // navigationConnections is appended to, not cleared, so every call adds the
-                // entries again.
                 navigationConnections.Add(MGRoadManager.GetInstance().allAvailableLanes[navigationConnectionsInts[it]]);
             }
         }
