@@ -46,6 +46,8 @@ public class MGPath
 
     public void PrepareGetPath()
     {
+        // A second run starts from no kept points.
+        _data.Clear();
         // A path with fewer than three points leaves data null and _data empty: the last point
         // only gives the end's direction, so two points make no path.
         if (_basePath.Length < 3)
