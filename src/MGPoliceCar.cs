@@ -48,10 +48,9 @@ public class MGPoliceCar : MGAiCar
 	
 	void OnDestroy()
 	{
-		// Destroying any single police car clears the whole shared list, not just its own entry.
 		if (mPoliceCars != null && mPoliceCars.Count > 0)
 		{
-			mPoliceCars.Clear();
+			mPoliceCars.Remove(this);
 		}
 	}
 	
