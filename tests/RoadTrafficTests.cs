@@ -131,8 +131,14 @@ public class RoadTrafficTests
         Assert.Equal(new[] { "Lane_CrossEastW", "Lane_CrossWestE" }, manager.spawnPoints.Select(p => p.info.spline.name));
         Assert.All(manager.spawnPoints, p => Assert.Equal(MapRoadsLaneIndex(p.info.spline), p.info.splineIndex));
         // Crowd points along the highway (6500 long, every 6500/109), none on the short street.
-        Assert.Equal(107, manager.crowdPoints.Length);
+        Assert.Equal(108, manager.crowdPoints.Length);
         Assert.All(manager.crowdPoints, p => Assert.Equal(2, p.infos.Length));
+        // A crowd point with no lane within its radius spawns nothing when its timer fires.
+        AICarCrowdPoint lonely = AICarCrowdPoint.Create(new Vector3(500f, 0f, -1000f), manager.crowdPoints[0].infos.Select(i => i.spline));
+        Assert.Empty(lonely.infos);
+        int free = manager.availableAICars.Count;
+        lonely.SpawnNow();
+        Assert.Equal(free, manager.availableAICars.Count);
         // One blocker, at the crossing that has a railway junction.
         AiCarCrossroadBlocker blocker = manager.crossroadColliders.Single(c => c != null);
         Assert.Equal(new[] { MapScene.Switch(MapRoads.CrossYard, "Entry") }, blocker.switches);
@@ -248,6 +254,24 @@ public class RoadTrafficTests
     }
 
     [Fact]
+    public void ZoneReturnsAnOlderFarCarWhileTheFourNewestStay()
+    {
+        Play(true);
+        System.Collections.Generic.List<GameObject> spawned = (System.Collections.Generic.List<GameObject>)Host.Read(Host.Resolve("TownZone:MGAiSpawnZone"), "mSpawnedVehicles");
+        // The oldest on Depot Road, behind the camera and over 350 away; four newer ones near it.
+        MGAiCar far = Place("Van", "DepotRoadR", 30f);
+        spawned.Add(far.gameObject);
+        foreach (float d in new[] { 100f, 120f, 140f, 160f })
+        {
+            spawned.Add(Place("Sedan", "AvenueNorthR", d).gameObject);
+        }
+        Host.Execute("seconds 1");
+        Assert.False(far.gameObject.activeSelf);
+        Assert.Equal(4, spawned.Count);
+        Assert.Contains(far.gameObject, MGAIPoolManager.GetInstance().queue);
+    }
+
+    [Fact]
     public void CarFollowsWaypointsAndTakesTheConnectedLaneAtTheEnd()
     {
         Play(true);
@@ -277,6 +301,24 @@ public class RoadTrafficTests
             Assert.True(van.transform.position.z - sedan.transform.position.z > 4.2f);
         }
         Assert.InRange(van.transform.position.z - sedan.transform.position.z, 4.2f, 10f);
+    }
+
+    [Fact]
+    public void CarWithoutALaneBrakesAndACarFarFromItsWaypointIsSwitchedOff()
+    {
+        Play(true);
+        // A car left with no lane brakes; the scheduler's thread goes on driving the others.
+        MGAiCar lost = Place("Van", "AvenueSouthR", 100f);
+        lost.CurrentLane = null;
+        MGAiCar car = Place("Sedan", "AvenueSouthR", 30f);
+        Host.RunRealtime(1f);
+        Assert.True(car.CurrentLaneDistance > 31f);
+        // A car 300 from its waypoint has lost its path: it leaves its lane and the scheduler.
+        car.transform.position += new Vector3(0f, 0f, 300f);
+        Host.RunRealtime(0.5f);
+        Assert.False(car.IsActive || car.gameObject.activeSelf);
+        Assert.DoesNotContain(car, Lane("AvenueSouthR").CarsOnLane);
+        Assert.Equal("1", Host.Execute("get MGAiScheduler debugCarCount"));
     }
 
     [Fact]
@@ -339,10 +381,19 @@ public class RoadTrafficTests
         Assert.InRange(car.transform.position.x, 9f, 12.5f);
     }
 
-    [Fact]
-    public void TrainCrossingMarketStreetOnRedIsReported()
+    [Theory, InlineData(false), InlineData(true)]
+    public void TrainCrossingMarketStreetOnRedIsReported(bool emptySlots)
     {
         Play(true);
+        MGAiCrossing crossing = (MGAiCrossing)Host.Resolve("MarketCrossing:MGAiCrossing");
+        if (emptySlots)
+        {
+            // An empty slot in each light group, which Start tolerates, is skipped.
+            foreach (MGAiCrossing.TrafficLightGroup group in crossing.trafficLightQueue)
+            {
+                group.lights = new MGLights[] { null }.Concat(group.lights).ToArray();
+            }
+        }
         Host.Execute("slider Throttle 1");
         Host.Execute("seconds 16");
         Assert.True(MGStreamManager.positionOffset.z > MapRoads.NorthZ + 10f);
@@ -350,6 +401,8 @@ public class RoadTrafficTests
         Assert.Equal("True", Host.Execute("get MarketCrossing:MGAiCrossing mEnteredOnRed"));
         Assert.Equal("False", Host.Execute("get MarketCrossing:MGAiCrossing mContainsTruck"));
         Assert.False(((MGLights)Host.Resolve("RailLightSouth:MGLights")).isGreen);
+        RunUntil(23.5f);
+        Assert.True(((MGLights)Host.Resolve("RailLightSouth:MGLights")).isGreen);
     }
 
     [Fact]
@@ -410,13 +463,13 @@ public class RoadTrafficTests
     {
         Play(true);
         // Crowd points are 59.6 apart: merged above that, each alone below.
-        Assert.Equal("107", Host.Execute("call RoadTools TreeMerge 60"));
-        Assert.Equal(107, Host.Execute("call RoadTools TreeMerge 50").Split(' ').Length);
-        Assert.Equal("107", Host.Execute("call RoadTools Dbscan 60 2 0"));
+        Assert.Equal("108", Host.Execute("call RoadTools TreeMerge 60"));
+        Assert.Equal(108, Host.Execute("call RoadTools TreeMerge 50").Split(' ').Length);
+        Assert.Equal("108", Host.Execute("call RoadTools Dbscan 60 2 0"));
         Assert.Equal("", Host.Execute("call RoadTools Dbscan 50 2 0"));
-        Assert.Equal("107", Host.Execute("call RoadTools Dbscan 50 2 5"));
+        Assert.Equal("108", Host.Execute("call RoadTools Dbscan 50 2 5"));
         // The chain's two ends (noise at first, then reached from a core point) join as border points.
-        Assert.Equal("107", Host.Execute("call RoadTools Dbscan 60 3 5"));
+        Assert.Equal("108", Host.Execute("call RoadTools Dbscan 60 3 5"));
         // The Avenue runs straight, then turns onto Market Street: kept are its start, the start
         // of the bend and the last point before its end.
         Assert.Equal("(42,134) (42,324) (27.1,341.7)", Host.Execute("call RoadTools Simplify AvenueNorthR"));
@@ -427,7 +480,13 @@ public class RoadTrafficTests
     {
         Play(true);
         MGRoadManager manager = MGRoadManager.GetInstance();
-        Assert.Equal(new[] { "0340", "-30115", "40115", "2405" }, manager.GetCrossRoads().Select(c => c.GetId()));
+        Assert.Equal(new[] { "0_340", "-30_115", "40_115", "2_405" }, manager.GetCrossRoads().Select(c => c.GetId()));
+        // Crossroads at x 12, z 3 and at x 1, z 23 get ids of their own.
+        Transform a = new GameObject("CrossroadA").AddComponent<MGCrossRoad>().transform;
+        Transform b = new GameObject("CrossroadB").AddComponent<MGCrossRoad>().transform;
+        a.position = new Vector3(12f, 0f, 3f);
+        b.position = new Vector3(1f, 0f, 23f);
+        Assert.NotEqual(a.GetComponent<MGCrossRoad>().GetId(), b.GetComponent<MGCrossRoad>().GetId());
         MGRoad avenue = manager.roads[0];
         Assert.True(manager.HasHash(avenue.roadHash));
         avenue.SetPoints();
@@ -484,12 +543,12 @@ public class RoadTrafficTests
     }
 
     [Fact]
-    public void RainMaskTakesTheLastSupportedFormatAndDecalToolsFlipTheMesh()
+    public void RainMaskTakesTheFirstSupportedFormatAndDecalToolsFlipTheMesh()
     {
         Host.Boot(StartTests.NewSaveFolder());
         SystemInfo.unsupportedRenderTextureFormats.AddRange(new[] { RenderTextureFormat.RHalf, RenderTextureFormat.RGB565 });
         Host.Execute("click PlayButton");
-        Assert.Equal(RenderTextureFormat.ARGB4444, ((Camera)Host.Resolve("RainMaskCamera:Camera")).targetTexture.format);
+        Assert.Equal(RenderTextureFormat.R8, ((Camera)Host.Resolve("RainMaskCamera:Camera")).targetTexture.format);
 
         Mesh mesh = ((MeshFilter)Host.Resolve("RoadDecal:MeshFilter")).sharedMesh;
         Host.Execute("call RoadDecal SendMessage RevertNormals");
