@@ -521,6 +521,9 @@ public class RoadTrafficTests
         Host.Execute("call RailwayTools:RailwayManager ConnectConnectedLanes");
         Assert.Equal(new[] { Lane(MapScene.MainLaneName(1)), Lane(MapScene.YardLaneName(MapRoads.CrossYard, "Lead")) }, Lane(MapScene.MainLaneName(0)).connectedLanes);
         Assert.Equal(new[] { Lane("StationThroughR"), Lane("MillTurn") }, Lane("StationNorthR").connectedLanes);
+        // Clearing the crossroads destroys a lane's spline kept on a separate child object.
+        Host.Execute("call RailwayTools:RailwayManager ClearCrossroads");
+        Assert.Equal(0, Lane("MarketCrossL").transform.childCount);
     }
 
     [Fact]
