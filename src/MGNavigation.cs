@@ -571,62 +571,72 @@ public class MGNavigation : MonoBehaviour
 
     private void Compute()
     {
-        List<MGAlgorithm.GraphEdge<MGAiLane>> tmpEdges = new List<MGAlgorithm.GraphEdge<MGAiLane>>();
-        // With waypoints, the route is built backwards in legs: from the last waypoint to the end,
-        // then between each pair of waypoints, then from the start to the first waypoint. This
-        // matches points, which run from the target back to the vehicle.
-        if (passThrough != null && passThrough.Count > 0)
+        // A search that throws (e.g. no lane found while the lanes are not loaded yet) draws
+        // nothing, and isComputing is still cleared so the wait coroutine and later updates go on.
+        try
         {
-            // Keeps the nodes and edges of earlier legs alive while later legs are searched, and
-            // turns freeing back on after the last leg.
-            MGAlgorithm.freeAllNodesAndEdges = false;
-            startNode = null;
-            endNode = null;
-            GetPath(passThrough[passThrough.Count - 1], endPos);
-            tmpEdges.AddRange(pathEdges);
-            if (tmpEdges.Count>0)
+            List<MGAlgorithm.GraphEdge<MGAiLane>> tmpEdges = new List<MGAlgorithm.GraphEdge<MGAiLane>>();
+            // With waypoints, the route is built backwards in legs: from the last waypoint to the end,
+            // then between each pair of waypoints, then from the start to the first waypoint. This
+            // matches points, which run from the target back to the vehicle.
+            if (passThrough != null && passThrough.Count > 0)
             {
-                // Drops the last edge of each leg, which repeats the first edge of the next leg,
-                // so the joining lane is not counted twice.
-                tmpEdges.RemoveAt(tmpEdges.Count - 1);
-            }
-            for (int i = passThrough.Count - 2; i >= 0; i--)
-            {
+                // Keeps the nodes and edges of earlier legs alive while later legs are searched, and
+                // turns freeing back on after the last leg.
+                MGAlgorithm.freeAllNodesAndEdges = false;
                 startNode = null;
                 endNode = null;
-                GetPath(passThrough[i + 1], passThrough[i]);
+                GetPath(passThrough[passThrough.Count - 1], endPos);
                 tmpEdges.AddRange(pathEdges);
-                if (tmpEdges.Count > 0)
+                if (tmpEdges.Count>0)
                 {
+                    // Drops the last edge of each leg, which repeats the first edge of the next leg,
+                    // so the joining lane is not counted twice.
                     tmpEdges.RemoveAt(tmpEdges.Count - 1);
                 }
+                for (int i = passThrough.Count - 2; i >= 0; i--)
+                {
+                    startNode = null;
+                    endNode = null;
+                    GetPath(passThrough[i + 1], passThrough[i]);
+                    tmpEdges.AddRange(pathEdges);
+                    if (tmpEdges.Count > 0)
+                    {
+                        tmpEdges.RemoveAt(tmpEdges.Count - 1);
+                    }
+                }
+                startNode = null;
+                endNode = null;
+                GetPath(startPos, passThrough[0]);
+                if (pathEdges.Count > 0)
+                {
+                    // The last leg drops its first edge instead, for the same overlap at the other
+                    // side of the join.
+                    pathEdges.RemoveAt(0);
+                }
+                tmpEdges.AddRange(pathEdges);
+                // tmpEdges replaces the shared list, so pathEdges is a fresh list after a waypoint
+                // route.
+                pathEdges = tmpEdges;
+                MGAlgorithm.freeAllNodesAndEdges = true;
             }
-            startNode = null;
-            endNode = null;
-            GetPath(startPos, passThrough[0]);
-            if (pathEdges.Count > 0)
+            else
             {
-                // The last leg drops its first edge instead, for the same overlap at the other
-                // side of the join.
-                pathEdges.RemoveAt(0);
+                GetPath(instance.startPos, instance.endPos);
             }
-            tmpEdges.AddRange(pathEdges);
-            // tmpEdges replaces the shared list, so pathEdges is a fresh list after a waypoint
-            // route.
-            pathEdges = tmpEdges;
-            MGAlgorithm.freeAllNodesAndEdges = true;
+            distanceRemaining = 0;
+            usedLanes.Clear();
+            SetLinePoints(mCurrentMode == NavigationDrawMode.MAP);
+            // An estimate: point count times resolution, e.g. 21 points at resolution 50 give 1000.
+            // AddPoint drops points that are too close together, and resolution changes with distance,
+            // so this is not the true length.
+            instance.distanceRemaining = instance.resolution * (points.Count - 1);
         }
-        else
+        catch (Exception)
         {
-            GetPath(instance.startPos, instance.endPos);
+            MGAlgorithm.freeAllNodesAndEdges = true;
+            distanceRemaining = 0;
         }
-        distanceRemaining = 0;
-        usedLanes.Clear();
-        SetLinePoints(mCurrentMode == NavigationDrawMode.MAP);
-        // An estimate: point count times resolution, e.g. 21 points at resolution 50 give 1000.
-        // AddPoint drops points that are too close together, and resolution changes with distance,
-        // so this is not the true length.
-        instance.distanceRemaining = instance.resolution * (points.Count - 1);
         isComputing = false;
     }
     private float CheckUserResolution(Vector3 point)
@@ -806,6 +816,9 @@ public class MGNavigation : MonoBehaviour
             }
             catch (Exception)
             {
+                // A route that fails to build is dropped whole, not drawn in part.
+                points.Clear();
+                return;
             }
         }
 
@@ -1143,13 +1156,20 @@ public class MGNavigation : MonoBehaviour
     }
     private void UpdateLaneGlobal()
     {
-        instance.mCurrentLane = MGNavigation.GetClosestLaneByProjection(MGVehicleNavigator.vehiclePosition, instance.mLanes, out instance.mCurrentLaneDist);
-        instance.mDistFromCurrentLane = Vector3.Distance(instance.mCurrentLane.linearSpline.InterpolateByDistance(instance.mCurrentLaneDist), MGVehicleNavigator.vehiclePosition);
-        // Beyond 60 units from every lane, resetFlag is raised; NavigationUpdate clears it on its
-        // next pass.
-        if (instance.mDistFromCurrentLane > 60)
+        // A lookup that throws (e.g. no lane found) still clears the lock, so lane tracking goes on.
+        try
         {
-            instance.resetFlag = true;
+            instance.mCurrentLane = MGNavigation.GetClosestLaneByProjection(MGVehicleNavigator.vehiclePosition, instance.mLanes, out instance.mCurrentLaneDist);
+            instance.mDistFromCurrentLane = Vector3.Distance(instance.mCurrentLane.linearSpline.InterpolateByDistance(instance.mCurrentLaneDist), MGVehicleNavigator.vehiclePosition);
+            // Beyond 60 units from every lane, resetFlag is raised; NavigationUpdate clears it on its
+            // next pass.
+            if (instance.mDistFromCurrentLane > 60)
+            {
+                instance.resetFlag = true;
+            }
+        }
+        catch (Exception)
+        {
         }
         instance.lockNavigatorUpdate = false;
     }
