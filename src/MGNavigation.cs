@@ -189,7 +189,11 @@ public class MGNavigation : MonoBehaviour
         {
             pathfindingThread.Join();
         }
-        instance = null;
+        // A second copy destroyed in Awake leaves the singleton it found in place.
+        if (instance == this)
+        {
+            instance = null;
+        }
     }
     private void OnEnable()
     {
