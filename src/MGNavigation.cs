@@ -753,15 +753,13 @@ public class MGNavigation : MonoBehaviour
                             // With a one-edge path, only the target point is added before the
                             // start lane is handled.
                             AddPoint(targetPos);
-                            break;
                         }
                     }
 
                     lane = pathEdges[i].startNode.data;
                     // Each lane is entered at the projection of the last point added, so
-                    // consecutive lanes join without a jump. A map line may do this with a single
-                    // point, since no vehicle point is added to it.
-                    if (points.Count > 1 || (mapPoints && points.Count >= 1))
+                    // consecutive lanes join without a jump, also from a one-edge path's target.
+                    if (points.Count >= 1)
                     {
                         start = lane.linearSpline.GetProjectionLaneDistance(points[points.Count - 1],10);
                     }
