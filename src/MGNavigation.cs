@@ -439,10 +439,29 @@ public class MGNavigation : MonoBehaviour
 
     public static float GetDistance(Vector3 from, Vector3 to)
     {
-        // Runs the search on the calling thread and overwrites the shared static pathEdges, so it
-        // must not overlap a background search.
-        GetPath(from, to, true, 10000, true, true);
-        return GetPathLength(pathEdges);
+        // Runs the search on the calling thread once a background search has ended, from the given
+        // start (map mode: not the axle's lane) into a list of its own, keeping the drawn route's
+        // pathEdges and their pooled nodes and edges.
+        if (pathfindingThread != null && pathfindingThread.IsAlive)
+        {
+            pathfindingThread.Join();
+        }
+        List<MGAlgorithm.GraphEdge<MGAiLane>> routeEdges = pathEdges;
+        NavigationDrawMode routeMode = instance.drawMode;
+        pathEdges = null;
+        instance.drawMode = NavigationDrawMode.MAP;
+        MGAlgorithm.freeAllNodesAndEdges = false;
+        try
+        {
+            GetPath(from, to, true, 10000, true, true);
+            return GetPathLength(pathEdges);
+        }
+        finally
+        {
+            MGAlgorithm.freeAllNodesAndEdges = true;
+            pathEdges = routeEdges;
+            instance.drawMode = routeMode;
+        }
     }
     #region PATH_SEARCH
 
