@@ -1020,10 +1020,9 @@ public class MGNavigation : MonoBehaviour
                     p = vehPos - instance.mPoints[cnt - 1];
                     n = instance.mPoints[cnt - 1] - instance.mPoints[0];
                 }
-                // Finds the vehicle's sideways offset from the segment it is on. The vectors are
-                // normalised, so the result lies between 0 and 1, which the threshold of 50
-                // checked below can never exceed.
-                Vector3 projection = (Vector3.Dot(n.normalized, p.normalized) * n.normalized);
+                // Finds the vehicle's sideways offset from the segment it is on: p less its
+                // projection onto the segment's direction.
+                Vector3 projection = (Vector3.Dot(n.normalized, p) * n.normalized);
                 float lineDistance = (p - projection).magnitude;
 
                 recalculated = false;
