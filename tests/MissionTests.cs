@@ -615,6 +615,38 @@ public class MissionTests
             Run("get freightDistanceText:UnityEngine.UI.Text text"));
     }
 
+    [Fact]
+    public void GpsOutlivesAFailedSearchWalksAOneLaneRouteAndKeepsItsRouteAndInstance()
+    {
+        Boot(false);
+        // Lanes not logged yet: the search of a taken job throws on its thread and still ends, and
+        // with the lanes back the route is drawn again.
+        List<MGAiLane> lanes = new List<MGAiLane>(Navigation().mLanes);
+        Run("call MGNavigation mLanes.Clear");
+        Run("toggle MissionPasItem(Clone) on");
+        Run("click SelectMissionButton");
+        Run("click Yes");
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => Host.Execute("get MGNavigation isComputing") == "False", 10000));
+        Navigation().mLanes.AddRange(lanes);
+        Run("seconds 2");
+        StopWithDoors();
+
+        // To Ashford: one edge (Main0 to Main1); the line follows the train's own lane too.
+        Assert.InRange(Distance(), MapScene.StationZ[0] - FrontZ() - 10f, MapScene.StationZ[0] - FrontZ() + 10f);
+        Assert.True(MGNavigation.ContainsLane(MapScene.Lane(MapScene.MainLaneName(0))));
+        Assert.True(Number("get GPSLine:LineRenderer positionCount") > 2);
+
+        // A distance asked from another point starts there and leaves the drawn route as it was.
+        float route = Number("call MGNavigation GetPathLength");
+        Assert.Equal(3600f, Number("call MGNavigation GetDistance 0,0,3000 0,0,100"));
+        Assert.Equal(route, Number("call MGNavigation GetPathLength"));
+
+        // A second copy (a scene loaded again) destroys itself, not the singleton.
+        Object.Instantiate(Navigation().gameObject);
+        Run("frames 1");
+        Assert.True(MGNavigation.IsActive());
+    }
+
     static float FrontZ()
     {
         return GameController.Instance.CurrentTrainSquad.GetMainLoco.AxleFront.Controller.info.position.z;
