@@ -189,7 +189,11 @@ public class MGNavigation : MonoBehaviour
         {
             pathfindingThread.Join();
         }
-        instance = null;
+        // A second copy destroyed in Awake leaves the singleton it found in place.
+        if (instance == this)
+        {
+            instance = null;
+        }
     }
     private void OnEnable()
     {
@@ -435,10 +439,29 @@ public class MGNavigation : MonoBehaviour
 
     public static float GetDistance(Vector3 from, Vector3 to)
     {
-        // Runs the search on the calling thread and overwrites the shared static pathEdges, so it
-        // must not overlap a background search.
-        GetPath(from, to, true, 10000, true, true);
-        return GetPathLength(pathEdges);
+        // Runs the search on the calling thread once a background search has ended, from the given
+        // start (map mode: not the axle's lane) into a list of its own, keeping the drawn route's
+        // pathEdges and their pooled nodes and edges.
+        if (pathfindingThread != null && pathfindingThread.IsAlive)
+        {
+            pathfindingThread.Join();
+        }
+        List<MGAlgorithm.GraphEdge<MGAiLane>> routeEdges = pathEdges;
+        NavigationDrawMode routeMode = instance.drawMode;
+        pathEdges = null;
+        instance.drawMode = NavigationDrawMode.MAP;
+        MGAlgorithm.freeAllNodesAndEdges = false;
+        try
+        {
+            GetPath(from, to, true, 10000, true, true);
+            return GetPathLength(pathEdges);
+        }
+        finally
+        {
+            MGAlgorithm.freeAllNodesAndEdges = true;
+            pathEdges = routeEdges;
+            instance.drawMode = routeMode;
+        }
     }
     #region PATH_SEARCH
 
@@ -571,62 +594,72 @@ public class MGNavigation : MonoBehaviour
 
     private void Compute()
     {
-        List<MGAlgorithm.GraphEdge<MGAiLane>> tmpEdges = new List<MGAlgorithm.GraphEdge<MGAiLane>>();
-        // With waypoints, the route is built backwards in legs: from the last waypoint to the end,
-        // then between each pair of waypoints, then from the start to the first waypoint. This
-        // matches points, which run from the target back to the vehicle.
-        if (passThrough != null && passThrough.Count > 0)
+        // A search that throws (e.g. no lane found while the lanes are not loaded yet) draws
+        // nothing, and isComputing is still cleared so the wait coroutine and later updates go on.
+        try
         {
-            // Keeps the nodes and edges of earlier legs alive while later legs are searched, and
-            // turns freeing back on after the last leg.
-            MGAlgorithm.freeAllNodesAndEdges = false;
-            startNode = null;
-            endNode = null;
-            GetPath(passThrough[passThrough.Count - 1], endPos);
-            tmpEdges.AddRange(pathEdges);
-            if (tmpEdges.Count>0)
+            List<MGAlgorithm.GraphEdge<MGAiLane>> tmpEdges = new List<MGAlgorithm.GraphEdge<MGAiLane>>();
+            // With waypoints, the route is built backwards in legs: from the last waypoint to the end,
+            // then between each pair of waypoints, then from the start to the first waypoint. This
+            // matches points, which run from the target back to the vehicle.
+            if (passThrough != null && passThrough.Count > 0)
             {
-                // Drops the last edge of each leg, which repeats the first edge of the next leg,
-                // so the joining lane is not counted twice.
-                tmpEdges.RemoveAt(tmpEdges.Count - 1);
-            }
-            for (int i = passThrough.Count - 2; i >= 0; i--)
-            {
+                // Keeps the nodes and edges of earlier legs alive while later legs are searched, and
+                // turns freeing back on after the last leg.
+                MGAlgorithm.freeAllNodesAndEdges = false;
                 startNode = null;
                 endNode = null;
-                GetPath(passThrough[i + 1], passThrough[i]);
+                GetPath(passThrough[passThrough.Count - 1], endPos);
                 tmpEdges.AddRange(pathEdges);
-                if (tmpEdges.Count > 0)
+                if (tmpEdges.Count>0)
                 {
+                    // Drops the last edge of each leg, which repeats the first edge of the next leg,
+                    // so the joining lane is not counted twice.
                     tmpEdges.RemoveAt(tmpEdges.Count - 1);
                 }
+                for (int i = passThrough.Count - 2; i >= 0; i--)
+                {
+                    startNode = null;
+                    endNode = null;
+                    GetPath(passThrough[i + 1], passThrough[i]);
+                    tmpEdges.AddRange(pathEdges);
+                    if (tmpEdges.Count > 0)
+                    {
+                        tmpEdges.RemoveAt(tmpEdges.Count - 1);
+                    }
+                }
+                startNode = null;
+                endNode = null;
+                GetPath(startPos, passThrough[0]);
+                if (pathEdges.Count > 0)
+                {
+                    // The last leg drops its first edge instead, for the same overlap at the other
+                    // side of the join.
+                    pathEdges.RemoveAt(0);
+                }
+                tmpEdges.AddRange(pathEdges);
+                // tmpEdges replaces the shared list, so pathEdges is a fresh list after a waypoint
+                // route.
+                pathEdges = tmpEdges;
+                MGAlgorithm.freeAllNodesAndEdges = true;
             }
-            startNode = null;
-            endNode = null;
-            GetPath(startPos, passThrough[0]);
-            if (pathEdges.Count > 0)
+            else
             {
-                // The last leg drops its first edge instead, for the same overlap at the other
-                // side of the join.
-                pathEdges.RemoveAt(0);
+                GetPath(instance.startPos, instance.endPos);
             }
-            tmpEdges.AddRange(pathEdges);
-            // tmpEdges replaces the shared list, so pathEdges is a fresh list after a waypoint
-            // route.
-            pathEdges = tmpEdges;
-            MGAlgorithm.freeAllNodesAndEdges = true;
+            distanceRemaining = 0;
+            usedLanes.Clear();
+            SetLinePoints(mCurrentMode == NavigationDrawMode.MAP);
+            // An estimate: point count times resolution, e.g. 21 points at resolution 50 give 1000.
+            // AddPoint drops points that are too close together, and resolution changes with distance,
+            // so this is not the true length.
+            instance.distanceRemaining = instance.resolution * (points.Count - 1);
         }
-        else
+        catch (Exception)
         {
-            GetPath(instance.startPos, instance.endPos);
+            MGAlgorithm.freeAllNodesAndEdges = true;
+            distanceRemaining = 0;
         }
-        distanceRemaining = 0;
-        usedLanes.Clear();
-        SetLinePoints(mCurrentMode == NavigationDrawMode.MAP);
-        // An estimate: point count times resolution, e.g. 21 points at resolution 50 give 1000.
-        // AddPoint drops points that are too close together, and resolution changes with distance,
-        // so this is not the true length.
-        instance.distanceRemaining = instance.resolution * (points.Count - 1);
         isComputing = false;
     }
     private float CheckUserResolution(Vector3 point)
@@ -739,15 +772,13 @@ public class MGNavigation : MonoBehaviour
                             // With a one-edge path, only the target point is added before the
                             // start lane is handled.
                             AddPoint(targetPos);
-                            break;
                         }
                     }
 
                     lane = pathEdges[i].startNode.data;
                     // Each lane is entered at the projection of the last point added, so
-                    // consecutive lanes join without a jump. A map line may do this with a single
-                    // point, since no vehicle point is added to it.
-                    if (points.Count > 1 || (mapPoints && points.Count >= 1))
+                    // consecutive lanes join without a jump, also from a one-edge path's target.
+                    if (points.Count >= 1)
                     {
                         start = lane.linearSpline.GetProjectionLaneDistance(points[points.Count - 1],10);
                     }
@@ -806,6 +837,9 @@ public class MGNavigation : MonoBehaviour
             }
             catch (Exception)
             {
+                // A route that fails to build is dropped whole, not drawn in part.
+                points.Clear();
+                return;
             }
         }
 
@@ -986,10 +1020,9 @@ public class MGNavigation : MonoBehaviour
                     p = vehPos - instance.mPoints[cnt - 1];
                     n = instance.mPoints[cnt - 1] - instance.mPoints[0];
                 }
-                // Finds the vehicle's sideways offset from the segment it is on. The vectors are
-                // normalised, so the result lies between 0 and 1, which the threshold of 50
-                // checked below can never exceed.
-                Vector3 projection = (Vector3.Dot(n.normalized, p.normalized) * n.normalized);
+                // Finds the vehicle's sideways offset from the segment it is on: p less its
+                // projection onto the segment's direction.
+                Vector3 projection = (Vector3.Dot(n.normalized, p) * n.normalized);
                 float lineDistance = (p - projection).magnitude;
 
                 recalculated = false;
@@ -1143,13 +1176,20 @@ public class MGNavigation : MonoBehaviour
     }
     private void UpdateLaneGlobal()
     {
-        instance.mCurrentLane = MGNavigation.GetClosestLaneByProjection(MGVehicleNavigator.vehiclePosition, instance.mLanes, out instance.mCurrentLaneDist);
-        instance.mDistFromCurrentLane = Vector3.Distance(instance.mCurrentLane.linearSpline.InterpolateByDistance(instance.mCurrentLaneDist), MGVehicleNavigator.vehiclePosition);
-        // Beyond 60 units from every lane, resetFlag is raised; NavigationUpdate clears it on its
-        // next pass.
-        if (instance.mDistFromCurrentLane > 60)
+        // A lookup that throws (e.g. no lane found) still clears the lock, so lane tracking goes on.
+        try
         {
-            instance.resetFlag = true;
+            instance.mCurrentLane = MGNavigation.GetClosestLaneByProjection(MGVehicleNavigator.vehiclePosition, instance.mLanes, out instance.mCurrentLaneDist);
+            instance.mDistFromCurrentLane = Vector3.Distance(instance.mCurrentLane.linearSpline.InterpolateByDistance(instance.mCurrentLaneDist), MGVehicleNavigator.vehiclePosition);
+            // Beyond 60 units from every lane, resetFlag is raised; NavigationUpdate clears it on its
+            // next pass.
+            if (instance.mDistFromCurrentLane > 60)
+            {
+                instance.resetFlag = true;
+            }
+        }
+        catch (Exception)
+        {
         }
         instance.lockNavigatorUpdate = false;
     }
