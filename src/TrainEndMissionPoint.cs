@@ -92,8 +92,8 @@ public class TrainEndMissionPoint : MonoBehaviour
         if (missionSlot.missionState == MissionSlot.MissionState.TrainEmpty)
             return;
 
-        // Needs at least three counted trigger entries; with two or fewer the stop is ignored.
-        if (wagonsOnTrack <= 2)
+        // Every wagon carrying the mission must stand in the trigger; with fewer the stop is ignored.
+        if (wagonsOnTrack == 0 || wagonsOnTrack < missionSlot.GetMissionWagonsCount())
             return;
 
         // Stored before the event is raised so handlers of the detach event can read the current

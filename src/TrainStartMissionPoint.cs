@@ -33,7 +33,7 @@ public class TrainStartMissionPoint : MonoBehaviour
 
     void TrainStopMoving()
     {
-        // Requires more than two counted entries, the same threshold as the end point.
+        // Requires more than two counted entries.
         if (wagonsOnTrack > 2 && missionSlot != null)
         {
             GameEvents.Instance.TrainReadyForLoad(missionSlot);

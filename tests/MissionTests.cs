@@ -56,13 +56,13 @@ public class MissionTests
         return saves;
     }
 
-    /// <summary>The loco with three hopper wagons bought for it in place of the two coaches.</summary>
-    static void FreightConsist()
+    /// <summary>The loco with three hopper wagons (or others) bought for it in place of the two coaches.</summary>
+    static void FreightConsist(string wagon = "Hopper", int count = 3)
     {
         Run("call GameController currentProfile.playerSquad.playerRailVehicles.RemoveRange 1 2");
-        for (int i = 2; i < 5; i++)
+        for (int i = 2; i < 2 + count; i++)
         {
-            Run("call GameController BuyWagon Data/Wagons/Hopper");
+            Run("call GameController BuyWagon Data/Wagons/" + wagon);
             Run("call GameController currentProfile.playerSquad.ConnectOneVehicle \"GameController currentProfile.playerWagons[" + i + "]\" false");
         }
         Run("call GameController currentProfile.playerSquad.SpawnTrain");
@@ -118,12 +118,12 @@ public class MissionTests
     }
 
     /// <summary>Drives to the job's start siding, loads every wagon and confirms.</summary>
-    static void DriveAndLoad(MissionSlot job)
+    static void DriveAndLoad(MissionSlot job, int wagons = 3)
     {
         Run("call PanelsManager Close");
         DriveIn(PointIndex(job.missionPoint), job.sourceTrackNo, true);
         Run("click LoadCargoButton");
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < wagons; i++)
         {
             Run("click loadCargoButton");
             Run("seconds 2");
@@ -334,6 +334,45 @@ public class MissionTests
         Run("call PanelsManager Back");
         Run("seconds 121");
         Assert.All(wagons, w => Assert.False(w.lockedAfterFreightMission));
+    }
+
+    [Fact]
+    public void FourWagonJobUnloadsOnlyWithAllItsWagonsInTheSiding()
+    {
+        Boot();
+        FreightConsist("Flatcar", 4);
+        OpenBoard();
+        MissionFreightItem item = BoardItems().Where(i => i.freightMission.cargoCount == 4).OrderBy(i => i.freightMission.distance).First();
+        item.toggle.isOn = true;
+        Run("click SelectMissionButton");
+        Run("click Yes");
+        MissionSlot job = item.freightMission;
+        DriveAndLoad(job, 4);
+        Assert.Equal(4, job.GetMissionWagonsCount());
+        DriveIn(PointIndex(job.missionPoint), job.sourceTrackNo, false);
+        Run("call MapScene SetYardRoute " + PointIndex(job.missionPoint) + " -1");
+
+        // Creeps into the end siding and stops with three of the four flatcars in it: no unloading.
+        TrainEndMissionPoint end = Siding(job.destination, job.destinationTrackNo).GetComponent<TrainEndMissionPoint>();
+        Run("call MapScene SetYardRoute " + PointIndex(job.destination) + " " + job.destinationTrackNo);
+        Run("toggle Reverser on");
+        while (end.wagonsOnTrack < 3)
+        {
+            bool fast = Number("get TrainEngine currentSpeed") > 4f;
+            Run("slider Throttle " + (fast ? "0" : "0.3"));
+            Run("slider CompoundServiceBrake " + (fast ? "0.5" : "0"));
+            Run("seconds 0.5");
+        }
+        Run("slider Throttle 0");
+        Run("slider CompoundServiceBrake 1");
+        Run("seconds 20");
+        Assert.Equal(3, end.wagonsOnTrack);
+        Assert.Equal("False", Run("get UnloadCargoButton activeSelf"));
+
+        Run("slider CompoundServiceBrake 0");
+        DriveIn(PointIndex(job.destination), job.destinationTrackNo, true);
+        Assert.Equal(4, end.wagonsOnTrack);
+        Assert.Equal("True", Run("get UnloadCargoButton activeSelf"));
     }
 
     // ---- 5. cancel a freight job ----
