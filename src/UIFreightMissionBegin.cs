@@ -37,7 +37,9 @@ public class UIFreightMissionBegin : Panel {
   }
 
   public override void Resume() {
-    ShowPanel(null);
+    // Shows the panel as it was paused: ShowPanel would reset the station counters while the
+    // wagons keep what they loaded.
+    gameObject.SetActive(true);
   }
 
   public override void Pause() {

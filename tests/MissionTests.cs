@@ -272,6 +272,13 @@ public class MissionTests
         {
             Run("click loadCargoButton");
             Run("seconds 2");
+            if (i == 0)
+            {
+                // A panel over the loading and back: the station keeps what is already loaded.
+                Run("call PanelsManager Open Settings");
+                Run("call PanelsManager Back");
+                Assert.Contains("cargoTypeUIText=\"Grain " + (job.cargoMass - 60) + " / " + job.cargoMass + " Tons\"", Host.Panels());
+            }
         }
         Run("click OkButton");
         Assert.Equal(MissionSlot.MissionState.TrainLoaded, job.missionState);
