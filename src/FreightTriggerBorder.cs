@@ -39,9 +39,9 @@ public class FreightTriggerBorder : MonoBehaviour
 		this.end.localScale = Vector3.one;
 		this.mid.localRotation = Quaternion.identity;
 		this.mid.localPosition = Vector3.zero;
-		// The middle widens only past length 3: for z = 10 its X scale is 1 + (1.0 - 1.4) = 0.6,
-		// and for z = 20 it is 1 + 0.6 = 1.6.
-		this.mid.localScale = ((z > 3f) ? (Vector3.one + Vector3.right * (0.1f * z - 1.4f)) : Vector3.one);
+		// The middle widens only past length 14, where its X scale is still 1: for z = 20 it is
+		// 1 + (2.0 - 1.4) = 1.6.
+		this.mid.localScale = ((z > 14f) ? (Vector3.one + Vector3.right * (0.1f * z - 1.4f)) : Vector3.one);
 		this.icon.localRotation = Quaternion.identity;
 		this.icon.localPosition = Vector3.zero;
 		this.icon.localScale = Vector3.one;

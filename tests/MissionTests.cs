@@ -304,6 +304,23 @@ public class MissionTests
         Assert.DoesNotContain("[FreightMissionBegin]", Host.Panels());
     }
 
+    [Fact]
+    public void TriggerBorderMiddleWidensOnlyPastItsOwnLength()
+    {
+        FreightTriggerBorder border = new GameObject("Border").AddComponent<FreightTriggerBorder>();
+        border.start = new GameObject("Start").transform;
+        border.end = new GameObject("End").transform;
+        border.mid = new GameObject("Mid").transform;
+        border.icon = new GameObject("Icon").transform;
+        Transform alignment = new GameObject("Alignment").transform;
+        foreach (float length in new[] { 3.5f, 10f, 20f })
+        {
+            alignment.localScale = new Vector3(1f, 1f, length);
+            border.AlignTo(alignment, new GameObject("Parent").transform, null);
+            Assert.Equal(length < 14f ? 1f : 1.6f, border.mid.localScale.x, 3);
+        }
+    }
+
     // ---- 4. deliver ----
 
     [Fact]
