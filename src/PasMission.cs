@@ -212,6 +212,8 @@ public class PasMission : IMission
 	{
 		if (this.route.timeTable == null || this.route.timeTable.Length == 0)
 		{
+			// A route without a timetable keeps the leading 0 alone: no scheduled legs.
+			this.timeTable = new int[] { 0 };
 			return;
 		}
 		this.timeTable = Enumerable.ToArray<int>(new int[]

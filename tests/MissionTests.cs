@@ -507,6 +507,18 @@ public class MissionTests
     }
 
     [Fact]
+    public void PassengerRouteWithoutTimetableHasNoScheduledTime()
+    {
+        Boot(false);
+        PasRouteObject route = (PasRouteObject)Object.Instantiate(GameController.Instance.pasRoutesList[0]);
+        route.timeTable = null;
+        PasMission mission = new PasMission(route);
+        mission.Init();
+        Assert.Equal(0, mission.GetTotalMissionTime());
+        Assert.Contains("timeTable count: 1", mission.ToString());
+    }
+
+    [Fact]
     public void PassengerJobRefusedWithFreightCarOrWithoutPassengerCar()
     {
         Boot(false);
