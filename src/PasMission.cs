@@ -71,12 +71,13 @@ public class PasMission : IMission
 	/// </summary>
 	public void Init()
 	{
-		// Guards a second call, though the flag itself is set nowhere in this code.
+		// Guards a second call: the flag is set on the first.
 		if (this.initiated)
 		{
 			Debug.LogError("Already Initiated!");
 			return;
 		}
+		this.initiated = true;
 		this.missionElements = new List<PasMissionElement>();
 		for (int i = 0; i < this.route.stations.Count; i++)
 		{
