@@ -136,6 +136,7 @@ public class UIMissionCompleted : Panel, IPointerDownHandler {
         totalCrystals = 0;
         totalExp = 0;
         items = new List<MissionCompleteDetailsItem>();
+        currentDscr.Clear();
         currentAnimationIndex = 0;
         currentSliderValue = 0;
         profitSlider.value = 0;
