@@ -49,6 +49,7 @@ public class UIFreightMissionCompleted : SimplePanel
         cargoName.text = tempMission.product.productName;
         sourceName.text = tempMission.missionPoint.pointName;
         destinationName.text = tempMission.destination.pointName;
+        distanceValue.text = tempMission.GetFormattedTotalDistance();
 
         // The texts are filled before the job is dropped from the profile. Opening this panel is
         // what removes the job, and missionNow is cleared with it.
