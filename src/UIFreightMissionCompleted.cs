@@ -15,7 +15,8 @@ public class UIFreightMissionCompleted : SimplePanel
 
     public override void Resume()
     {
-        ShowPanel();
+        // Shows the texts filled on Open again; ShowPanel needs the mission parameters.
+        gameObject.SetActive(true);
     }
 
     public override void Pause()
@@ -35,7 +36,7 @@ public class UIFreightMissionCompleted : SimplePanel
     public Text distanceValue;
 
     /// <summary>
-    /// Without params, as when called from Resume, nothing is displayed and no job is removed.
+    /// Without params nothing is displayed and no job is removed.
     /// </summary>
     private void ShowPanel(Dictionary<string, object> panelParams = null)
     {
