@@ -71,12 +71,13 @@ public class PasMission : IMission
 	/// </summary>
 	public void Init()
 	{
-		// Guards a second call, though the flag itself is set nowhere in this code.
+		// Guards a second call: the flag is set on the first.
 		if (this.initiated)
 		{
 			Debug.LogError("Already Initiated!");
 			return;
 		}
+		this.initiated = true;
 		this.missionElements = new List<PasMissionElement>();
 		for (int i = 0; i < this.route.stations.Count; i++)
 		{
@@ -212,6 +213,8 @@ public class PasMission : IMission
 	{
 		if (this.route.timeTable == null || this.route.timeTable.Length == 0)
 		{
+			// A route without a timetable keeps the leading 0 alone: no scheduled legs.
+			this.timeTable = new int[] { 0 };
 			return;
 		}
 		this.timeTable = Enumerable.ToArray<int>(new int[]

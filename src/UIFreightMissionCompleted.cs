@@ -15,7 +15,8 @@ public class UIFreightMissionCompleted : SimplePanel
 
     public override void Resume()
     {
-        ShowPanel();
+        // Shows the texts filled on Open again; ShowPanel needs the mission parameters.
+        gameObject.SetActive(true);
     }
 
     public override void Pause()
@@ -35,7 +36,7 @@ public class UIFreightMissionCompleted : SimplePanel
     public Text distanceValue;
 
     /// <summary>
-    /// Without params, as when called from Resume, nothing is displayed and no job is removed.
+    /// Without params nothing is displayed and no job is removed.
     /// </summary>
     private void ShowPanel(Dictionary<string, object> panelParams = null)
     {
@@ -49,6 +50,7 @@ public class UIFreightMissionCompleted : SimplePanel
         cargoName.text = tempMission.product.productName;
         sourceName.text = tempMission.missionPoint.pointName;
         destinationName.text = tempMission.destination.pointName;
+        distanceValue.text = tempMission.GetFormattedTotalDistance();
 
         // The texts are filled before the job is dropped from the profile. Opening this panel is
         // what removes the job, and missionNow is cleared with it.

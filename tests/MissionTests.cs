@@ -56,13 +56,13 @@ public class MissionTests
         return saves;
     }
 
-    /// <summary>The loco with three hopper wagons bought for it in place of the two coaches.</summary>
-    static void FreightConsist()
+    /// <summary>The loco with three hopper wagons (or others) bought for it in place of the two coaches.</summary>
+    static void FreightConsist(string wagon = "Hopper", int count = 3)
     {
         Run("call GameController currentProfile.playerSquad.playerRailVehicles.RemoveRange 1 2");
-        for (int i = 2; i < 5; i++)
+        for (int i = 2; i < 2 + count; i++)
         {
-            Run("call GameController BuyWagon Data/Wagons/Hopper");
+            Run("call GameController BuyWagon Data/Wagons/" + wagon);
             Run("call GameController currentProfile.playerSquad.ConnectOneVehicle \"GameController currentProfile.playerWagons[" + i + "]\" false");
         }
         Run("call GameController currentProfile.playerSquad.SpawnTrain");
@@ -118,12 +118,12 @@ public class MissionTests
     }
 
     /// <summary>Drives to the job's start siding, loads every wagon and confirms.</summary>
-    static void DriveAndLoad(MissionSlot job)
+    static void DriveAndLoad(MissionSlot job, int wagons = 3)
     {
         Run("call PanelsManager Close");
         DriveIn(PointIndex(job.missionPoint), job.sourceTrackNo, true);
         Run("click LoadCargoButton");
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < wagons; i++)
         {
             Run("click loadCargoButton");
             Run("seconds 2");
@@ -272,6 +272,13 @@ public class MissionTests
         {
             Run("click loadCargoButton");
             Run("seconds 2");
+            if (i == 0)
+            {
+                // A panel over the loading and back: the station keeps what is already loaded.
+                Run("call PanelsManager Open Settings");
+                Run("call PanelsManager Back");
+                Assert.Contains("cargoTypeUIText=\"Grain " + (job.cargoMass - 60) + " / " + job.cargoMass + " Tons\"", Host.Panels());
+            }
         }
         Run("click OkButton");
         Assert.Equal(MissionSlot.MissionState.TrainLoaded, job.missionState);
@@ -295,6 +302,23 @@ public class MissionTests
         Boot();
         Assert.StartsWith("called", Run("call PanelsManager Open FreightMissionBegin"));
         Assert.DoesNotContain("[FreightMissionBegin]", Host.Panels());
+    }
+
+    [Fact]
+    public void TriggerBorderMiddleWidensOnlyPastItsOwnLength()
+    {
+        FreightTriggerBorder border = new GameObject("Border").AddComponent<FreightTriggerBorder>();
+        border.start = new GameObject("Start").transform;
+        border.end = new GameObject("End").transform;
+        border.mid = new GameObject("Mid").transform;
+        border.icon = new GameObject("Icon").transform;
+        Transform alignment = new GameObject("Alignment").transform;
+        foreach (float length in new[] { 3.5f, 10f, 20f })
+        {
+            alignment.localScale = new Vector3(1f, 1f, length);
+            border.AlignTo(alignment, new GameObject("Parent").transform, null);
+            Assert.Equal(length < 14f ? 1f : 1.6f, border.mid.localScale.x, 3);
+        }
     }
 
     // ---- 4. deliver ----
@@ -334,6 +358,45 @@ public class MissionTests
         Run("call PanelsManager Back");
         Run("seconds 121");
         Assert.All(wagons, w => Assert.False(w.lockedAfterFreightMission));
+    }
+
+    [Fact]
+    public void FourWagonJobUnloadsOnlyWithAllItsWagonsInTheSiding()
+    {
+        Boot();
+        FreightConsist("Flatcar", 4);
+        OpenBoard();
+        MissionFreightItem item = BoardItems().Where(i => i.freightMission.cargoCount == 4).OrderBy(i => i.freightMission.distance).First();
+        item.toggle.isOn = true;
+        Run("click SelectMissionButton");
+        Run("click Yes");
+        MissionSlot job = item.freightMission;
+        DriveAndLoad(job, 4);
+        Assert.Equal(4, job.GetMissionWagonsCount());
+        DriveIn(PointIndex(job.missionPoint), job.sourceTrackNo, false);
+        Run("call MapScene SetYardRoute " + PointIndex(job.missionPoint) + " -1");
+
+        // Creeps into the end siding and stops with three of the four flatcars in it: no unloading.
+        TrainEndMissionPoint end = Siding(job.destination, job.destinationTrackNo).GetComponent<TrainEndMissionPoint>();
+        Run("call MapScene SetYardRoute " + PointIndex(job.destination) + " " + job.destinationTrackNo);
+        Run("toggle Reverser on");
+        while (end.wagonsOnTrack < 3)
+        {
+            bool fast = Number("get TrainEngine currentSpeed") > 4f;
+            Run("slider Throttle " + (fast ? "0" : "0.3"));
+            Run("slider CompoundServiceBrake " + (fast ? "0.5" : "0"));
+            Run("seconds 0.5");
+        }
+        Run("slider Throttle 0");
+        Run("slider CompoundServiceBrake 1");
+        Run("seconds 20");
+        Assert.Equal(3, end.wagonsOnTrack);
+        Assert.Equal("False", Run("get UnloadCargoButton activeSelf"));
+
+        Run("slider CompoundServiceBrake 0");
+        DriveIn(PointIndex(job.destination), job.destinationTrackNo, true);
+        Assert.Equal(4, end.wagonsOnTrack);
+        Assert.Equal("True", Run("get UnloadCargoButton activeSelf"));
     }
 
     // ---- 5. cancel a freight job ----
@@ -441,6 +504,18 @@ public class MissionTests
         Run("click FreightTabButton");
         Assert.NotEmpty(BoardItems());
         Assert.Equal("True", Run("get NextCityButton activeSelf"));
+    }
+
+    [Fact]
+    public void PassengerRouteWithoutTimetableHasNoScheduledTime()
+    {
+        Boot(false);
+        PasRouteObject route = (PasRouteObject)Object.Instantiate(GameController.Instance.pasRoutesList[0]);
+        route.timeTable = null;
+        PasMission mission = new PasMission(route);
+        mission.Init();
+        Assert.Equal(0, mission.GetTotalMissionTime());
+        Assert.Contains("timeTable count: 1", mission.ToString());
     }
 
     [Fact]
