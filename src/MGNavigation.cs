@@ -64,6 +64,7 @@ public class MGNavigation : MonoBehaviour
     private bool isComputing;
     private IEnumerator currentCoroutine;
     private static Thread pathfindingThread;
+    private static Thread laneLookupThread;
     private float minResolution = 3f;
     public float resolutionFadeDist = 500f;
     #endregion
@@ -184,10 +185,14 @@ public class MGNavigation : MonoBehaviour
     }
     private void OnDestroy()
     {
-        // A search still running reads instance on its thread, so it is joined first.
+        // A search or lane lookup still running reads instance on its thread, so it is joined first.
         if (pathfindingThread != null && pathfindingThread.IsAlive)
         {
             pathfindingThread.Join();
+        }
+        if (laneLookupThread != null && laneLookupThread.IsAlive)
+        {
+            laneLookupThread.Join();
         }
         // A second copy destroyed in Awake leaves the singleton it found in place.
         if (instance == this)
@@ -1136,7 +1141,7 @@ public class MGNavigation : MonoBehaviour
             if (instance.mDistFromCurrentLane > 10f)
             {
                 instance.lockNavigatorUpdate = true;
-                Thread laneLookupThread = new Thread(instance.UpdateLaneGlobal);
+                laneLookupThread = new Thread(instance.UpdateLaneGlobal);
                 laneLookupThread.Start();
                 return;
             }
