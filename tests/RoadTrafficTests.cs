@@ -183,6 +183,8 @@ public class RoadTrafficTests
     public void PooledCarStopsAtTheLevelCrossingWhileTheTrainHoldsIt()
     {
         Play();
+        // No AI train comes by at its random time, so only the player's train holds the crossing.
+        Host.Execute("call TrainAiManager turnOff");
         Collider blocker = AICarManager.Instance.crossroadColliders.Single(c => c != null).GetComponent<Collider>();
         Assert.False(blocker.enabled);
         Host.Execute("slider Throttle 1");
