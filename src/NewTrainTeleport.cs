@@ -14,10 +14,10 @@ public class NewTrainTeleport : MonoBehaviour {
     {
         var trainSquad = GetComponent<TrainSquad>();
 
-        var pomRailInfo2 = trainSquad.GetSaveInfo();
+        var saveInfo = trainSquad.GetSaveInfo();
 
-        RespPosition = pomRailInfo2.position;
-        RespRotation = pomRailInfo2.rotation.eulerAngles;
+        RespPosition = saveInfo.position;
+        RespRotation = saveInfo.rotation.eulerAngles;
 
 
 
@@ -28,16 +28,16 @@ public class NewTrainTeleport : MonoBehaviour {
     public void teleport()
     {
 
-        RailwayLaneController.TransformInfo pomRailInfo2 = new RailwayLaneController.TransformInfo();
-        pomRailInfo2.position = RespPosition;
-        pomRailInfo2.rotation = Quaternion.Euler(RespRotation);
+        RailwayLaneController.TransformInfo saveInfo = new RailwayLaneController.TransformInfo();
+        saveInfo.position = RespPosition;
+        saveInfo.rotation = Quaternion.Euler(RespRotation);
 
 
       
         var trainSquad = GetComponent<TrainSquad>();
-        float simspantime = 0;
-        // The returned simspantime is not used.
-        trainSquad.SetSaveInfo(pomRailInfo2, out simspantime);
+        float distanceFromSource = 0;
+        // The returned distanceFromSource is not used.
+        trainSquad.SetSaveInfo(saveInfo, out distanceFromSource);
 
 
 

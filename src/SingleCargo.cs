@@ -13,10 +13,10 @@ public class SingleCargo : MonoBehaviour
 		}
 		// Picks one cargo variant at random to show; all others are destroyed, so the choice stays
 		// fixed for this object.
-		int num = UnityEngine.Random.Range(0, this.Cargos.Count);
+		int shownIndex = UnityEngine.Random.Range(0, this.Cargos.Count);
 		for (int i = 0; i < this.Cargos.Count; i++)
 		{
-			if (i == num)
+			if (i == shownIndex)
 			{
 				this.Cargos[i].SetActive(true);
 			}
