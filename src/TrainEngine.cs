@@ -275,13 +275,13 @@ public class TrainEngine : MonoBehaviour {
     private void RecalculateDragForce() {
         // Holds |speed|, so the drag terms are sign-free magnitudes: quadratic aerodynamic, linear
         // friction and constant rolling.
-        var squareSpeed = Mathf.Abs(currentSpeed);
-        AerodynamicDragForce = getSquad.AerodynamicDragFactor * squareSpeed * squareSpeed;
-        FrictionDragForce = getSquad.FrictionDragFactor * squareSpeed;
+        var absSpeed = Mathf.Abs(currentSpeed);
+        AerodynamicDragForce = getSquad.AerodynamicDragFactor * absSpeed * absSpeed;
+        FrictionDragForce = getSquad.FrictionDragFactor * absSpeed;
         RollingDragForce = getSquad.RollingDragFactor;
-        if (squareSpeed < 40) {
+        if (absSpeed < 40) {
             // Below 40, rolling drag rises linearly to 5x at rest; at speed 20 it is 3x.
-            RollingDragForce *= 1 + 4 * (1 - squareSpeed / 40);
+            RollingDragForce *= 1 + 4 * (1 - absSpeed / 40);
         }
 
         currentDragForce = AerodynamicDragForce + RollingDragForce + FrictionDragForce;
@@ -292,9 +292,9 @@ public class TrainEngine : MonoBehaviour {
         // Whenever the loco's service and dynamic braking exceed maxLocosServiceBrakeForce, the
         // excess comes off the service part, so their total equals that max. For example, max 100,
         // service 80 and dynamic 50 give an excess of 30 and a service part of 50.
-        var localBrake = currentDynamicBrakeForce + currentLocosServiceBrakeForceMax - getSquad.maxLocosServiceBrakeForce;
-        localBrake = localBrake > 0 ? localBrake : 0;
-        currentLocosServiceBrakeForce = currentLocosServiceBrakeForceMax - localBrake;
+        var excessBrake = currentDynamicBrakeForce + currentLocosServiceBrakeForceMax - getSquad.maxLocosServiceBrakeForce;
+        excessBrake = excessBrake > 0 ? excessBrake : 0;
+        currentLocosServiceBrakeForce = currentLocosServiceBrakeForceMax - excessBrake;
         currentTotalBrakingForce =
             currentLocosServiceBrakeForce + currentWaggonsServiceBrakeForce + currentDynamicBrakeForce;
     }
@@ -335,10 +335,10 @@ public class TrainEngine : MonoBehaviour {
                         // Force to stop within the clearance from v² = 2ad, plus 5. Mass 1000,
                         // speed 10 and clearance 50 give 1005. It can only raise the existing
                         // brake force.
-                        var currentTotalBrakingForce2 =
+                        var stoppingBrakingForce =
                             (getSquad.totalMass * currentSpeed * currentSpeed / (2 * obstacleSubstracted)) + 5;
-                        if (currentTotalBrakingForce2 > currentTotalBrakingForce) {
-                            currentTotalBrakingForce = currentTotalBrakingForce2;
+                        if (stoppingBrakingForce > currentTotalBrakingForce) {
+                            currentTotalBrakingForce = stoppingBrakingForce;
                         }
                     }
                 }
