@@ -53,7 +53,7 @@ public class FuelEndUI : MonoBehaviour, IPointerDownHandler {
 
     void OnEnable()
     {
-        TrainEvents.OnFuelEnd += TrySwowRefuelWindow;
+        TrainEvents.OnFuelEnd += TryShowRefuelWindow;
         ModalWindow.OnShow += PauseTime;
         ModalWindow.OnHide += UnpauseTime;
         TrainEvents.OnPlayerTrainSpawn += SpawnTrain;
@@ -63,7 +63,7 @@ public class FuelEndUI : MonoBehaviour, IPointerDownHandler {
 
     void OnDisable()
     {
-        TrainEvents.OnFuelEnd -= TrySwowRefuelWindow;
+        TrainEvents.OnFuelEnd -= TryShowRefuelWindow;
         ModalWindow.OnShow -= PauseTime;
         ModalWindow.OnHide -= UnpauseTime;
         TrainEvents.OnPlayerTrainSpawn -= SpawnTrain;
@@ -109,7 +109,7 @@ public class FuelEndUI : MonoBehaviour, IPointerDownHandler {
         {
             if (!GameController.Instance.CurrentTrainSquad.onlyLocomotives[i].noFuel)
             {
-                RectTransform newFuel = (RectTransform)Instantiate(fuelIndicatorPrefab);
+                RectTransform newFuel = Instantiate(fuelIndicatorPrefab);
                 newFuel.transform.parent = mainCanvas.transform;
                 newFuel.GetComponent<TrainFuelItem>().train = GameController.Instance.CurrentTrainSquad.onlyLocomotives[i].GetComponent<TrainFuel>();
             }
@@ -178,18 +178,18 @@ public class FuelEndUI : MonoBehaviour, IPointerDownHandler {
 
     private int GetRefuelQuantity()
     {
-        int price = 0;
+        int quantity = 0;
         if (GameController.Instance.CurrentTrainSquad != null && GameController.Instance.CurrentTrainSquad.onlyLocomotives != null)
         {
             foreach (TrainLocomotivePseudoPhysic loco in GameController.Instance.CurrentTrainSquad.onlyLocomotives)
             {
                 if (loco != null && loco.GetPlayerDieselLoco != null)
                 {
-                    price += loco.GetPlayerDieselLoco.GetRefuelQuantity();
+                    quantity += loco.GetPlayerDieselLoco.GetRefuelQuantity();
                 }
             }
         }
-        return price;
+        return quantity;
     }
 
     /// <summary>
@@ -212,7 +212,7 @@ public class FuelEndUI : MonoBehaviour, IPointerDownHandler {
         return true;
     }
 
-    private void TrySwowRefuelWindow()
+    private void TryShowRefuelWindow()
     {
         if (canShowNotification)
         {
@@ -250,7 +250,7 @@ public class FuelEndUI : MonoBehaviour, IPointerDownHandler {
         // After the delay the window reopens if no locomotive has fuel above zero.
         if (StillLackOfFuel())
         {
-            TrySwowRefuelWindow();
+            TryShowRefuelWindow();
         }
     }
 
