@@ -25,13 +25,13 @@ public class LightsButton : MonoBehaviour
     void OnEnable()
     {
         HUDEvents.OnLightsStateChanged += LightsStateChanged;
-        TrainEvents.OnPlayerTrainSpawn += ResetLocoControlSliders;
+        TrainEvents.OnPlayerTrainSpawn += ResetLightsColor;
     }
 
     void OnDisable()
     {
         HUDEvents.OnLightsStateChanged -= LightsStateChanged;
-        TrainEvents.OnPlayerTrainSpawn -= ResetLocoControlSliders;
+        TrainEvents.OnPlayerTrainSpawn -= ResetLightsColor;
     }
 
     void LightsStateChanged(bool state)
@@ -49,7 +49,7 @@ public class LightsButton : MonoBehaviour
     /// <summary>
     /// A newly spawned train always starts with the lights-on colour.
     /// </summary>
-    public void ResetLocoControlSliders(TrainSquad ts)
+    public void ResetLightsColor(TrainSquad ts)
     {
         lightsButton.targetGraphic.color = activeState;
     }
