@@ -139,17 +139,17 @@ public class BrakesOverheat : MonoBehaviour {
 	/// Called on player train spawn: only reads the current burn from every vehicle, without
 	/// burning, to restore the shown damage.
 	/// </summary>
-	void RecalculateTotalDamage(TrainSquad tempTS)
+	void RecalculateTotalDamage(TrainSquad squad)
 	{
 		float tempTotalDamageValue = 0;
 		int tempVechiclesCount = 0;
 		
-		for(int i = 0; i < tempTS.vechicles.Count; i++)
+		for(int i = 0; i < squad.vechicles.Count; i++)
 		{
-			if(tempTS.vechicles[i].GetPlayerVehicle != null)
+			if(squad.vechicles[i].GetPlayerVehicle != null)
 			{
 				tempVechiclesCount++;
-				tempTotalDamageValue += tempTS.vechicles[i].GetPlayerVehicle.GetBrakesBurnProgress;
+				tempTotalDamageValue += squad.vechicles[i].GetPlayerVehicle.GetBrakesBurnProgress;
 			}
 		}
 		

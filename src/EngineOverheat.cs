@@ -99,17 +99,17 @@ public class EngineOverheat : MonoBehaviour {
 	/// <summary>
 	/// Spawn-time variant: reads current engine burn without adding to it.
 	/// </summary>
-	void RecalculateTotalDamage(TrainSquad tempTS)
+	void RecalculateTotalDamage(TrainSquad squad)
 	{
 		float tempTotalDamageValue = 0;
 		int tempVechiclesCount = 0;
 		
-		for(int i = 0; i < tempTS.onlyLocomotives.Count; i++)
+		for(int i = 0; i < squad.onlyLocomotives.Count; i++)
 		{
-			if(tempTS.onlyLocomotives[i].GetPlayerDieselLoco != null)
+			if(squad.onlyLocomotives[i].GetPlayerDieselLoco != null)
 			{
 				tempVechiclesCount++;
-				tempTotalDamageValue += tempTS.onlyLocomotives[i].GetPlayerDieselLoco.GetEngineBurnProgress;
+				tempTotalDamageValue += squad.onlyLocomotives[i].GetPlayerDieselLoco.GetEngineBurnProgress;
 			}
 		}
 		

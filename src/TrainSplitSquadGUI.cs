@@ -142,9 +142,9 @@ public class TrainSplitSquadGui : MonoBehaviour
             RailVehicle firstRailVehicle = Jalnovio.Singleton<GameController>.Instance.CurrentTrainSquad.vechicles[i];
             RailVehicle secondRailVehicle =
                 Jalnovio.Singleton<GameController>.Instance.CurrentTrainSquad.vechicles[i + 1];
-            TrainLocomotivePseudoPhysic loko1 = firstRailVehicle.gameObject.GetComponent<TrainLocomotivePseudoPhysic>();
-            TrainLocomotivePseudoPhysic loko2 = secondRailVehicle.gameObject.GetComponent<TrainLocomotivePseudoPhysic>();
-            if ((loko1 != null) && (loko2 != null)) continue;
+            TrainLocomotivePseudoPhysic firstLoco = firstRailVehicle.gameObject.GetComponent<TrainLocomotivePseudoPhysic>();
+            TrainLocomotivePseudoPhysic secondLoco = secondRailVehicle.gameObject.GetComponent<TrainLocomotivePseudoPhysic>();
+            if ((firstLoco != null) && (secondLoco != null)) continue;
             FindJoint(firstRailVehicle, secondRailVehicle, i);
         }
     }
