@@ -372,8 +372,8 @@ public class TrainSquad : MonoBehaviour
                 }
             }
             else if (vechicles[i] is TrainWagonPseudoPhysic) { // jeśli wagon
-                TrainWagonPseudoPhysic was = (TrainWagonPseudoPhysic)vechicles[i];
-                was.LoadDataFromSO(was.data);
+                TrainWagonPseudoPhysic wagon = (TrainWagonPseudoPhysic)vechicles[i];
+                wagon.LoadDataFromSO(wagon.data);
             }
         }
 
@@ -638,9 +638,9 @@ public class TrainSquad : MonoBehaviour
     /// TrainEngine on this object is read and set.
     /// </summary>
     void zasadaZachowaniaPedu(TrainSquad s1, TrainSquad s2) {
-        TrainEngine engine1 = GetComponent<TrainEngine>();
-        float currentSpeed = engine1.currentSpeed;
-        engine1.currentSpeed = (s1.totalMass * currentSpeed) / (s1.totalMass + s2.totalMass + 0.1f) ;
+        TrainEngine engine = GetComponent<TrainEngine>();
+        float currentSpeed = engine.currentSpeed;
+        engine.currentSpeed = (s1.totalMass * currentSpeed) / (s1.totalMass + s2.totalMass + 0.1f) ;
     }
 
     private void AddWaggons(RailVehicle[] newWaggons) {
