@@ -47,8 +47,8 @@ public class DetachPanelUI : MonoBehaviour {
 		Init();
 	}
 
-	void OnOffF(bool val) {
-		if(val) { //panel enabled
+	void OnOffF(bool isOn) {
+		if(isOn) { //panel enabled
 			rectTransform.anchoredPosition = new Vector2(0,0);
 			Init();
 		} else {
@@ -58,9 +58,9 @@ public class DetachPanelUI : MonoBehaviour {
 		}
 	}
 
-	void SelectorChanged(float val) {
+	void SelectorChanged(float value) {
 		// The truncated value indexes vechicles, so maxValue must track the current vehicle count.
-		splitIndex = (int)val;
+		splitIndex = (int)value;
 		TrainSplitSign.Instance.SetWaggon(Singleton<GameController>.Instance.CurrentTrainSquad.vechicles[splitIndex]);
 	}
 

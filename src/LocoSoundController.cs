@@ -269,12 +269,12 @@ public class LocoSoundController: MonoBehaviour
 		attachSource.Play ();
 	}
 
-	void DoorsOpenSound (bool l, bool r)
+	void DoorsOpenSound (bool left, bool right)
 	{
 		doorsOpenSource.Play ();
 	}
 
-	void DoorsCloseSound (bool l, bool r)
+	void DoorsCloseSound (bool left, bool right)
 	{
 		doorsCloseSource.Play ();
 	}
@@ -297,8 +297,8 @@ public class LocoSoundController: MonoBehaviour
 		AudioMaintain (false);
 		if (allAudioSources == null)
 			return;
-		foreach (var a in allAudioSources) {
-			a.Pause ();
+		foreach (var source in allAudioSources) {
+			source.Pause ();
 		}
 	}
 

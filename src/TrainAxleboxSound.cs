@@ -27,7 +27,7 @@ public class TrainAxleboxSound : MonoBehaviour {
         TrainEvents.OnAttachPlayerTrain -= AttachTrain;
     }
 
-    private void AttachTrain(TrainSquad a, TrainSquad b) {
+    private void AttachTrain(TrainSquad first, TrainSquad second) {
     }
 
     private void Init() {
