@@ -530,11 +530,10 @@ public class GameController : Singleton<GameController>
             Debug.Log("Unlock freightMission = null!");
             yield break;
         }
-        foreach (var wagon in Jalnovio.Singleton<GameController>.Instance.currentProfile.playerWagons
+        foreach (PlayerWagon wagon in Jalnovio.Singleton<GameController>.Instance.currentProfile.playerWagons
                 .Where(w => w.IsFreightWagon() && ((PlayerWagon)w).mission == freightMission))
         {
-            PlayerWagon plWag = (PlayerWagon)wagon;
-            plWag.UnlockAfterFreightMission();
+            wagon.UnlockAfterFreightMission();
             Debug.Log("Unlock wagon, mission: " + freightMission.product.productName);
         }
     }

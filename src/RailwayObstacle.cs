@@ -16,9 +16,8 @@ public class RailwayObstacle : DisplayableObjectOnRailway
             else
             {
                 // Lane ends stop the train 5 units short, instead of the default 50.
-                RailwayObstacle temp = new RailwayObstacle(5f);
-                laneEndingObstacle = temp;
-                return temp;
+                laneEndingObstacle = new RailwayObstacle(5f);
+                return laneEndingObstacle;
             }
         }
     }
