@@ -124,8 +124,8 @@ public class LocoDieselSmoke : MonoBehaviour
 		{
 			// At effort 0 the emission rate is 6 and start speed 6; at effort 1 they reach 18 and
 			// 9.
-			smokeParticles[0].emissionRate = 6f + (12f * engineEffort);
-			smokeParticles[0].startSpeed = 6f + (3f * engineEffort);
+			smokeParticles[0].emissionRate = smokeEmssionRate + (12f * engineEffort);
+			smokeParticles[0].startSpeed = smokeStartSpeed + (3f * engineEffort);
 			smokeParticles[0].startColor = new Color(0, 0, 0, smokeAlpha);
 
 			if(engine != null)
