@@ -119,11 +119,11 @@ public class ObstacleTrigger : MonoBehaviour {
 			infos.Clear();
 		
 		MGAiLane[] lanes = FindObjectsOfType<MGAiLane>();
-		foreach(MGAiLane ML in lanes){
+		foreach(MGAiLane lane in lanes){
 			
 			RailwayLaneController.TransformInfo info = new RailwayLaneController.TransformInfo();
 	
-			info.spline= ML;
+			info.spline= lane;
 			info.splinePosition = info.spline.linearSpline.GetProjectionLaneDistance (this.transform.position, 0.1f);
 			info.position = info.spline.linearSpline.InterpolateByDistance (info.splinePosition);
 			

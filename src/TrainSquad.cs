@@ -845,7 +845,7 @@ public class TrainSquad : MonoBehaviour
         return furthestToLoco;
     }
 
-    WaitForSeconds wsp_delay = new WaitForSeconds(1.0f);
+    WaitForSeconds writePositionDelay = new WaitForSeconds(1.0f);
     bool needRefuel;
     public float timer;
 
@@ -855,7 +855,7 @@ public class TrainSquad : MonoBehaviour
     /// </summary>
     IEnumerator WriteSquadPositionFromGameToProfile() {
         while (true) {
-            yield return wsp_delay;
+            yield return writePositionDelay;
             if (playerSquad == null) {
                 Debug.LogError("palyer squad reference in train squad = null, skip write position");
             }
