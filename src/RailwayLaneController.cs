@@ -238,15 +238,13 @@ public class RailwayLaneController : MonoBehaviour {
         this.expectedPos = this.info.position;
         if (lerpRotation)
         {
-            float num = Quaternion.Angle(base.transform.rotation, this.info.rotation);
+            float angle = Quaternion.Angle(base.transform.rotation, this.info.rotation);
             // Turning is capped at rotationLerpSpeed degrees per second. Example: 90 at a 0.02 s
             // frame allows 1.8°. A 30° gap then lerps by 1.8 / 30 = 0.06.
-            float num2 = this.rotationLerpSpeed * Time.deltaTime;
-            if (num > num2)
+            float maxAngle = this.rotationLerpSpeed * Time.deltaTime;
+            if (angle > maxAngle)
             {
-                float num3 = num / num2;
-                float num4 = num - num2;
-                base.transform.rotation = Quaternion.Lerp(base.transform.rotation, this.info.rotation, num2 / num);
+                base.transform.rotation = Quaternion.Lerp(base.transform.rotation, this.info.rotation, maxAngle / angle);
             }
             else
             {
@@ -261,7 +259,7 @@ public class RailwayLaneController : MonoBehaviour {
     }
 
     public void RefreshVisualPosition() {
-        if ((UnityEngine.Object)MGStreamManager.GetInstance() != (UnityEngine.Object)null) {
+        if (MGStreamManager.GetInstance() != null) {
             // The inverse of the offset added in GiveMeNearestLaneAndPoint, which turns scene
             // space back into track space.
             base.transform.position = this.expectedPos - MGStreamManager.positionOffset;
@@ -270,28 +268,26 @@ public class RailwayLaneController : MonoBehaviour {
 
     public static bool TryScanToPosition(TransformInfo _info, float InTotalDistance, bool isStraightRunner, RailwayProbeData probeData, float StartPosition, bool speedSignPlus)
     {
-        float oldPos = _info.splinePosition;
         _info.roadPosition = InTotalDistance;
         _info.splinePosition = CalculateRealRoadPosition(_info, InTotalDistance);
         // StartPosition is given in road terms and turned into spline terms here. A negative
         // StartPosition means the scan is continuing on a lane just entered, so it starts from the
         // lane end facing the travel direction.
-        float num = _info.revertedSplineDirection ? (_info.spline.linearSpline.Length - StartPosition) : StartPosition;
+        float scanStart = _info.revertedSplineDirection ? (_info.spline.linearSpline.Length - StartPosition) : StartPosition;
         if (StartPosition < 0f)
         {
             if (_info.revertedSplineDirection != speedSignPlus)
             {
-                num = 0f;
+                scanStart = 0f;
             }
             else
             {
-                num = _info.spline.linearSpline.Length;
+                scanStart = _info.spline.linearSpline.Length;
             }
         }
-        float newPos = _info.splinePosition;
-        // Runs before the range check, so the probe sees the current lane from num up to the new
+        // Runs before the range check, so the probe sees the current lane from scanStart up to the new
         // position, even when that position runs past the lane's end.
-        probeData.ScanMGAILane(_info, speedSignPlus, num,newPos);
+        probeData.ScanMGAILane(_info, speedSignPlus, scanStart, _info.splinePosition);
         // Both bounds are inclusive, as in TryFindPosition: a position of exactly 0 or exactly the
         // lane length stays on this lane (handed on, it would come back here through the junction).
         if (0f <= _info.splinePosition && _info.splinePosition <= _info.spline.linearSpline.Length)
@@ -304,42 +300,39 @@ public class RailwayLaneController : MonoBehaviour {
         }
         else
         {
-            bool flag = false;
+            bool enteredAtStart = false;
             if (_info.splinePosition > 0f)
             {
                 MGAiLane spline = _info.spline;
                 MGAiLane _lane;
-                if (!TryGetNextSpline(_info, out _lane, out flag, probeData, isStraightRunner))
+                if (!TryGetNextSpline(_info, out _lane, out enteredAtStart, probeData, isStraightRunner))
                 {
                     return false;
                 }
-                float num2 = _info.splinePosition;
-                float num3 = _info.splinePosition - spline.linearSpline.Length;
-                if (!flag)
+                float overshoot = _info.splinePosition - spline.linearSpline.Length;
+                if (!enteredAtStart)
                 {
-                    num3 = _lane.linearSpline.Length - num3;
+                    overshoot = _lane.linearSpline.Length - overshoot;
                 }
                 _info.spline = _lane;
                 // -1 marks the recursive call as a continuation, so StartPosition is replaced by a
                 // lane end.
-                return TryScanToPosition(_info, CalculateRealRoadPosition(_info, num3), isStraightRunner, probeData, -1f, speedSignPlus);
+                return TryScanToPosition(_info, CalculateRealRoadPosition(_info, overshoot), isStraightRunner, probeData, -1f, speedSignPlus);
             }
             else
             {
-                MGAiLane spline = _info.spline;
                 MGAiLane _lane;
-                if (!TryGetPreviousSpline(_info, out _lane, out flag, probeData, isStraightRunner))
+                if (!TryGetPreviousSpline(_info, out _lane, out enteredAtStart, probeData, isStraightRunner))
                 {
                     return false;
                 }
-                float num4 = _info.splinePosition;
-                float num5 = -_info.splinePosition;
-                if (!flag)
+                float undershoot = -_info.splinePosition;
+                if (!enteredAtStart)
                 {
-                    num5 = _lane.linearSpline.Length - num5;
+                    undershoot = _lane.linearSpline.Length - undershoot;
                 }
                 _info.spline = _lane;
-                return TryScanToPosition(_info, CalculateRealRoadPosition(_info, num5), isStraightRunner, probeData, -1f, speedSignPlus);
+                return TryScanToPosition(_info, CalculateRealRoadPosition(_info, undershoot), isStraightRunner, probeData, -1f, speedSignPlus);
             }
         }
         return true;
@@ -364,46 +357,43 @@ public class RailwayLaneController : MonoBehaviour {
             }
         }
         else {
-            bool flag = false;
+            bool enteredAtStart = false;
             // The call recurses lane by lane until the position falls inside one, so a large step
             // can cross several short lanes. On failure the spline and direction are left as they
             // were, and only roadPosition and splinePosition have changed.
             if (_info.splinePosition > 0f) {
                 MGAiLane spline = _info.spline;
                 MGAiLane _lane;
-                if (!TryGetNextSpline(_info, out _lane, out flag, null, isStraightRunner)) {
+                if (!TryGetNextSpline(_info, out _lane, out enteredAtStart, null, isStraightRunner)) {
                     return false;
                 }
-                float splinePosition = _info.splinePosition;
                 // Overshoot past the end of the current lane. Example: length 50, splinePosition
-                // 57 gives 7. When flag is false the 7 is counted back from the far end of the
+                // 57 gives 7. When enteredAtStart is false the 7 is counted back from the far end of the
                 // next lane (length 30 gives 23).
-                float num = _info.splinePosition - spline.linearSpline.Length;
-                if (!flag) {
-                    num = _lane.linearSpline.Length - num;
+                float overshoot = _info.splinePosition - spline.linearSpline.Length;
+                if (!enteredAtStart) {
+                    overshoot = _lane.linearSpline.Length - overshoot;
                 }
                 _info.spline = _lane;
                 // Set after the direction flip and before the recursive call, so the length and
                 // direction used are those of the new lane. The recursive call applies the same
-                // mirroring again, so its splinePosition comes back as num itself. Example: new
-                // lane length 30, reverted, num 8: road 22, then spline 30 - 22 = 8.
-                return TryFindPosition(_info, CalculateRealRoadPosition(_info, num), callsRailwayEvents);
+                // mirroring again, so its splinePosition comes back as overshoot itself. Example: new
+                // lane length 30, reverted, overshoot 8: road 22, then spline 30 - 22 = 8.
+                return TryFindPosition(_info, CalculateRealRoadPosition(_info, overshoot), callsRailwayEvents);
             }
             else {
-                MGAiLane spline = _info.spline;
                 MGAiLane _lane;
-                if (!TryGetPreviousSpline(_info, out _lane, out flag, null, isStraightRunner)) {
+                if (!TryGetPreviousSpline(_info, out _lane, out enteredAtStart, null, isStraightRunner)) {
                     return false;
                 }
-                float splinePosition2 = _info.splinePosition;
                 // Undershoot below 0, taken as a positive amount. Example: splinePosition -4 gives
-                // 4, or with flag false 30 - 4 = 26 on a lane of length 30.
-                float num2 = -_info.splinePosition;
-                if (!flag) {
-                    num2 = _lane.linearSpline.Length - num2;
+                // 4, or with enteredAtStart false 30 - 4 = 26 on a lane of length 30.
+                float undershoot = -_info.splinePosition;
+                if (!enteredAtStart) {
+                    undershoot = _lane.linearSpline.Length - undershoot;
                 }
                 _info.spline = _lane;
-                return TryFindPosition(_info, CalculateRealRoadPosition(_info, num2), callsRailwayEvents);
+                return TryFindPosition(_info, CalculateRealRoadPosition(_info, undershoot), callsRailwayEvents);
             }
         }
         return true;
@@ -415,12 +405,12 @@ public class RailwayLaneController : MonoBehaviour {
             isItStartOrEndOfNewSpline = false;
             return false;
         }
-        bool flag2;
+        bool reversesDirection;
         MGAiLane otherSide = null;
         if (isStraightRunner) {
-            otherSide = _info.spline.StartConnection.GetOtherSideStraight(_info.spline, out isItStartOrEndOfNewSpline, out flag2, probeData);
+            otherSide = _info.spline.StartConnection.GetOtherSideStraight(_info.spline, out isItStartOrEndOfNewSpline, out reversesDirection, probeData);
         } else {
-            otherSide = _info.spline.StartConnection.GetOtherSide(_info.spline, out isItStartOrEndOfNewSpline, out flag2, probeData);
+            otherSide = _info.spline.StartConnection.GetOtherSide(_info.spline, out isItStartOrEndOfNewSpline, out reversesDirection, probeData);
         }
         if (otherSide == null) {
             returnLane = null;
@@ -429,7 +419,7 @@ public class RailwayLaneController : MonoBehaviour {
         }
         // The direction flag is changed here as a side effect, and only when a lane was found.
         // Callers must read the flag after this call, not before.
-        if (flag2) {
+        if (reversesDirection) {
             _info.revertedSplineDirection = !_info.revertedSplineDirection;
         }
         returnLane = otherSide;
@@ -442,19 +432,19 @@ public class RailwayLaneController : MonoBehaviour {
             isItStartOrEndOfNewSpline = false;
             return false;
         }
-        bool flag2;
+        bool reversesDirection;
         MGAiLane otherSide = null;
         if (isStraightRunner) {
-            otherSide = info.spline.EndConnection.GetOtherSideStraight(info.spline, out isItStartOrEndOfNewSpline, out flag2, probeData);
+            otherSide = info.spline.EndConnection.GetOtherSideStraight(info.spline, out isItStartOrEndOfNewSpline, out reversesDirection, probeData);
         } else {
-            otherSide = info.spline.EndConnection.GetOtherSide(info.spline, out isItStartOrEndOfNewSpline, out flag2, probeData);
+            otherSide = info.spline.EndConnection.GetOtherSide(info.spline, out isItStartOrEndOfNewSpline, out reversesDirection, probeData);
         }
         if (otherSide == null) {
             returnLane = null;
             isItStartOrEndOfNewSpline = false;
             return false;
         }
-        if (flag2) {
+        if (reversesDirection) {
             info.revertedSplineDirection = !info.revertedSplineDirection;
         }
         returnLane = otherSide;
@@ -466,40 +456,38 @@ public class RailwayLaneController : MonoBehaviour {
         // Recorded before any change, so the edit can be undone as one step.
         UndoRecorder.Record(refTransform, "GiveMeNearestLaneAndPoint");
         // Filtered here too, since the first lane is taken before the loop's railway check.
-        MGAiLane[] array = System.Array.FindAll(GameObject.FindObjectsOfType<MGAiLane>(), lane => !onlyRailway || lane.isRailway);
-        if (array == null || array.Length == 0) {
+        MGAiLane[] lanes = System.Array.FindAll(GameObject.FindObjectsOfType<MGAiLane>(), lane => !onlyRailway || lane.isRailway);
+        if (lanes == null || lanes.Length == 0) {
             return;
         }
-        MGAiLane mGAiLane = array[0];
-        Vector3 vector = refTransform.position;
+        MGAiLane nearestLane = lanes[0];
+        Vector3 sourcePosition = refTransform.position;
         if (useStreamerOffset) {
             // Scene positions are shifted by the stream offset into the space the lanes are
             // measured in.
-            vector = vector + MGStreamManager.positionOffset;
+            sourcePosition = sourcePosition + MGStreamManager.positionOffset;
         }
-        float num = Vector3.Distance(vector, mGAiLane.linearSpline.InterpolateByDistance(mGAiLane.linearSpline.GetProjectionLaneDistance(vector, 1f)));
-        Vector3 vector2 = Vector3.zero;
+        float nearestDistance = Vector3.Distance(sourcePosition, nearestLane.linearSpline.InterpolateByDistance(nearestLane.linearSpline.GetProjectionLaneDistance(sourcePosition, 1f)));
 
-        for (int i = 1; i < array.Length; i++) {
-            if (!onlyRailway || array[i].isRailway) {
-                float num2 = Vector3.Distance(vector, array[i].linearSpline.InterpolateByDistance(array[i].linearSpline.GetProjectionLaneDistance(vector, 1f)));
-                if (num2 < num) {
-                    mGAiLane = array[i];
-                    num = num2;
-                    vector2 = array[i].linearSpline.InterpolateByDistance(array[i].linearSpline.GetProjectionLaneDistance(vector, 1f));
+        for (int i = 1; i < lanes.Length; i++) {
+            if (!onlyRailway || lanes[i].isRailway) {
+                float distance = Vector3.Distance(sourcePosition, lanes[i].linearSpline.InterpolateByDistance(lanes[i].linearSpline.GetProjectionLaneDistance(sourcePosition, 1f)));
+                if (distance < nearestDistance) {
+                    nearestLane = lanes[i];
+                    nearestDistance = distance;
                 }
             }
         }
 
-        transformInfo.spline = mGAiLane;
-        transformInfo.splinePosition = mGAiLane.linearSpline.GetProjectionLaneDistance(vector, 1f);
+        transformInfo.spline = nearestLane;
+        transformInfo.splinePosition = nearestLane.linearSpline.GetProjectionLaneDistance(sourcePosition, 1f);
         transformInfo.roadPosition = transformInfo.splinePosition;
         transformInfo.revertedSplineDirection = false;
 
-        Vector3 vector3 = transformInfo.spline.linearSpline.GetTangentByDistance(transformInfo.splinePosition);
-        transformInfo.rotation = Quaternion.LookRotation(vector3);
+        Vector3 tangent = transformInfo.spline.linearSpline.GetTangentByDistance(transformInfo.splinePosition);
+        transformInfo.rotation = Quaternion.LookRotation(tangent);
         // Reverted when the transform faces more than 90° away from the tangent.
-        transformInfo.revertedSplineDirection = Vector3.Angle(vector3, refTransform.forward) > 90f;
+        transformInfo.revertedSplineDirection = Vector3.Angle(tangent, refTransform.forward) > 90f;
         // roadPosition counts along the travel direction, so a reverted one is measured from the lane's end.
         transformInfo.RoadPositionFromSplinePosition();
         transformInfo.calculatePositionAndRotation();
@@ -508,48 +496,48 @@ public class RailwayLaneController : MonoBehaviour {
 
     public static float GiveMeOnLanePosition(MGLinearSpline linearSpline, Vector3 sourcePosition, bool highPrecision = false)
     {
-        int num = 0;
-        float num2 = 0f;
+        int nearestIndex = 0;
+        float nearestDistance = 0f;
         // Needs at least two control points, since index 1 is read below.
-        num2 = Vector3.Distance(linearSpline.mControlPoints[num].position, sourcePosition);
+        nearestDistance = Vector3.Distance(linearSpline.mControlPoints[nearestIndex].position, sourcePosition);
         for (int i = 0; i < linearSpline.mControlPoints.Count; i++)
         {
-            float num3 = Vector3.Distance(linearSpline.mControlPoints[i].position, sourcePosition);
-            if (num3 < num2)
+            float distance = Vector3.Distance(linearSpline.mControlPoints[i].position, sourcePosition);
+            if (distance < nearestDistance)
             {
-                num = i;
-                num2 = num3;
+                nearestIndex = i;
+                nearestDistance = distance;
             }
         }
         int indexA = 0;
         int indexB = 1;
         // At an end point the segment at that end is used: 0 to 1 at the first, the last two at the last.
-        if (num == 0)
+        if (nearestIndex == 0)
         {
             indexA = 0;
             indexB = 1;
         }
-        else if (num == linearSpline.mControlPoints.Count - 1)
+        else if (nearestIndex == linearSpline.mControlPoints.Count - 1)
         {
-            indexA = num - 1;
-            indexB = num;
+            indexA = nearestIndex - 1;
+            indexB = nearestIndex;
         }
         else
         {
             // Of the two neighbours, the closer one forms the segment that is used.
-            int num4 = num - 1;
-            int num5 = num + 1;
-            float num6 = Vector3.Distance(linearSpline.mControlPoints[num4].position, sourcePosition);
-            float num7 = Vector3.Distance(linearSpline.mControlPoints[num5].position, sourcePosition);
-            if (num6 < num7)
+            int previousIndex = nearestIndex - 1;
+            int nextIndex = nearestIndex + 1;
+            float previousDistance = Vector3.Distance(linearSpline.mControlPoints[previousIndex].position, sourcePosition);
+            float nextDistance = Vector3.Distance(linearSpline.mControlPoints[nextIndex].position, sourcePosition);
+            if (previousDistance < nextDistance)
             {
-                indexA = num4;
-                indexB = num;
+                indexA = previousIndex;
+                indexB = nearestIndex;
             }
             else
             {
-                indexA = num;
-                indexB = num5;
+                indexA = nearestIndex;
+                indexB = nextIndex;
             }
         }
         if (!highPrecision)
@@ -561,24 +549,23 @@ public class RailwayLaneController : MonoBehaviour {
         Vector3 position = linearSpline.mControlPoints[indexA].position;
         Vector3 position2 = linearSpline.mControlPoints[indexB].position;
         Vector3 to = sourcePosition - position;
-        Vector3 normalized = (position2 - position).normalized;
-        float num8 = Vector3.Distance(position, position2);
-        float num9 = Vector3.Dot(normalized, to);
+        Vector3 direction = (position2 - position).normalized;
+        float segmentLength = Vector3.Distance(position, position2);
+        float projection = Vector3.Dot(direction, to);
         // The projection is clamped to the segment, so the result never lies outside the two
         // points' distances.
-        if (num9 <= 0f)
+        if (projection <= 0f)
         {
             return linearSpline.mControlPoints[indexA].distance;
         }
-        if (num9 >= num8)
+        if (projection >= segmentLength)
         {
             return linearSpline.mControlPoints[indexB].distance;
         }
-        Vector3 vector = position + normalized * num9;
-        float num10 = Vector3.Distance(position, vector);
-        float num11 = Vector3.Distance(position2, vector);
+        Vector3 projectedPoint = position + direction * projection;
+        float distanceFromA = Vector3.Distance(position, projectedPoint);
         // Example: distances 20 and 30, segment length 10, projection 4 give 24.
-        return Mathf.Lerp(linearSpline.mControlPoints[indexA].distance, linearSpline.mControlPoints[indexB].distance, num10 / num8);
+        return Mathf.Lerp(linearSpline.mControlPoints[indexA].distance, linearSpline.mControlPoints[indexB].distance, distanceFromA / segmentLength);
     }
 
     /// <summary>
@@ -595,43 +582,43 @@ public class RailwayLaneController : MonoBehaviour {
     {
         // Road and railway lanes are both MGAiLanes, so road lanes are left out here when
         // railwayOnly is set.
-        MGAiLane[] array = System.Array.FindAll(GameObject.FindObjectsOfType<MGAiLane>(), lane => !railwayOnly || lane.isRailway);
-        if (array == null || array.Length == 0)
+        MGAiLane[] lanes = System.Array.FindAll(GameObject.FindObjectsOfType<MGAiLane>(), lane => !railwayOnly || lane.isRailway);
+        if (lanes == null || lanes.Length == 0)
         {
             return;
         }
-        MGAiLane mGAiLane = array[0];
+        MGAiLane nearestLane = lanes[0];
         // The coarse pass uses the cheap midpoint estimate for every lane. Only the winning lane
         // is refined with the projection below.
-        float num =  GiveMeOnLanePosition(mGAiLane.linearSpline, sourcePosition);
-        Vector3 vector = mGAiLane.linearSpline.InterpolateByDistance(num);
-        float num2 = Vector3.Distance(vector, sourcePosition);
-        for (int i = 1; i < array.Length; i++)
+        float nearestSplinePosition = GiveMeOnLanePosition(nearestLane.linearSpline, sourcePosition);
+        Vector3 nearestPoint = nearestLane.linearSpline.InterpolateByDistance(nearestSplinePosition);
+        float nearestDistance = Vector3.Distance(nearestPoint, sourcePosition);
+        for (int i = 1; i < lanes.Length; i++)
         {
-            MGAiLane mGAiLane2 = array[i];
-            float num3 =  GiveMeOnLanePosition(mGAiLane2.linearSpline, sourcePosition);
-            Vector3 vector2 = mGAiLane2.linearSpline.InterpolateByDistance(num3);
-            float num4 = Vector3.Distance(vector2, sourcePosition);
-            if (num4 < num2)
+            MGAiLane lane = lanes[i];
+            float splinePosition = GiveMeOnLanePosition(lane.linearSpline, sourcePosition);
+            Vector3 point = lane.linearSpline.InterpolateByDistance(splinePosition);
+            float distance = Vector3.Distance(point, sourcePosition);
+            if (distance < nearestDistance)
             {
-                mGAiLane = mGAiLane2;
-                num = num3;
-                vector = vector2;
-                num2 = num4;
+                nearestLane = lane;
+                nearestSplinePosition = splinePosition;
+                nearestPoint = point;
+                nearestDistance = distance;
             }
         }
-        num = GiveMeOnLanePosition(mGAiLane.linearSpline, sourcePosition, true);
-        vector = mGAiLane.linearSpline.InterpolateByDistance(num);
-        num2 = Vector3.Distance(vector, sourcePosition);
-        recoveredInfo.spline = mGAiLane;
-        recoveredInfo.splinePosition = num;
-        recoveredInfo.roadPosition = num;
-        recoveredInfo.position = vector;
-        Vector3 vector3 = mGAiLane.linearSpline.GetTangentByDistance(num);
-        recoveredInfo.rotation = Quaternion.LookRotation(vector3);
+        nearestSplinePosition = GiveMeOnLanePosition(nearestLane.linearSpline, sourcePosition, true);
+        nearestPoint = nearestLane.linearSpline.InterpolateByDistance(nearestSplinePosition);
+        nearestDistance = Vector3.Distance(nearestPoint, sourcePosition);
+        recoveredInfo.spline = nearestLane;
+        recoveredInfo.splinePosition = nearestSplinePosition;
+        recoveredInfo.roadPosition = nearestSplinePosition;
+        recoveredInfo.position = nearestPoint;
+        Vector3 tangent = nearestLane.linearSpline.GetTangentByDistance(nearestSplinePosition);
+        recoveredInfo.rotation = Quaternion.LookRotation(tangent);
         // The travel direction is reversed when the source faced more than 90° away from the
         // spline tangent.
-        recoveredInfo.revertedSplineDirection = Vector3.Angle(vector3, sourceRotation * Vector3.forward) > 90f;
+        recoveredInfo.revertedSplineDirection = Vector3.Angle(tangent, sourceRotation * Vector3.forward) > 90f;
         // roadPosition counts along the travel direction, so a reverted one is measured from the lane's end.
         recoveredInfo.RoadPositionFromSplinePosition();
         recoveredInfo.calculatePositionAndRotation();
