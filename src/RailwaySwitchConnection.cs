@@ -18,13 +18,13 @@ public class RailwaySwitchConnection
     /// The lane a train leaving lane through this connection runs onto, following the switch
     /// setting: from the external side onto the branch the switch is set to, and from that branch
     /// onto the external side. Null for a branch the switch is not set to, or a lane not listed
-    /// here. isItStartOrEndOfNewSpline tells whether the new lane is entered at its start; flag
-    /// tells whether the direction along the spline flips. The probe passes probeData, which
-    /// collects the switches on its way.
+    /// here. isItStartOrEndOfNewSpline tells whether the new lane is entered at its start;
+    /// reversesDirection tells whether the direction along the spline flips. The probe passes
+    /// probeData, which collects the switches on its way.
     /// </summary>
-    public MGAiLane GetOtherSide(MGAiLane lane, out bool isItStartOrEndOfNewSpline, out bool flag, RailwayProbeData probeData)
+    public MGAiLane GetOtherSide(MGAiLane lane, out bool isItStartOrEndOfNewSpline, out bool reversesDirection, RailwayProbeData probeData)
     {
-        return FindOtherSide(lane, false, out isItStartOrEndOfNewSpline, out flag, probeData);
+        return FindOtherSide(lane, false, out isItStartOrEndOfNewSpline, out reversesDirection, probeData);
     }
 
     /// <summary>
@@ -32,9 +32,9 @@ public class RailwaySwitchConnection
     /// continues straightest from the external side, and pass any branch towards the external
     /// side.
     /// </summary>
-    public MGAiLane GetOtherSideStraight(MGAiLane lane, out bool isItStartOrEndOfNewSpline, out bool flag, RailwayProbeData probeData)
+    public MGAiLane GetOtherSideStraight(MGAiLane lane, out bool isItStartOrEndOfNewSpline, out bool reversesDirection, RailwayProbeData probeData)
     {
-        return FindOtherSide(lane, true, out isItStartOrEndOfNewSpline, out flag, probeData);
+        return FindOtherSide(lane, true, out isItStartOrEndOfNewSpline, out reversesDirection, probeData);
     }
 
     /// <summary>
@@ -59,10 +59,10 @@ public class RailwaySwitchConnection
         }
     }
 
-    MGAiLane FindOtherSide(MGAiLane lane, bool straight, out bool isItStartOrEndOfNewSpline, out bool flag, RailwayProbeData probeData)
+    MGAiLane FindOtherSide(MGAiLane lane, bool straight, out bool isItStartOrEndOfNewSpline, out bool reversesDirection, RailwayProbeData probeData)
     {
         isItStartOrEndOfNewSpline = false;
-        flag = false;
+        reversesDirection = false;
         if (probeData != null && internalConnections.Count > 1 && !probeData.switches.Contains(this))
         {
             probeData.switches.Add(this);
@@ -98,7 +98,7 @@ public class RailwaySwitchConnection
         isItStartOrEndOfNewSpline = target.isStart;
         // Leaving by an end and entering at a start (or start to end) keeps the spline direction;
         // end to end or start to start reverses it.
-        flag = from.isStart == target.isStart;
+        reversesDirection = from.isStart == target.isStart;
         return target.lane;
     }
 
