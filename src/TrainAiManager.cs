@@ -81,11 +81,11 @@ public class TrainAiManager : MonoBehaviour
     
     IEnumerator UpdateCoroutineFunction()
     {
-        resetF();
+        resetSpawnTime();
         WaitForSeconds waitALittleBit = new WaitForSeconds(5);
         while (enablation)
         {
-            // Built for each wait, since resetF draws a new spawnTime after every spawn.
+            // Built for each wait, since resetSpawnTime draws a new spawnTime after every spawn.
             yield return new WaitForSeconds(spawnTime);
 
             // Retries every 5 seconds until a spawn succeeds. Each refusal code is kept in
@@ -94,7 +94,7 @@ public class TrainAiManager : MonoBehaviour
             {
                 yield return waitALittleBit;
             }
-            resetF();
+            resetSpawnTime();
         }
     }
 
@@ -106,7 +106,7 @@ public class TrainAiManager : MonoBehaviour
             // A manual release retries on every fixed step, not every 5 seconds.
             yield return new WaitForFixedUpdate();
         }
-        resetF();
+        resetSpawnTime();
     }
 
     public void singleReleaseButtonClick()
@@ -141,7 +141,7 @@ public class TrainAiManager : MonoBehaviour
         StopCoroutine(UpdateCoroutineHandle);
     }
 
-    void resetF()
+    void resetSpawnTime()
     {
         // With equal bounds, as in the defaults of 90 and 90, the result is always 90.
         spawnTime = Random.Range(spawnTimeMin, spawnTimeMax);
@@ -178,10 +178,10 @@ public class TrainAiManager : MonoBehaviour
             }
         }
 
-        foreach (var VARIABLE in DoNotRespawnZones)
+        foreach (var zone in DoNotRespawnZones)
         {
-            float magnitude = VARIABLE.transform.position.magnitude;
-            if (magnitude < VARIABLE.radius)
+            float magnitude = zone.transform.position.magnitude;
+            if (magnitude < zone.radius)
             {
                 return 9;
             }
