@@ -162,18 +162,18 @@ public class LaneNode : GraphNode<MGAiLane>
             edge.length = data.linearSpline.Length;
             edge.startNode = this;
 
-            float pos = Vector3.Distance(lane.End, mEndPosition) + lane.navigationCostOffset;
+            float distToTarget = Vector3.Distance(lane.End, mEndPosition) + lane.navigationCostOffset;
             // Only a node with score 0 measures from its entry point (enterLength as TF) to the
             // end joined to the next lane. Any other node pays the full lane length.
-            float score = this.score != 0 ? edge.length : data.linearSpline.DistBetweenPoints(data.linearSpline.ClosestPointByTF(enterLength), data.GetConnectedEnd(lane));
+            float travelled = this.score != 0 ? edge.length : data.linearSpline.DistBetweenPoints(data.linearSpline.ClosestPointByTF(enterLength), data.GetConnectedEnd(lane));
 
             // Cost is travelled distance, plus the parent score, plus 0.7 times the straight-line
             // distance from the next lane's end to the target, plus the next lane's length. For
             // example, 40 + 100 + 0.7·50 + 60 gives 235.
-            float newScore = score + this.score + 0.7f * pos + lane.linearSpline.Length;
+            float newScore = travelled + this.score + 0.7f * distToTarget + lane.linearSpline.Length;
 
             LaneNode laneNode = GetLaneNode(newScore, lane, mEndPosition);
-            laneNode.distFromTarget = pos;
+            laneNode.distFromTarget = distToTarget;
             laneNode.canChangeLane = canChangeLane;
             laneNode.useLaneChangeLimit = useLaneChangeLimit;
             laneNode.laneChangeLimit = laneChangeLimit;
@@ -212,13 +212,11 @@ public class LaneNode : GraphNode<MGAiLane>
                         edge.length = 0;
                         edge.startNode = this;
 
-                        float pos = Vector3.Distance(lane.End, mEndPosition) + lane.navigationCostOffset;
+                        float distToTarget = Vector3.Distance(lane.End, mEndPosition) + lane.navigationCostOffset;
                         // A lane change adds nothing to the cost. The node keeps its parent's
                         // score and is entered at TF 1.
-                        float score = this.score;
-
-                        LaneNode laneNode = GetLaneNode(score, lane, mEndPosition);
-                        laneNode.distFromTarget = pos;
+                        LaneNode laneNode = GetLaneNode(this.score, lane, mEndPosition);
+                        laneNode.distFromTarget = distToTarget;
                         laneNode.enterLength = 1;
                         laneNode.canChangeLane = canChangeLane;
                         laneNode.useLaneChangeLimit = useLaneChangeLimit;
@@ -246,9 +244,9 @@ public class LaneNode : GraphNode<MGAiLane>
             List<MGAiLane> lanes = data.parentRoadway.lanes;
             // With exactly two lanes, the other lane is index 1 when this one is 0, and index 0
             // otherwise.
-            int ind = data.laneIndex == 0 ? 1 : 0;
+            int otherIndex = data.laneIndex == 0 ? 1 : 0;
 
-            MGAiLane lane = lanes[ind];
+            MGAiLane lane = lanes[otherIndex];
 
             if (lane != null && lane.isNavigationEnabled)
             {
@@ -257,13 +255,13 @@ public class LaneNode : GraphNode<MGAiLane>
                 edge.length = data.linearSpline.Length;
                 edge.startNode = this;
 
-                float pos = Vector3.Distance(lane.End, mEndPosition) + lane.navigationCostOffset;
-                float score = this.score != 0 ? edge.length : data.linearSpline.DistBetweenPoints(data.linearSpline.ClosestPointByTF(enterLength), data.GetConnectedEnd(lane));
+                float distToTarget = Vector3.Distance(lane.End, mEndPosition) + lane.navigationCostOffset;
+                float travelled = this.score != 0 ? edge.length : data.linearSpline.DistBetweenPoints(data.linearSpline.ClosestPointByTF(enterLength), data.GetConnectedEnd(lane));
 
-                float newScore = score + this.score + 0.7f * pos + lane.linearSpline.Length;
+                float newScore = travelled + this.score + 0.7f * distToTarget + lane.linearSpline.Length;
 
                 LaneNode laneNode = GetLaneNode(newScore, lane, mEndPosition);
-                laneNode.distFromTarget = pos;
+                laneNode.distFromTarget = distToTarget;
                 laneNode.enterLength = 0;
                 laneNode.canChangeLane = canChangeLane;
                 laneNode.useLaneChangeLimit = useLaneChangeLimit;
