@@ -234,16 +234,16 @@ public class RailwayManager : MonoBehaviour
     {
         // Switch connection lists are emptied before the crossroad geometry they point to is
         // destroyed.
-        RailwaySwitcher[] _switches = GameObject.FindObjectsOfType<RailwaySwitcher>();
+        RailwaySwitcher[] switchers = GameObject.FindObjectsOfType<RailwaySwitcher>();
 
-        foreach (RailwaySwitcher gm in _switches)
+        foreach (RailwaySwitcher switcher in switchers)
         {
-            UndoRecorder.Record(gm);
-            gm.externalLanes = new List<MGAiLane>();
-            gm.internalLanes = new List<MGAiLane>();
-            gm.externalSwitches = new List<RailwaySwitch>();
-            gm.switches = new List<RailwaySwitch>();
-            UndoRecorder.DirtMe(gm);
+            UndoRecorder.Record(switcher);
+            switcher.externalLanes = new List<MGAiLane>();
+            switcher.internalLanes = new List<MGAiLane>();
+            switcher.externalSwitches = new List<RailwaySwitch>();
+            switcher.switches = new List<RailwaySwitch>();
+            UndoRecorder.DirtMe(switcher);
         }
 
         foreach (GameObject gameObject in crossroadObjects)
@@ -401,10 +401,10 @@ public class RailwayManager : MonoBehaviour
                 }
             }
             item.connectedLanesInts = new List<int>();
-            foreach (MGAiLane item2 in item.connectedLanes)
+            foreach (MGAiLane connectedLane in item.connectedLanes)
             {
                 // The index is -1 when the lane is missing from the manager's list.
-                item.connectedLanesInts.Add(MGRoadManager.GetInstance().allAvailableLanes.IndexOf(item2));
+                item.connectedLanesInts.Add(MGRoadManager.GetInstance().allAvailableLanes.IndexOf(connectedLane));
             }
             UndoRecorder.DirtMe(item);
 
