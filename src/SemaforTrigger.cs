@@ -267,14 +267,14 @@ public class SemaforTrigger : MonoBehaviour {
 
     public void CheckRevertedDirectionAndAdd(SemPosition tempSemPos) {
 
-        Vector3 loco = tempSemPos.transform.forward;
-        Vector3 semafor = transform.forward;
+        Vector3 positionForward = tempSemPos.transform.forward;
+        Vector3 triggerForward = transform.forward;
 
         UndoRecorder.Record(tempSemPos);
 
         // A position facing more than 90 degrees away from the trigger's forward belongs to the
         // backward state.
-        tempSemPos.revertedDirection = Vector3.Angle(loco, semafor) > 90;
+        tempSemPos.revertedDirection = Vector3.Angle(positionForward, triggerForward) > 90;
 
         UndoRecorder.DirtMe(tempSemPos);
 
@@ -374,12 +374,12 @@ public class SemaforTrigger : MonoBehaviour {
             if (ColliderContainsPoint(GetMmyCollider, temp.position)) {
                 temp.rotation = transform.rotation;
 
-                Vector3 line = temp.spline.linearSpline.GetTangentByDistance(temp.splinePosition);
-                Vector3 semafor = transform.forward;
+                Vector3 tangent = temp.spline.linearSpline.GetTangentByDistance(temp.splinePosition);
+                Vector3 triggerForward = transform.forward;
 
                 // Under 90 degrees means the lane runs along the trigger's forward, and that lane
                 // goes to the backward list.
-                temp.revertedSplineDirection = Vector3.Angle(line, semafor) < 90;
+                temp.revertedSplineDirection = Vector3.Angle(tangent, triggerForward) < 90;
                 temp.roadPosition = RailwayLaneController.CalculateRealRoadPosition(temp, temp.splinePosition);
 
                 if (!temp.revertedSplineDirection) {
@@ -395,8 +395,8 @@ public class SemaforTrigger : MonoBehaviour {
     /// Casts a ray down from 20 units above the point over 40 units, so only colliders within 20
     /// units above or below the point are found.
     /// </summary>
-    public static bool ColliderContainsPoint(Collider col, Vector3 ve) {
-        Ray ray = new Ray(ve + Vector3.up * 20, Vector3.down);
+    public static bool ColliderContainsPoint(Collider col, Vector3 point) {
+        Ray ray = new Ray(point + Vector3.up * 20, Vector3.down);
         RaycastHit[] hits = Physics.RaycastAll(ray, 40);
 
         for (int i = 0; i < hits.Length; i++) {
