@@ -58,17 +58,17 @@ public class TurntableSwitcher : MonoBehaviour
         internalConnections = new RailwaySwitchConnection[internalLanes.Length * 2];
         for (int i = 0; i < internalLanes.Length; i++)
         {
-            RailwaySwitchConnection connection = new RailwaySwitchConnection();
-            connection.internalConnections = new List<RailwaySwitchConnectionPointInfo>();
+            RailwaySwitchConnection startConnection = new RailwaySwitchConnection();
+            startConnection.internalConnections = new List<RailwaySwitchConnectionPointInfo>();
             // true marks the lane's start end, matching the StartConnection assignment below.
-            connection.internalConnections.Add(new RailwaySwitchConnectionPointInfo(internalLanes[i], true));
-            RailwaySwitchConnection connection2 = new RailwaySwitchConnection();
-            connection2.internalConnections = new List<RailwaySwitchConnectionPointInfo>();
-            connection2.internalConnections.Add(new RailwaySwitchConnectionPointInfo(internalLanes[i], false));
-            internalConnections[i] = connection;
-            internalConnections[internalLanes.Length + i] = connection2;
-            internalLanes[i].StartConnection = connection;
-            internalLanes[i].EndConnection = connection2;
+            startConnection.internalConnections.Add(new RailwaySwitchConnectionPointInfo(internalLanes[i], true));
+            RailwaySwitchConnection endConnection = new RailwaySwitchConnection();
+            endConnection.internalConnections = new List<RailwaySwitchConnectionPointInfo>();
+            endConnection.internalConnections.Add(new RailwaySwitchConnectionPointInfo(internalLanes[i], false));
+            internalConnections[i] = startConnection;
+            internalConnections[internalLanes.Length + i] = endConnection;
+            internalLanes[i].StartConnection = startConnection;
+            internalLanes[i].EndConnection = endConnection;
         }
         UndoRecorder.DirtMe(this);
     }
