@@ -205,7 +205,7 @@ public class RailwayManager : MonoBehaviour
                 DestroyImmediate(gameObject.GetComponent<MeshFilter>());
             }
             MGAiLane[] MGLanes = gameObject.GetComponentsInChildren<MGAiLane>();
-            MGAIRoadway[] roadwayLanes = gameObject.GetComponentsInChildren<MGAIRoadway>();
+            MGAIRoadway[] roadways = gameObject.GetComponentsInChildren<MGAIRoadway>();
 
             foreach (MGAiLane item in MGLanes)
             {
@@ -215,7 +215,7 @@ public class RailwayManager : MonoBehaviour
                 }
             }
 
-            foreach (MGAIRoadway item in roadwayLanes)
+            foreach (MGAIRoadway item in roadways)
             {
                 if (item.mainSpline != null)
                 {
