@@ -15,13 +15,13 @@ public class MissionSlot : IMission
 	/// </summary>
 	public int GetProfit()
 	{
-		float num = 1f;
+		float factor = 1f;
 		if (this.onePart)
 		{
 			// Needs at least one suitable wagon for the product; an empty list throws here.
-			num = this.product.FindWagonsForProduct()[0].capacity / this.product.mass;
+			factor = this.product.FindWagonsForProduct()[0].capacity / this.product.mass;
 		}
-		return (int)(UnitsUtils.Km_to_Miles(this.distance) * (this.product.minuteTonPrice * 30f / 1600f) * this.cargoMass * num);
+		return (int)(UnitsUtils.Km_to_Miles(this.distance) * (this.product.minuteTonPrice * 30f / 1600f) * this.cargoMass * factor);
 	}
 
 	public float GetPerkBonusFactor()
@@ -37,7 +37,7 @@ public class MissionSlot : IMission
 	public int GetPerkAdditionalProfit()
 	{
 		// Only the extra part above the base reward: a factor of 1.25 on a 400 reward gives 100.
-		return (int)((this.GetPerkBonusFactor() - 1f) * (float)this.GetProfit());
+		return (int)((this.GetPerkBonusFactor() - 1f) * this.GetProfit());
 	}
 
 	/// <summary>
@@ -48,7 +48,7 @@ public class MissionSlot : IMission
 	{
 		if (this.missionState == MissionSlot.MissionState.TrainLoaded)
 		{
-			return (int)((float)this.GetProfit() * 0.2f);
+			return (int)(this.GetProfit() * 0.2f);
 		}
 		return 0;
 	}
@@ -96,26 +96,26 @@ public class MissionSlot : IMission
 	/// </summary>
 	public bool DoesPlayerHaveWagonsForMission(bool onlyFreeWagons)
 	{
-		float num = 0f;
-		int num2 = 0;
+		float totalCapacity = 0f;
+		int wagonCount = 0;
 		foreach (WagonObject wagonObject in this.product.FindWagonsForProduct())
 		{
 			if (onlyFreeWagons)
 			{
-				num += (float)(wagonObject.GetFreeWagonCount() * wagonObject.capacity);
-				num2 += wagonObject.GetFreeWagonCount();
+				totalCapacity += wagonObject.GetFreeWagonCount() * wagonObject.capacity;
+				wagonCount += wagonObject.GetFreeWagonCount();
 			}
 			else
 			{
-				num += (float)(wagonObject.GetWagonCount() * wagonObject.capacity);
-				num2 += wagonObject.GetWagonCount();
+				totalCapacity += wagonObject.GetWagonCount() * wagonObject.capacity;
+				wagonCount += wagonObject.GetWagonCount();
 			}
 		}
 		if (this.onePart)
 		{
-			return num2 >= this.cargoCount;
+			return wagonCount >= this.cargoCount;
 		}
-		return num >= this.cargoMass;
+		return totalCapacity >= this.cargoMass;
 	}
 
 	public void CancelMission()
@@ -152,18 +152,18 @@ public class MissionSlot : IMission
 
 	public int GetMissionWagonsCount()
 	{
-		int num = 0;
+		int count = 0;
 		using (List<PlayerRailVehicle>.Enumerator enumerator = Singleton<GameController>.Instance.currentProfile.playerWagons.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				if (enumerator.Current.IsFreightWagon() && ((PlayerWagon)enumerator.Current).mission == this)
 				{
-					num++;
+					count++;
 				}
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public string GetSourceStationName()
@@ -214,14 +214,14 @@ public class MissionSlot : IMission
 
 	public void Finish()
 	{
-		PlayerSquad currentTrainSquad = Singleton<GameController>.Instance.currentProfile.playerSquad;
+		PlayerSquad playerSquad = Singleton<GameController>.Instance.currentProfile.playerSquad;
 		// Walks backwards because matching wagons are removed from the same list during the loop.
-		for (int i = currentTrainSquad.playerRailVehicles.Count - 1; i >= 0; i--)
+		for (int i = playerSquad.playerRailVehicles.Count - 1; i >= 0; i--)
 		{
-			if (currentTrainSquad.playerRailVehicles[i].IsFreightWagon() && ((PlayerWagon)currentTrainSquad.playerRailVehicles[i]).mission == this)
+			if (playerSquad.playerRailVehicles[i].IsFreightWagon() && ((PlayerWagon)playerSquad.playerRailVehicles[i]).mission == this)
 			{
-				currentTrainSquad.playerRailVehicles[i].InstantiatedRailVehicleGO = null;
-				currentTrainSquad.playerRailVehicles.Remove(currentTrainSquad.playerRailVehicles[i]);
+				playerSquad.playerRailVehicles[i].InstantiatedRailVehicleGO = null;
+				playerSquad.playerRailVehicles.Remove(playerSquad.playerRailVehicles[i]);
 			}
 		}
 		Singleton<GameController>.Instance.LockWagonsAfterFreigtMission(this, true);
