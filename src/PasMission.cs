@@ -17,20 +17,20 @@ public class PasMission : IMission
 
 	public int GetProfitForWagonsCount(int wagonsCount)
 	{
-		float num;
+		float wagonsMultiplier;
 		// Routes with more than two stations pay 20% more.
-		float num2 = (this.GetStationsCount() > 2) ? 1.2f : 1f;
+		float stationsMultiplier = (this.GetStationsCount() > 2) ? 1.2f : 1f;
 		if (wagonsCount >= 10)
 		{
-			num = 2f;
+			wagonsMultiplier = 2f;
 		}
 		else
 		{
 			// Each wagon adds 0.2 to the multiplier, capped at 2.0 from 10 wagons: 3 wagons over
 			// 100 miles pay 100 x 5 x 0.6 = 300.
-			num = (float)wagonsCount * 0.2f;
+			wagonsMultiplier = wagonsCount * 0.2f;
 		}
-		return (int)(UnitsUtils.Km_to_Miles(this.GetTotalMissionDistance()) * 5f * num * num2);
+		return (int)(UnitsUtils.Km_to_Miles(this.GetTotalMissionDistance()) * 5f * wagonsMultiplier * stationsMultiplier);
 	}
 
 	public float GetPerkBonusFactor()
@@ -45,12 +45,12 @@ public class PasMission : IMission
 
 	public int GetPerkAdditionalProfit()
 	{
-		return (int)((this.GetPerkBonusFactor() - 1f) * (float)this.GetProfit());
+		return (int)((this.GetPerkBonusFactor() - 1f) * this.GetProfit());
 	}
 
 	public int GetPerkAdditionalProfitForWagonsCount(int wagonsCount)
 	{
-		return (int)((this.GetPerkBonusFactor() - 1f) * (float)this.GetProfitForWagonsCount(wagonsCount));
+		return (int)((this.GetPerkBonusFactor() - 1f) * this.GetProfitForWagonsCount(wagonsCount));
 	}
 
 	/// <summary>
@@ -62,7 +62,7 @@ public class PasMission : IMission
 		{
 			return 0;
 		}
-		return (int)((float)this.GetProfit() * 0.2f);
+		return (int)(this.GetProfit() * 0.2f);
 	}
 
 	/// <summary>
@@ -130,21 +130,21 @@ public class PasMission : IMission
 		{
 			if (!(Singleton<GameController>.Instance.currentProfile.currentPasMission.currentMissionElement != pasMissionElement))
 			{
-				float num = Vector3.Distance(Vector3.zero, new Vector3(pasMissionElement.GetStationGO().transform.position.x, 0f, pasMissionElement.GetStationGO().transform.position.z));
+				float stationDistance = Vector3.Distance(Vector3.zero, new Vector3(pasMissionElement.GetStationGO().transform.position.x, 0f, pasMissionElement.GetStationGO().transform.position.z));
 				// Moving out of range clears the trigger flag so the triggers are set up again on
 				// return.
-				if (pasMissionElement.locoTriggersSet && num > this.platformActivateDistance)
+				if (pasMissionElement.locoTriggersSet && stationDistance > this.platformActivateDistance)
 				{
 					pasMissionElement.locoTriggersSet = false;
 				}
-				if (num <= this.platformActivateDistance && !pasMissionElement.locoTriggersSet && pasMissionElement.platformActivated)
+				if (stationDistance <= this.platformActivateDistance && !pasMissionElement.locoTriggersSet && pasMissionElement.platformActivated)
 				{
 					pasMissionElement.ReconfigureLocoTriggers();
 				}
 				// Activation happens only once per element, for a stop not yet done.
 				if (!pasMissionElement.done && !pasMissionElement.platformActivated && !pasMissionElement.passengerSpawned)
 				{
-					if (num <= this.platformActivateDistance)
+					if (stationDistance <= this.platformActivateDistance)
 					{
 						pasMissionElement.ActivatePlatform(this.GetPrevPasMissionElement(), this.GetNextPasMissionElement());
 					}
@@ -221,18 +221,18 @@ public class PasMission : IMission
 		{
 			0
 		}.Concat(this.route.timeTable));
-		int num = 0;
-		int num2 = 0;
+		int scheduledTime = 0;
+		int timeTableIndex = 0;
 		foreach (PasMissionElement pasMissionElement in this.missionElements)
 		{
 			// If the timetable has fewer entries than stations, the remaining stations keep their
 			// scheduled time.
-			if (num2 == this.timeTable.Length)
+			if (timeTableIndex == this.timeTable.Length)
 			{
 				break;
 			}
-			num += this.timeTable[num2++];
-			pasMissionElement.scheludedTime = num;
+			scheduledTime += this.timeTable[timeTableIndex++];
+			pasMissionElement.scheludedTime = scheduledTime;
 		}
 	}
 
@@ -241,15 +241,15 @@ public class PasMission : IMission
 	/// </summary>
 	private void SetDistances()
 	{
-		float num = 0f;
+		float distance = 0f;
 		for (int i = 1; i < this.missionElements.Count; i++)
 		{
 			if (i - 1 == this.route.distances.Length)
 			{
 				break;
 			}
-			num += this.route.distances[i - 1];
-			this.missionElements[i].distance = num;
+			distance += this.route.distances[i - 1];
+			this.missionElements[i].distance = distance;
 		}
 	}
 
@@ -259,33 +259,33 @@ public class PasMission : IMission
 	/// </summary>
 	public void SetRelativeDistances()
 	{
-		float num = 0f;
+		float relativeDistance = 0f;
 		for (int i = 0; i < this.missionElements.Count; i++)
 		{
 			if (this.missionElements[i] == this.currentMissionElement)
 			{
-				num = MGNavigation.GetPlayerDistanceToTarget() / 1000f / Singleton<GameController>.Instance.environmentConfiguration.realUnitsRatio;
+				relativeDistance = MGNavigation.GetPlayerDistanceToTarget() / 1000f / Singleton<GameController>.Instance.environmentConfiguration.realUnitsRatio;
 			}
-			else if (num > 0f)
+			else if (relativeDistance > 0f)
 			{
-				num += this.route.distances[i - 1];
+				relativeDistance += this.route.distances[i - 1];
 			}
-			this.missionElements[i].relativeDistance = num;
-			Debug.Log("Relative distance to: " + this.missionElements[i].station.stationName + " -> " + num);
+			this.missionElements[i].relativeDistance = relativeDistance;
+			Debug.Log("Relative distance to: " + this.missionElements[i].station.stationName + " -> " + relativeDistance);
 		}
 	}
 
 	public int GetTotalMissionTime()
 	{
-		int num = 0;
+		int totalTime = 0;
 		int i = 1;
 		// Starts at 1 to skip the leading 0 added in SetTimeTable.
 		while (i < Enumerable.Count<int>(this.timeTable))
 		{
-			num += this.timeTable[i];
+			totalTime += this.timeTable[i];
 			i++;
 		}
-		return num;
+		return totalTime;
 	}
 
 	/// <summary>
@@ -298,29 +298,29 @@ public class PasMission : IMission
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float remainingDistance = 0f;
 		for (int i = 1; i < this.route.stations.Count; i++)
 		{
 			if (this.currentMissionElement == this.missionElements[i])
 			{
-				num = this.GetDistanceToPasStation();
+				remainingDistance = this.GetDistanceToPasStation();
 			}
 			else
 			{
-				num += this.route.distances[i - 1];
+				remainingDistance += this.route.distances[i - 1];
 			}
 		}
-		return 1f - num / this.GetTotalMissionDistance();
+		return 1f - remainingDistance / this.GetTotalMissionDistance();
 	}
 
 	public float GetTotalMissionDistance()
 	{
-		float num = 0f;
-		foreach (float num2 in this.route.distances)
+		float totalDistance = 0f;
+		foreach (float legDistance in this.route.distances)
 		{
-			num += num2;
+			totalDistance += legDistance;
 		}
-		return num;
+		return totalDistance;
 	}
 
 	public string GetFormattedTotalNissionDistance()
@@ -353,24 +353,24 @@ public class PasMission : IMission
 
 	public string GetFormattedRouteName()
 	{
-		string text = string.Empty;
-		int num = 0;
+		string routeName = string.Empty;
+		int stationIndex = 0;
 		int stationsCount = this.GetStationsCount();
-		while (num < stationsCount)
+		while (stationIndex < stationsCount)
 		{
-			text += this.missionElements[num].station.stationName;
-			if (num < stationsCount - 1)
+			routeName += this.missionElements[stationIndex].station.stationName;
+			if (stationIndex < stationsCount - 1)
 			{
-				text += "-";
+				routeName += "-";
 			}
-			num++;
+			stationIndex++;
 		}
-		return text;
+		return routeName;
 	}
 
 	public int GetTotalMissionLate()
 	{
-		int num = 0;
+		int totalLate = 0;
 		using (List<PasMissionElement>.Enumerator enumerator = this.missionElements.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -378,11 +378,11 @@ public class PasMission : IMission
 				PasMissionElement pasMissionElement = enumerator.Current;
 				if (pasMissionElement.arrivedTime > pasMissionElement.scheludedTime)
 				{
-					num = num + pasMissionElement.arrivedTime - pasMissionElement.scheludedTime;
+					totalLate = totalLate + pasMissionElement.arrivedTime - pasMissionElement.scheludedTime;
 				}
 			}
 		}
-		return num;
+		return totalLate;
 	}
 
 	/// <summary>
@@ -437,14 +437,14 @@ public class PasMission : IMission
 		Singleton<GameEvents>.Instance.PasMissionCompleted(this);
 		this.DeselectPlatform();
 		// The completion panel reads these two keys; the freight entry is left null.
-		Dictionary<string, object> dictionary = new Dictionary<string, object>(2);
-		dictionary.Add("misjaTowarowa", null);
-		dictionary.Add("misjaPasazerska", this);
-		PanelsManager.Instance.Open(PanelsManager.Instance.GetPanelById("MissionCompleted"), dictionary);
-		IEnumerable<PlayerRailVehicle> enumerable = from w in Singleton<GameController>.Instance.currentProfile.playerWagons
+		Dictionary<string, object> panelParams = new Dictionary<string, object>(2);
+		panelParams.Add("misjaTowarowa", null);
+		panelParams.Add("misjaPasazerska", this);
+		PanelsManager.Instance.Open(PanelsManager.Instance.GetPanelById("MissionCompleted"), panelParams);
+		IEnumerable<PlayerRailVehicle> missionWagons = from w in Singleton<GameController>.Instance.currentProfile.playerWagons
 		where ((PlayerWagon)w).pasMission == this
 		select w;
-		foreach (PlayerWagon playerWagon in enumerable)
+		foreach (PlayerWagon playerWagon in missionWagons)
 		{
 			playerWagon.pasMission = null;
 		}
@@ -486,18 +486,18 @@ public class PasMission : IMission
 	/// </summary>
 	public bool DoesPlayerHaveWagons()
 	{
-		int num = 0;
+		int wagonCount = 0;
 		using (List<PlayerRailVehicle>.Enumerator enumerator = Singleton<GameController>.Instance.currentProfile.playerWagons.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				if (!enumerator.Current.IsFreightWagon())
 				{
-					num++;
+					wagonCount++;
 				}
 			}
 		}
-		return num >= 1;
+		return wagonCount >= 1;
 	}
 
 	public PasMissionPointObject GetFirstMissionPointSO()
@@ -526,16 +526,16 @@ public class PasMission : IMission
 
 	public List<IMissionPointObject> GetPasStationObjects()
 	{
-		List<IMissionPointObject> list = new List<IMissionPointObject>();
+		List<IMissionPointObject> stations = new List<IMissionPointObject>();
 		using (List<PasMissionElement>.Enumerator enumerator = this.missionElements.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				IMissionPointObject item = enumerator.Current.station;
-				list.Add(item);
+				stations.Add(item);
 			}
 		}
-		return list;
+		return stations;
 	}
 
 	public int id;
