@@ -53,16 +53,16 @@ public class MissionPointObject : ScriptableObject, IMissionPointObject {
     }
 
     private ProductObject GetRandomProduct() {
-        List<ProductObject> product = shippedProducts;
-        if (product.Count == 0) {
+        List<ProductObject> products = shippedProducts;
+        if (products.Count == 0) {
             return null;
         }
-        int whichAccept = UnityEngine.Random.Range(0, product.Count);
-        return product[whichAccept];
+        int whichProduct = UnityEngine.Random.Range(0, products.Count);
+        return products[whichProduct];
     }    
     private ProductObject GetPassengerProduct() {
-        List<ProductObject> product = shippedProducts;
-        foreach (ProductObject p in product) {
+        List<ProductObject> products = shippedProducts;
+        foreach (ProductObject p in products) {
             if (p.name == "Passengers") {
                 return p;
             }
@@ -77,10 +77,10 @@ public class MissionPointObject : ScriptableObject, IMissionPointObject {
     private MissionPointObject GetRandomDestination(ProductObject product, MissionPointObject sourcePoint) {
         List<MissionPointObject> allPoints = Jalnovio.Singleton<GameController>.Instance.missionPointList;
         List<MissionPointObject> withAccept = new List<MissionPointObject>();
-        foreach (MissionPointObject t in allPoints) {
-            int count = t.acceptedProducts.Count();
-            if (count > 0 && sourcePoint != t) {
-                withAccept.Add(t);
+        foreach (MissionPointObject point in allPoints) {
+            int count = point.acceptedProducts.Count();
+            if (count > 0 && sourcePoint != point) {
+                withAccept.Add(point);
             }
         }
         if (withAccept.Count == 0) {
