@@ -22,11 +22,11 @@ public class EndMissionTest : MonoBehaviour
             if (cargo == null && passenger == null)
                 return;
 
-            Dictionary<string, object> dictionary = new Dictionary<string, object>(2);
-            dictionary.Add("misjaTowarowa", cargo);
-            dictionary.Add("misjaPasazerska", passenger);
+            Dictionary<string, object> panelParams = new Dictionary<string, object>(2);
+            panelParams.Add("misjaTowarowa", cargo);
+            panelParams.Add("misjaPasazerska", passenger);
 
-            PanelsManager.Instance.Open(PanelsManager.Instance.GetPanelById("MissionCompleted"), dictionary);
+            PanelsManager.Instance.Open(PanelsManager.Instance.GetPanelById("MissionCompleted"), panelParams);
         }
     }
 }
