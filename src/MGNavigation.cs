@@ -111,7 +111,7 @@ public class MGNavigation : MonoBehaviour
     private Vector3 debugRaycastEnd;
     private NavigationDrawMode mCurrentMode;
     [DisableEdit]
-    public MGAiLane debigStartLane;
+    public MGAiLane debugStartLane;
     [DisableEdit]
     public MGAiLane debugEndLane;
     public static HashSet<MGAiLane> promoteLanes;
@@ -495,30 +495,30 @@ public class MGNavigation : MonoBehaviour
     private static LaneNode endNode;
     private static void GetPath(Vector3 startPos, Vector3 endPos, bool canChangeLane = true, int iterationLimit = 10000, bool canRevert = false, bool returnBestPath = true)
     {
-        float d;
-        float d2 = 0;
+        float distanceFromLane;
+        float laneDistance = 0;
         MGAiLane closestLane;
         // When the train is on rails, the lane and position from its front axle controller are
         // exact and are used instead of a projection search.
         if (instance.drawMode == NavigationDrawMode.VEHICLE && instance.firstAxleController != null && instance.firstAxleController.info != null && instance.firstAxleController.info.spline != null)
         {
             closestLane = instance.firstAxleController.info.spline;
-            d2 = instance.firstAxleController.info.splinePosition;
+            laneDistance = instance.firstAxleController.info.splinePosition;
             //Storing the closest lane
         }
         else
         {
-            closestLane = GetClosestLane(startPos, out d, out d2);
+            closestLane = GetClosestLane(startPos, out distanceFromLane, out laneDistance);
         }
         LaneNode node = new LaneNode(0, closestLane, endPos);
         // The start node may reverse but may not change lane, so the route begins on the lane the
         // train is really on.
         node.canRevert = true;
         node.canChangeLane = false;
-        node.enterLength = closestLane.linearSpline.DistanceToTF(d2);
+        node.enterLength = closestLane.linearSpline.DistanceToTF(laneDistance);
         
         //Storing the end lane
-        var targetLane = GetClosestLane(endPos, out d, out d2);
+        var targetLane = GetClosestLane(endPos, out distanceFromLane, out laneDistance);
         // The straight-line distance between lane centres seeds the heuristic of the shortest-path
         // search.
         node.distFromTarget = Vector3.Distance(closestLane.Center, targetLane.Center); 
@@ -535,31 +535,31 @@ public class MGNavigation : MonoBehaviour
     private static Vector3 currentEndLanePosition;
     private static void GetPath(Vector3 startPos, Vector3 startOrientation, Vector3 endPos, bool canChangeLane = true, int iterationLimit = 10000, bool canRevert = false, bool returnBestPath = true)
     {
-        float d;
-        float d2 = 0;
+        float distanceFromLane;
+        float laneDistance = 0;
         MGAiLane closestLane;
         if (instance.drawMode == NavigationDrawMode.VEHICLE && instance.firstAxleController != null && instance.firstAxleController.info != null && instance.firstAxleController.info.spline != null)
         {
             closestLane = instance.firstAxleController.info.spline;
-            d2 = instance.firstAxleController.info.splinePosition;
+            laneDistance = instance.firstAxleController.info.splinePosition;
             //Storing the closest lane
         }
         else
         {
-            closestLane = GetClosestLane(startPos, out d, out d2);
+            closestLane = GetClosestLane(startPos, out distanceFromLane, out laneDistance);
         }
         // The end lane lookup is cached and redone only when endPos changes, which saves a scan of
         // every lane on each reroute towards the same target.
         MGAiLane targetLane = currentEndLaneReference;
         if (endPos != currentEndLanePosition || targetLane == null)
         {
-            targetLane = GetClosestLane(endPos, out d, out d2);
+            targetLane = GetClosestLane(endPos, out distanceFromLane, out laneDistance);
         }
         currentStartLaneReference = closestLane;
         currentEndLaneReference = targetLane;
         currentEndLanePosition = endPos;
 
-        instance.debigStartLane = closestLane;
+        instance.debugStartLane = closestLane;
         // startNode and endNode are reused through SetLaneNode to avoid allocating on every
         // search; Compute sets them to null between the legs of a multi-stop route so each leg
         // starts fresh.
@@ -577,7 +577,7 @@ public class MGNavigation : MonoBehaviour
 
         startNode.canRevert = true;
         startNode.canChangeLane = false;
-        startNode.enterLength = closestLane.linearSpline.DistanceToTF(d2);
+        startNode.enterLength = closestLane.linearSpline.DistanceToTF(laneDistance);
         //Storing the end lane
         instance.debugEndLane = targetLane;
         startNode.distFromTarget = Vector3.Distance(closestLane.Center, targetLane.Center);
@@ -673,7 +673,7 @@ public class MGNavigation : MonoBehaviour
         // Points are spaced closely near the vehicle and more widely further away. With
         // minResolution 3, userResolution 50 and fade distance 500, a point 250 away is spaced
         // 26.5; at 500 or more the spacing stays at 50, because Lerp clamps.
-        return Mathf.Lerp(minResolution, (float)userResolution, distToPoint / resolutionFadeDist);
+        return Mathf.Lerp(minResolution, userResolution, distToPoint / resolutionFadeDist);
     }
     /// <summary>
     /// 
@@ -1013,41 +1013,41 @@ public class MGNavigation : MonoBehaviour
                // The last point is always moved to the live vehicle position.
                instance.mPoints[cnt - 1] = vehPos;
 
-                Vector3 p = Vector3.zero;
-                Vector3 n = Vector3.zero;
+                Vector3 pointToVeh = Vector3.zero;
+                Vector3 nextToPoint = Vector3.zero;
                 if (cnt > 2)
                 {
-                    p = vehPos - instance.mPoints[cnt - 2];
-                    n = instance.mPoints[cnt - 2] - instance.mPoints[cnt - 3];
+                    pointToVeh = vehPos - instance.mPoints[cnt - 2];
+                    nextToPoint = instance.mPoints[cnt - 2] - instance.mPoints[cnt - 3];
                 }
                 else
                 {
-                    p = vehPos - instance.mPoints[cnt - 1];
-                    n = instance.mPoints[cnt - 1] - instance.mPoints[0];
+                    pointToVeh = vehPos - instance.mPoints[cnt - 1];
+                    nextToPoint = instance.mPoints[cnt - 1] - instance.mPoints[0];
                 }
-                // Finds the vehicle's sideways offset from the segment it is on: p less its
+                // Finds the vehicle's sideways offset from the segment it is on: pointToVeh less its
                 // projection onto the segment's direction.
-                Vector3 projection = (Vector3.Dot(n.normalized, p) * n.normalized);
-                float lineDistance = (p - projection).magnitude;
+                Vector3 projection = (Vector3.Dot(nextToPoint.normalized, pointToVeh) * nextToPoint.normalized);
+                float lineDistance = (pointToVeh - projection).magnitude;
 
                 recalculated = false;
                 if (lineDistance > 50 && !instance.isComputing)
                 {
-                    FindAndDrawPath(vehPos, instance.mPoints[0], (float)instance.userResolution, NavigationDrawMode.VEHICLE);
+                    FindAndDrawPath(vehPos, instance.mPoints[0], instance.userResolution, NavigationDrawMode.VEHICLE);
                     recalculated = true;
                 }
                 // A reroute is also started when the train is on a lane that is not part of the
                 // path.
                 if (!recalculated && instance.firstAxleController != null && !instance.usedLanes.Contains(instance.firstAxleController.info.spline) && instance.mPoints.Count > 0 && !instance.isComputing && Vector3.Distance(instance.endPos, vehPos) > minDistToTarget)
                 {
-                    FindAndDrawPath(vehPos, instance.mPoints[0], (float)instance.userResolution, NavigationDrawMode.VEHICLE);
+                    FindAndDrawPath(vehPos, instance.mPoints[0], instance.userResolution, NavigationDrawMode.VEHICLE);
                     recalculated = true;
                 }
-                float angle = Vector3.Angle(navigator.GetForward(), n);
+                float angle = Vector3.Angle(navigator.GetForward(), nextToPoint);
 
                 if (!recalculated)
                 {
-                    RemovePassedPoints(vehPos, cnt, p, n, angle);
+                    RemovePassedPoints(vehPos, cnt, pointToVeh, nextToPoint, angle);
 
                     // From here on, only the end points near the vehicle are redrawn each frame,
                     // instead of rebuilding the whole line.
@@ -1077,13 +1077,13 @@ public class MGNavigation : MonoBehaviour
             // mPoints[0], which is the target.
             if (!instance.isComputing && instance.mPoints.Count == 1)
             {
-                FindAndDrawPath(vehPos, instance.mPoints[0], (float)instance.userResolution, NavigationDrawMode.VEHICLE);
+                FindAndDrawPath(vehPos, instance.mPoints[0], instance.userResolution, NavigationDrawMode.VEHICLE);
             }
             if (!instance.isComputing && instance.mPoints.Count == 2)
             {
                 if (Vector3.Distance(vehPos, instance.mPoints[0]) > instance.resolution)
                 {
-                    FindAndDrawPath(vehPos, instance.mPoints[0], (float)instance.userResolution, NavigationDrawMode.VEHICLE);
+                    FindAndDrawPath(vehPos, instance.mPoints[0], instance.userResolution, NavigationDrawMode.VEHICLE);
                 }
             }
 
@@ -1458,8 +1458,6 @@ public class MGNavigation : MonoBehaviour
             MGAiLane lane = lanes[i];
             if (lane != null && lane.linearSpline != null)
             {
-                var beginDist = Vector3.Distance(lane.Beginning, position);
-                var endDist = Vector3.Distance(lane.End, position);
                 var closestPoint = lane.linearSpline.GetClosestPoint(position);
                 var dist = Vector3.Distance(position, closestPoint);
                 if (dist < minDist)
@@ -1489,8 +1487,6 @@ public class MGNavigation : MonoBehaviour
             MGAiLane lane = lanes[i];
             if (lane != null && lane.linearSpline != null)
             {
-                var beginDist = Vector3.Distance(lane.Beginning, position);
-                var endDist = Vector3.Distance(lane.End, position);
                 // Projects onto each lane, with a step of 1, and compares the distance to the
                 // projected point, not to the ends of the lane.
                 float dist = lane.linearSpline.GetProjectionLaneDistance(position, 1f);
@@ -1530,8 +1526,6 @@ public class MGNavigation : MonoBehaviour
             MGAiLane lane = lanes[i];
             if (lane != null && lane.linearSpline != null)
             {
-                var beginDist = Vector3.Distance(lane.Beginning, position);
-                var endDist = Vector3.Distance(lane.End, position);
                 float dist = lane.linearSpline.GetProjectionLaneDistance(position, 1f);
                 Vector3 p = lane.linearSpline.InterpolateByDistance(dist);
                 var closestPointDist = Vector3.Distance(position, p);
