@@ -69,12 +69,12 @@ public class UIJobs : SimplePanel, IMapDisplay
 
         // This is a reused buffer, cleared on each call so repeated opens do not list jobs twice.
         sortedSlots.Clear();
-        foreach (MissionPointObject obj in Singleton<GameController>.Instance.missionPointList)
+        foreach (MissionPointObject missionPoint in Singleton<GameController>.Instance.missionPointList)
         {
             // Each point's CheckJobs runs before its slots are copied, so any change it makes to
             // slots is listed.
-            obj.CheckJobs();
-            foreach (MissionSlot mission in obj.slots)
+            missionPoint.CheckJobs();
+            foreach (MissionSlot mission in missionPoint.slots)
             {
                sortedSlots.Add(mission);
             }
