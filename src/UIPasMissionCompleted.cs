@@ -35,14 +35,14 @@ public class UIPasMissionCompleted : SimplePanel
 	/// </summary>
 	void ShowPanel(Dictionary<string, object> panelParams = null)
 	{
-		object temp;
-		panelParams.TryGetValue("misja", out temp);
-		PasMission item = (PasMission)temp;
+		object missionParam;
+		panelParams.TryGetValue("misja", out missionParam);
+		PasMission mission = (PasMission)missionParam;
 
-		LateValueUI.text = TimeUtils.FormatTime1(item.GetTotalMissionLate());
+		LateValueUI.text = TimeUtils.FormatTime1(mission.GetTotalMissionLate());
 		// Divided by 1000 and cut to a whole number, so 2750 shows as "2 km".
-		DistanceValueUI.text = ((int)(item.GetTotalMissionDistance() / 1000f)).ToString() + " km";
-        StationsCountValueUI.text = item.missionElements.Count.ToString();
+		DistanceValueUI.text = ((int)(mission.GetTotalMissionDistance() / 1000f)).ToString() + " km";
+        StationsCountValueUI.text = mission.missionElements.Count.ToString();
 	}
 
 	void HidePanel()
