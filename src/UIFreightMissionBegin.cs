@@ -120,7 +120,7 @@ public class UIFreightMissionBegin : Panel {
     }
 
     foreach(PlayerRailVehicle railVehicle in Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles) {
-      RectTransform instance = (RectTransform)Instantiate(RailVehicleCargoBoxPrefab);
+      RectTransform instance = Instantiate(RailVehicleCargoBoxPrefab);
       instance.SetParent(RailVehiclesListContainer);
       // SetParent keeps the world transform by default, so scale and local position are reset to
       // fit the container.

@@ -185,7 +185,7 @@ public class UIMissionCompleted : Panel, IPointerDownHandler {
         {
             mission = pasMission;
             routeUI.text = pasMission.GetFormattedRouteName();
-            cargoUI.text = "passenger service" + "";
+            cargoUI.text = "passenger service";
             distance.text = pasMission.GetFormattedTotalNissionDistance();
             if (trainIcon != null)
             {
@@ -555,7 +555,7 @@ public class UIMissionCompleted : Panel, IPointerDownHandler {
                 continue;
             }
 
-            RectTransform tmpItem = Object.Instantiate (summaryItem) as RectTransform;
+            RectTransform tmpItem = Object.Instantiate (summaryItem);
 
             tmpItem.SetParent (summaryItemsContainer);
             tmpItem.GetComponent<RectTransform> ().localScale = Vector3.one;

@@ -124,7 +124,7 @@ public class UIMissions : SimplePanel {
     }
 
 	private RectTransform InstantiateItem(RectTransform item, RectTransform container) {		
-        RectTransform missionItem = Instantiate(item) as RectTransform;
+        RectTransform missionItem = Instantiate(item);
 		missionItem.SetParent(container);
         // Resetting scale and position undoes changes made by reparenting under a scaled UI
         // container.
