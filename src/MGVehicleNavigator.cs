@@ -15,7 +15,7 @@ public class MGVehicleNavigator : MonoBehaviour, IRoadVehicle
 	public bool gameLoaded;
 	
 	public Transform debugDestination;
-	private TrainLocomotivePseudoPhysic tlpp;
+	private TrainLocomotivePseudoPhysic pseudoPhysic;
 	private TrainEngine trainEngine;
 	
 	/// <summary>
@@ -201,13 +201,13 @@ public class MGVehicleNavigator : MonoBehaviour, IRoadVehicle
 
 	void SetUpForward ()
 	{
-		if(tlpp == null)
+		if(pseudoPhysic == null)
 		{
-			tlpp = GetComponentInParent<TrainLocomotivePseudoPhysic>();
+			pseudoPhysic = GetComponentInParent<TrainLocomotivePseudoPhysic>();
 			
-			if(tlpp == null)
+			if(pseudoPhysic == null)
 			{
-				tlpp = GetComponentInChildren<TrainLocomotivePseudoPhysic>();
+				pseudoPhysic = GetComponentInChildren<TrainLocomotivePseudoPhysic>();
 			}
 		}
 		
@@ -221,12 +221,12 @@ public class MGVehicleNavigator : MonoBehaviour, IRoadVehicle
 			}
 		}
 
-		if(tlpp != null && tlpp.AxleFront != null && tlpp.AxleBack != null && trainEngine != null)
+		if(pseudoPhysic != null && pseudoPhysic.AxleFront != null && pseudoPhysic.AxleBack != null && trainEngine != null)
 		{
 			// Forward is the back-to-front axle direction, flipped when the reverse switch is off,
 			// so it follows the travel direction. Until both axles and the engine are found it
 			// keeps its old value.
-			vehicleForward = ((tlpp.AxleFront.transform.position - tlpp.AxleBack.transform.position).normalized) * (trainEngine.ReverseSwitchState ? 1 : -1); 
+			vehicleForward = ((pseudoPhysic.AxleFront.transform.position - pseudoPhysic.AxleBack.transform.position).normalized) * (trainEngine.ReverseSwitchState ? 1 : -1); 
 		}
 	}
 
