@@ -16,10 +16,10 @@ public class FreightTriggerBorder : MonoBehaviour
 		UndoRecorder.Record(this.mid.gameObject);
 		UndoRecorder.Record(this.icon.gameObject);
 		this.alignment = _alignment;
-		Renderer[] componentsInChildren = base.GetComponentsInChildren<Renderer>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		Renderer[] renderers = base.GetComponentsInChildren<Renderer>();
+		for (int i = 0; i < renderers.Length; i++)
 		{
-			componentsInChildren[i].material = _material;
+			renderers[i].material = _material;
 		}
 		// Unparented first so that position and rotation below are set in world space, not
 		// relative to the old parent.
@@ -58,10 +58,10 @@ public class FreightTriggerBorder : MonoBehaviour
 		if (disableParentRenderer)
 		{
 			UndoRecorder.Record(_parent.gameObject);
-			Renderer component = _parent.GetComponent<Renderer>();
-			if (component != null)
+			Renderer parentRenderer = _parent.GetComponent<Renderer>();
+			if (parentRenderer != null)
 			{
-				component.enabled = false;
+				parentRenderer.enabled = false;
 			}
 			UndoRecorder.DirtMe(_parent.gameObject);
 		}
