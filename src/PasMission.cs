@@ -517,11 +517,11 @@ public class PasMission : IMission
 
 	public override string ToString()
 	{
-		string text = "Mission route: " + this.route.routeName;
-		text = text + "Mission elements count: " + this.missionElements.Count;
-		text = text + "currentMissionElement: " + this.currentMissionElement.station.stationName;
-		text = text + "timeTable count: " + Enumerable.Count<int>(this.timeTable);
-		return text + "platformActivateDistance: " + this.platformActivateDistance;
+		string description = "Mission route: " + this.route.routeName;
+		description = description + "Mission elements count: " + this.missionElements.Count;
+		description = description + "currentMissionElement: " + this.currentMissionElement.station.stationName;
+		description = description + "timeTable count: " + Enumerable.Count<int>(this.timeTable);
+		return description + "platformActivateDistance: " + this.platformActivateDistance;
 	}
 
 	public List<IMissionPointObject> GetPasStationObjects()

@@ -95,16 +95,16 @@ public class PasMissionElement
 
 	public override string ToString()
 	{
-		string text = "PasMissionElement: " + this.station.stationName;
+		string description = "PasMissionElement: " + this.station.stationName;
 		if (this.stationGO == null)
 		{
-			text += "stationGO = null";
+			description += "stationGO = null";
 		}
 		else
 		{
-			text = text + "stationGO = " + this.stationGO.name;
+			description = description + "stationGO = " + this.stationGO.name;
 		}
-		return text + "distance: " + this.distance;
+		return description + "distance: " + this.distance;
 	}
 
 	public PasMissionPointObject station;
