@@ -240,10 +240,10 @@ public class UIMissions : SimplePanel {
             Singleton<GameEvents>.Instance.SelectMissionPoints(null, false);
         } else {
             EnableSelectMissionButton(true);
-            List<IMissionPointObject> list = new List<IMissionPointObject>();
-            list.Add(mission.missionPoint);
-            list.Add(mission.destination);
-            Singleton<GameEvents>.Instance.SelectMissionPoints(list, false);
+            List<IMissionPointObject> missionPoints = new List<IMissionPointObject>();
+            missionPoints.Add(mission.missionPoint);
+            missionPoints.Add(mission.destination);
+            Singleton<GameEvents>.Instance.SelectMissionPoints(missionPoints, false);
         }
     }
 
