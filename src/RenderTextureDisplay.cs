@@ -25,12 +25,12 @@ public class RenderTextureDisplay : MonoBehaviour, IPointerClickHandler
 
 	}
 
-	private Vector2 GetLocalCursor(PointerEventData dat)
+	private Vector2 GetLocalCursor(PointerEventData eventData)
 	{
 		Vector2 localCursor;
 		RectTransform rawImage = GetComponent<RectTransform>();
-		var pos = dat.position;
-		if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rawImage, pos, dat.pressEventCamera, out localCursor))
+		var pos = eventData.position;
+		if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rawImage, pos, eventData.pressEventCamera, out localCursor))
 			return Vector2.zero;
 		int mX = (int)localCursor.x;
 		int mY = (int)localCursor.y + (int)(rawImage.rect.height / 2); // move by halves, because position x and y is between -halfY ..halfY
