@@ -124,7 +124,7 @@ public class UIMissions : SimplePanel {
     }
 
 	private RectTransform InstantiateItem(RectTransform item, RectTransform container) {		
-        RectTransform missionItem = Instantiate(item) as RectTransform;
+        RectTransform missionItem = Instantiate(item);
 		missionItem.SetParent(container);
         // Resetting scale and position undoes changes made by reparenting under a scaled UI
         // container.
@@ -240,10 +240,10 @@ public class UIMissions : SimplePanel {
             Singleton<GameEvents>.Instance.SelectMissionPoints(null, false);
         } else {
             EnableSelectMissionButton(true);
-            List<IMissionPointObject> list = new List<IMissionPointObject>();
-            list.Add(mission.missionPoint);
-            list.Add(mission.destination);
-            Singleton<GameEvents>.Instance.SelectMissionPoints(list, false);
+            List<IMissionPointObject> missionPoints = new List<IMissionPointObject>();
+            missionPoints.Add(mission.missionPoint);
+            missionPoints.Add(mission.destination);
+            Singleton<GameEvents>.Instance.SelectMissionPoints(missionPoints, false);
         }
     }
 
