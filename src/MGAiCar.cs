@@ -292,8 +292,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
                 mCurrentTrailer.transform.position = trailerConnectionPoint.position + (mCurrentTrailer.transform.position - mCurrentTrailer.truckConnector.position);
                 mCurrentTrailer.Rigidbody.centerOfMass = Vector3.zero;
                 mCurrentTrailer.gameObject.SetActive(true);
-                Rigidbody tr = mCurrentTrailer.GetComponent<Rigidbody>();
-                mTrailerJoint.connectedBody = tr;
+                mTrailerJoint.connectedBody = mCurrentTrailer.GetComponent<Rigidbody>();
             } else {
                 if (mTrailerJoint != null) {
                     Destroy(mTrailerJoint);
@@ -428,12 +427,12 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
                 // Time in seconds at which the two straight-line paths are closest, from relative
                 // position and velocity. A zero relative velocity makes the division produce a
                 // non-finite value, which fails the range test below, so no braking happens then.
-                float crossProd = Vector3.Dot(relDist, plRelVel) / plRelVel.sqrMagnitude;
+                float closestApproachTime = Vector3.Dot(relDist, plRelVel) / plRelVel.sqrMagnitude;
                 // Only a predicted closest approach within the next two seconds counts.
-                if (crossProd > 0 && crossProd < 2) {
+                if (closestApproachTime > 0 && closestApproachTime < 2) {
                     // Lateral gap at that moment. Under 3.5 units the car brakes hard and skips
                     // all other steering logic this tick.
-                    float crossDist = Mathf.Abs(Vector3.Dot(mRight, mPlayerPosition + mPlayerVelocity * crossProd - (GetPosition() + GetVelocity() * crossProd)));
+                    float crossDist = Mathf.Abs(Vector3.Dot(mRight, mPlayerPosition + mPlayerVelocity * closestApproachTime - (GetPosition() + GetVelocity() * closestApproachTime)));
                     if (crossDist < 3.5f) {
                         mThrottleInput = 0f;
                         mBrakeInput = 1f;
@@ -499,13 +498,13 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
         mErrorIntegral += angleSin * deltaTime;
         // Derivative term; deltaTime must be non-zero or this divides by zero. The integral above
         // is never clamped and only resets in SetActive.
-        float newError = (angleSin - mPrevError) / deltaTime;
+        float errorDerivative = (angleSin - mPrevError) / deltaTime;
         mPrevError = angleSin;
 
         if (absSin > 0.01f) {
             // Steering moves at most 2 / maxSteerChangeTime per second, so with the default 0.75 a
             // full sweep from 0 to 1 takes about 0.375 s.
-            mSteerInput = Mathf.MoveTowards(mSteerInput, proportionalWeight * angleSin + integralWeight * mErrorIntegral + derivativeWeight * newError, deltaTime / maxSteerChangeTime * 2);
+            mSteerInput = Mathf.MoveTowards(mSteerInput, proportionalWeight * angleSin + integralWeight * mErrorIntegral + derivativeWeight * errorDerivative, deltaTime / maxSteerChangeTime * 2);
         } else {
             mSteerInput = Mathf.MoveTowards(mSteerInput, 0f, deltaTime / maxSteerChangeTime * 2);
         }
@@ -518,9 +517,9 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
         } else {
             // This holds an angle in degrees from straight ahead, not a sine. Throttle is given
             // only while the next waypoint lies inside half the speed-dependent front cone.
-            float frAngSin = Vector2.Angle(Vector2.up, localNextWaypointPos);
-            frAng = frAngSin;
-            if (frAngSin < 0.5f * mFrontAngle) {
+            float nextWaypointAngle = Vector2.Angle(Vector2.up, localNextWaypointPos);
+            frAng = nextWaypointAngle;
+            if (nextWaypointAngle < 0.5f * mFrontAngle) {
                 mThrottleInput = 1f;
                 mBrakeInput = 0f;
             } else {
@@ -596,7 +595,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
         if (CurrentLane == null) {
             return;
         }
-        // Throttle is never set negative in the shown code, so the forward fan is what runs; the
+        // Throttle is never set negative, so the forward fan is what runs; the
         // reverse ray is used only if that changes.
         if (mThrottleInput >= 0) {
             RaycastHit result = new RaycastHit();
@@ -604,8 +603,8 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
                 // Spreads raycastCount rays evenly across mRaycastAngle, centred on
                 // mRaycastOffset. raycastCount must be at least 2 or this divides by zero. With 5
                 // rays over 50 degrees the angles are -25, -12.5, 0, 12.5, 25.
-                float q = i * (mRaycastAngle / (raycastCount - 1)) - 0.5f * mRaycastAngle + mRaycastOffset;
-                Vector3 dir = Quaternion.AngleAxis(q, mUp) * mForward;
+                float rayAngle = i * (mRaycastAngle / (raycastCount - 1)) - 0.5f * mRaycastAngle + mRaycastOffset;
+                Vector3 dir = Quaternion.AngleAxis(rayAngle, mUp) * mForward;
                 Vector3 center = mPosition + raycastArcCenter.x * mRight + raycastArcCenter.y * mUp + raycastArcCenter.z * mForward;
                 // Rays start on an arc of raycastArcRadius around the arc centre, so they begin
                 // near the body edge instead of inside the car's own colliders.
@@ -668,17 +667,17 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
             if (!mIsRaycastHit) {
                 mPrecedingVehicle = null;
             }
-            var preced2 = mPrecedingVehicle;
-            if (preced2 != null) {
+            var precedingVehicle = mPrecedingVehicle;
+            if (precedingVehicle != null) {
                 if (CurrentLane.parentRoadway == null || !CurrentLane.parentRoadway.bidirectional) {
-                    Vector3 distVec = preced2.GetPosition() - mPosition;
+                    Vector3 distVec = precedingVehicle.GetPosition() - mPosition;
                     float forwardDist = Vector3.Dot(mForward, distVec);
                     float rightDist = Mathf.Abs(Vector3.Dot(mRight, distVec));
 
                     // On one-way roads a tracked vehicle is dropped when it is behind, more than 5
                     // units to the side, or much farther than the ray hit, for example when the
                     // hit was on a trailer.
-                    if (forwardDist < 0 || forwardDist > 1.5f * mRaycastHitDistance || rightDist > 5 || Vector3.Distance(mPosition, preced2.GetPosition()) > 3 * mRaycastHitDistance) {
+                    if (forwardDist < 0 || forwardDist > 1.5f * mRaycastHitDistance || rightDist > 5 || Vector3.Distance(mPosition, precedingVehicle.GetPosition()) > 3 * mRaycastHitDistance) {
                         mPrecedingVehicle = null;
                     }
                 }
@@ -720,14 +719,14 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
 
     void CheckOvertake() {
         // Distance remaining to the end of the current lane.
-        float currLaneDist = CurrentLane.linearSpline.Length - CurrentLaneDistance;
+        float distanceToLaneEnd = CurrentLane.linearSpline.Length - CurrentLaneDistance;
         // An overtake is abandoned within 50 units of the lane end. The car snaps to the closest
         // lane, and its lane distance is pushed one second of travel ahead.
-        if (IsOvertaking && currLaneDist < 50) {
+        if (IsOvertaking && distanceToLaneEnd < 50) {
             IsOvertaking = false;
-            float d;
-            CurrentLane = MGNavigation.GetClosestLaneByProjection(mPosition, CurrentLane.parentRoadway.lanes, out d, true, false);
-            CurrentLaneDistance = d + Speed;
+            float laneDistance;
+            CurrentLane = MGNavigation.GetClosestLaneByProjection(mPosition, CurrentLane.parentRoadway.lanes, out laneDistance, true, false);
+            CurrentLaneDistance = laneDistance + Speed;
         }
 
         var preced = mPrecedingVehicle;
@@ -737,7 +736,7 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
                         // Overtake only slower vehicles: under 90 percent of the limit and 85
                         // percent of this car's own top speed, not already overtaking, and with
                         // more than 200 units of lane left.
-                        if (!IsEndingOvertake && preced.GetSpeed() < 0.9f * CurrentSpeedLimit && preced.GetSpeed() < 0.85f * mMaxSpeed && !preced.IsOvertakingVehicle() && currLaneDist > 200f) {
+                        if (!IsEndingOvertake && preced.GetSpeed() < 0.9f * CurrentSpeedLimit && preced.GetSpeed() < 0.85f * mMaxSpeed && !preced.IsOvertakingVehicle() && distanceToLaneEnd > 200f) {
 
                         float lateralDist = Vector3.Dot(mRight, preced.GetPosition() - mPosition);
                         float angleDot = Vector3.Dot(mForward, preced.GetForward());
