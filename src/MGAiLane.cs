@@ -453,13 +453,13 @@ public class MGAiLane : MonoBehaviour {
 
 
 		Vector3 prevDest			= linearSpline.Interpolate(AccessLength);				// the first part of the next path to tell how fast we should go
-		float aifowardsDP			= Vector3.Dot(aiCar.GetPosition() - prevDest, aiCar.GetForward());
+		float pastStopDistance			= Vector3.Dot(aiCar.GetPosition() - prevDest, aiCar.GetForward());
 
 		if (thisLaneDist < linearSpline.Length) {
 
 			// The car may go ahead when it is before the access limit, already past the stop
 			// point, or holds the deadlock bypass.
-			if (splineTF <= AccessLength || aifowardsDP > aiCar.minWaypointDistance || mBypassLock || aiCar == mBypassingCar) {
+			if (splineTF <= AccessLength || pastStopDistance > aiCar.minWaypointDistance || mBypassLock || aiCar == mBypassingCar) {
 
 				if (mBypassLock) {
 					mBypassingCar = aiCar;
@@ -491,17 +491,17 @@ public class MGAiLane : MonoBehaviour {
 						count++;
 					}
 					if (connectedLane != null) {
-						MGLinearSpline csp		= connectedLane.linearSpline;
+						MGLinearSpline connectedSpline		= connectedLane.linearSpline;
 
-						if (csp == null) {
+						if (connectedSpline == null) {
 							nextPoint			= Vector3.zero;
 							nextPointValid		= false;
 						}
 						else {
 							float toNextDistance	= nextDistance - aiCar.CurrentLane.linearSpline.Length;
-							float splineTFTemp		= csp.DistanceToTF(toNextDistance);
-							nextPoint				= csp.InterpolateByDistance(toNextDistance);
-							if (splineTFTemp > connectedLane.minTfToBlock && splineTFTemp < connectedLane.minTfToUnlock) {
+							float connectedTF		= connectedSpline.DistanceToTF(toNextDistance);
+							nextPoint				= connectedSpline.InterpolateByDistance(toNextDistance);
+							if (connectedTF > connectedLane.minTfToBlock && connectedTF < connectedLane.minTfToUnlock) {
 								AddVehicleToCrossroad(aiCar);
 							}
 						}
@@ -616,13 +616,13 @@ public class MGAiLane : MonoBehaviour {
 		}
 		if (!mBypassLock && AccessLength < 1 && !LockedByLights) {
 			for (int j = 0; j < primaryLanes.Count; j++) {
-				MGAiLane pll	= primaryLanes[j];
-				if (pll != null) {
-					if (pll == callingLane) {
+				MGAiLane primaryLane	= primaryLanes[j];
+				if (primaryLane != null) {
+					if (primaryLane == callingLane) {
 						mBypassLock	= true;
 						return;
-					} else if (pll.AccessLength < 1) {
-						pll.CheckAndResolveDeadlock(callingLane, recurrencyDepth + 1);
+					} else if (primaryLane.AccessLength < 1) {
+						primaryLane.CheckAndResolveDeadlock(callingLane, recurrencyDepth + 1);
 					}
 				}
 			}
@@ -672,13 +672,13 @@ public class MGAiLane : MonoBehaviour {
 	}
 
 	public Vector3 GetConnectedEnd (MGAiLane lane) {
-		float minDist = Vector3.Distance(Beginning, lane.Beginning);
-		float minDist2 = Vector3.Distance(Beginning, lane.End);
-		float minDist3 = Vector3.Distance(End, lane.Beginning);
-		float minDist4 = Vector3.Distance(End, lane.End);
-		float pMin = Mathf.Min(minDist, minDist2, minDist3, minDist4);
+		float beginToBegin = Vector3.Distance(Beginning, lane.Beginning);
+		float beginToEnd = Vector3.Distance(Beginning, lane.End);
+		float endToBegin = Vector3.Distance(End, lane.Beginning);
+		float endToEnd = Vector3.Distance(End, lane.End);
+		float nearest = Mathf.Min(beginToBegin, beginToEnd, endToBegin, endToEnd);
 		// Ties go to Beginning.
-		if (pMin == minDist || pMin == minDist2) {
+		if (nearest == beginToBegin || nearest == beginToEnd) {
 			return Beginning;
 		}
 		else {
