@@ -105,10 +105,10 @@ public class MGAiCrossing : MonoBehaviour {
 				if (!mContainsTruck) {
 					if (isinside) {
 						mContainsTruck = true;
-						// Despite the name this holds the smallest dot product, picking the light
+						// The smallest dot product picks the light
 						// that faces most directly against the player's heading, meaning the one
 						// the player drives toward.
-						float minAngle = float.MaxValue;
+						float minDot = float.MaxValue;
 						MGLights lightToReference = null;
 						for (int i = 0; i < trafficLightQueue.Length; i++) {
 							TrafficLightGroup group = trafficLightQueue[i];
@@ -117,8 +117,8 @@ public class MGAiCrossing : MonoBehaviour {
 									continue;
 								}
 								float dot = Vector3.Dot(group.lights[k].transform.forward, MGVehicleNavigator.vehicleForward);
-								if (dot < minAngle) {
-									minAngle = dot;
+								if (dot < minDot) {
+									minDot = dot;
 									lightToReference = group.lights[k];
 									lightForward = lightToReference.transform.forward;
 								}

@@ -123,7 +123,7 @@ public class MGAiScheduler : MonoBehaviour
     {
         // The first pass keeps the default deltaTime of 0.02, because there is no earlier
         // timestamp yet.
-        bool isFirstFrame = false;
+        bool hasPreviousTimestamp = false;
         // The loop ends once this scheduler is destroyed (OnDestroy, or an engine reset that
         // drops every object). An exception ends the thread, as in Unity, and Update restarts it.
         try
@@ -131,15 +131,15 @@ public class MGAiScheduler : MonoBehaviour
         while (!mStopped && this != null)
         {
             DateTime currentTimestamp = DateTime.Now;
-            if (isFirstFrame)
+            if (hasPreviousTimestamp)
             {
                 // Real elapsed wall-clock time, so it includes the sleep plus the time spent
                 // updating.
-                this.deltaTime = ((float)((currentTimestamp - mPreviousTimestamp).TotalSeconds));
+                this.deltaTime = (float)(currentTimestamp - mPreviousTimestamp).TotalSeconds;
             }
             else
             {
-                isFirstFrame = true;
+                hasPreviousTimestamp = true;
             }
 
             mPreviousTimestamp = currentTimestamp;
