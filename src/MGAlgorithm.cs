@@ -254,7 +254,7 @@ public class MGAlgorithm
 	{
 		DbscanPoint<T>[] allClusterPoints = allPoints.Select(x => new DbscanPoint<T>(x)).ToArray ();
 
-		var cid = 0;
+		var clusterId = 0;
 		
 		for (var i = 0; i < allClusterPoints.Length; i++)
 		{
@@ -272,8 +272,8 @@ public class MGAlgorithm
 			}
 			else
 			{
-				cid++;
-				ExpandCluster<T>(allClusterPoints, currentPoint, neighborPts, cid, epsilon, minPts);
+				clusterId++;
+				ExpandCluster<T>(allClusterPoints, currentPoint, neighborPts, clusterId, epsilon, minPts);
 			}
 		}
 		
@@ -298,12 +298,12 @@ public class MGAlgorithm
 		p.ClusterId = c;
 		for (var i = 0; i < neighborPts.Length; i++)
 		{
-			var npEl = neighborPts[i];
-			if (!npEl.IsVisited)
+			var neighbor = neighborPts[i];
+			if (!neighbor.IsVisited)
 			{
-				npEl.IsVisited = true;
+				neighbor.IsVisited = true;
 				DbscanPoint<T>[] newNeighborPts = null;
-				RegionQuery<T> (allPoints, npEl.ClusterPoint, epsilon, out newNeighborPts);
+				RegionQuery<T> (allPoints, neighbor.ClusterPoint, epsilon, out newNeighborPts);
 				if (newNeighborPts.Length >= minPts)
 				{
 					// Union keeps existing order and appends new points, so the loop also visits
@@ -313,9 +313,9 @@ public class MGAlgorithm
 			}
 			
 			// Unclassified (0) and noise (-1) points reached here join the cluster as border points.
-			if (npEl.ClusterId <= 0)
+			if (neighbor.ClusterId <= 0)
 			{
-				npEl.ClusterId = c;
+				neighbor.ClusterId = c;
 			}
 		}
 	}
@@ -483,34 +483,34 @@ public class MGAlgorithm
 			Vector3 maxVec = new Vector3(float.MinValue, float.MinValue, float.MinValue);
 			for (int i = 0; i < mClusteredObjects.Count; ++i)
 			{
-				Vector3 a = mClusteredObjects[i].Position;
-				mCenter += a;
-				if (a.x < minVec.x)
+				Vector3 position = mClusteredObjects[i].Position;
+				mCenter += position;
+				if (position.x < minVec.x)
 				{
-					minVec.x = a.x;
+					minVec.x = position.x;
 				}
-				if (a.y< minVec.y)
+				if (position.y< minVec.y)
 				{
-					minVec.y = a.y;
+					minVec.y = position.y;
 				}
-				if (a.z < minVec.z)
+				if (position.z < minVec.z)
 				{
-					minVec.z = a.z;
+					minVec.z = position.z;
 				}
-				if (a.x > maxVec.x)
+				if (position.x > maxVec.x)
 				{
-					maxVec.x = a.x;
+					maxVec.x = position.x;
 				}
-				if (a.y > maxVec.y)
+				if (position.y > maxVec.y)
 				{
-					maxVec.y = a.y;
+					maxVec.y = position.y;
 				}
-				if (a.z > maxVec.z)
+				if (position.z > maxVec.z)
 				{
-					maxVec.z = a.z;
+					maxVec.z = position.z;
 				}
 			}
-			mCenter /= (float)mClusteredObjects.Count;
+			mCenter /= mClusteredObjects.Count;
 			mClusterSize = maxVec - minVec;
 			
 			mParamsComputed = true;
@@ -530,35 +530,35 @@ public class MGAlgorithm
 		
 		public float DistanceFromCluster(Vector3 pos)
 		{
-			// Holds the minimum distance; an empty cluster returns float.MaxValue and so never
+			// An empty cluster returns float.MaxValue and so never
 			// merges.
-			float maxDist = float.MaxValue;
+			float minDist = float.MaxValue;
 			for (int i = 0; i < mClusteredObjects.Count; ++i)
 			{
-				float dd = Vector3.Distance(mClusteredObjects[i].Position, pos);
-				if (dd < maxDist)
+				float dist = Vector3.Distance(mClusteredObjects[i].Position, pos);
+				if (dist < minDist)
 				{
-					maxDist = dd;
+					minDist = dist;
 				}
 			}
-			return maxDist;
+			return minDist;
 		}
 		
 		public float DistanceFromCluster(Cluster<T> other)
 		{
-			float maxDist = float.MaxValue;
+			float minDist = float.MaxValue;
 			for (int i = 0; i < mClusteredObjects.Count; ++i)
 			{
 				for (int j = 0; j < other.mClusteredObjects.Count; ++j)
 				{
-					float dd = Vector3.Distance(mClusteredObjects[i].Position, other.mClusteredObjects[j].Position);
-					if (dd < maxDist)
+					float dist = Vector3.Distance(mClusteredObjects[i].Position, other.mClusteredObjects[j].Position);
+					if (dist < minDist)
 					{
-						maxDist = dd;
+						minDist = dist;
 					}
 				}
 			}
-			return maxDist;
+			return minDist;
 		}
 		
 		public float DistanceFromCenter(Vector3 pos)
