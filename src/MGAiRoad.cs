@@ -145,7 +145,6 @@ public class MGAiRoad : MonoBehaviour
 
     public void SetRoadWidthType()
     {
-        MGRoad road = GetComponent<MGRoad>();
         // Other is never recomputed or overwritten by this method.
         if (widthType == roadWidthType.Other)
         {
@@ -159,14 +158,14 @@ public class MGAiRoad : MonoBehaviour
             widthType = roadWidthType.undefined;
             // Uses the substrings "double", "single" and "rail" with no regard to case. A name
             // with both "single" and "double", or with neither, gives undefined.
-            string mPrefabName = prefName.ToLower();
+            string prefabName = prefName.ToLower();
 
             bool isRail = false;
             bool isSingle = false;
             bool isDouble = false;
-            isDouble = mPrefabName.Contains("double");
-            isSingle = mPrefabName.Contains("single");
-            isRail = mPrefabName.Contains("rail");
+            isDouble = prefabName.Contains("double");
+            isSingle = prefabName.Contains("single");
+            isRail = prefabName.Contains("rail");
 
             if (isSingle == isDouble)
             {

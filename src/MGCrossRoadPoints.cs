@@ -57,10 +57,10 @@ public class MGCrossRoadPoints : MonoBehaviour
         var tmpOutPoints = new List<MGCrossRoadPoint>();
         foreach (var lane in aiLanes)
         {
-            var lanes = lane.GetComponentsInChildren<CurvySplineSegment>();
-            for (var j = 0; j < lanes.Length; j++)
+            var segments = lane.GetComponentsInChildren<CurvySplineSegment>();
+            for (var j = 0; j < segments.Length; j++)
             {
-                var segment = lanes[j];
+                var segment = segments[j];
                 // Only control points within laneSearchDist of this object's position are
                 // considered.
                 if (Vector3.Distance(segment.transform.position, transform.position) < laneSearchDist)

@@ -62,7 +62,6 @@ public class MGPath
 
         data = new MGPathData[_basePath.Length];
 
-        Vector3 lastPosition = Vector3.zero;
         // Entry i-1 takes its direction from point i-1 toward point i-2's successor reversed, so
         // directions point backward along the path.
         for (int i = 1; i < _basePath.Length - 1; i++)
@@ -83,7 +82,6 @@ public class MGPath
 
             data[i - 1].angle = Vector3.Angle(_basePath[i - 1], _basePath[i]);
             data[i - 1].direction = (_basePath[i - 1] - _basePath[i]).normalized;
-            lastPosition = data[i - 1].position;
         }
 
         // Data has one slot per input point, but only Length-1 are filled. The last slot stays
@@ -109,21 +107,20 @@ public class MGPath
         // points, where it is the end entry.
         data[0].direction = data[1].direction;
 
-        float normalAngle = 0.0f;
         float newAngle = 0.0f;
         float dist = 0.0f;
         // This is the angle squared with a floor of 5. For example, angle 5 gives 25. It is then
         // compared against the distance since the last kept point.
-        float minAngle = Mathf.Max((_angle * _angle), 5.0f);
+        float minDist = Mathf.Max((_angle * _angle), 5.0f);
 
-        Vector3 lastDist = Vector3.zero;
+        Vector3 lastDirection = Vector3.zero;
         Vector3 lastPos = Vector3.zero;
         for (int i = 0; i < _basePath.Length - 1; i++)
         {
             if (i == 0 || i == _basePath.Length - 2)
             {
                 _data.Add(data[i]);
-                lastDist = data[i].direction;
+                lastDirection = data[i].direction;
                 lastPos = data[i].position;
                 continue;
             }
@@ -131,7 +128,7 @@ public class MGPath
             float distToEnd = Vector3.Distance(data[_basePath.Length - 2].position, data[i].position);
             float distToStart = Vector3.Distance(data[0].position, data[i].position);
 
-            newAngle = Vector3.Angle(lastDist, data[i].direction);
+            newAngle = Vector3.Angle(lastDirection, data[i].direction);
             dist = Vector3.Distance(lastPos, data[i].position);
             // Turns over spans shorter than 1 unit are scaled down, so tiny jitter does not count
             // as a bend.
@@ -144,11 +141,11 @@ public class MGPath
                 newAngle *= Mathf.Clamp01(distToEnd / maxDistFromEnd) * Mathf.Clamp01(distToStart / maxDistFromEnd);
             }
 
-            if (newAngle >= _angle && dist > minAngle)
+            if (newAngle >= _angle && dist > minDist)
             {
                 lastPos = data[i].position;
                 newAngle = 0.0f;
-                lastDist = data[i].direction;
+                lastDirection = data[i].direction;
                 _data.Add(data[i]);
             }
         }

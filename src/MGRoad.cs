@@ -63,9 +63,9 @@ public class MGRoad : MGRoadObject
         points.Clear();
         // Points are the spline control point positions in spline order. This requires spline to
         // be assigned.
-        foreach (var _lane in spline.ControlPoints)
+        foreach (var controlPoint in spline.ControlPoints)
         {
-            points.Add(_lane.transform.position);
+            points.Add(controlPoint.transform.position);
         }
     }
 
