@@ -51,7 +51,7 @@ public class MGLinearSpline
             try {
                 // tf is spread evenly by point index, not by distance. With 5 points, tf values
                 // are 0, 0.25, 0.5, 0.75 and 1.
-                float tf = (float)i / (float)(baseSpline.ControlPoints.Count - 1);
+                float tf = (float)i / (baseSpline.ControlPoints.Count - 1);
                 // Distance is scaled only by the x component of each point's lossy scale.
                 float dist = baseSpline.TFToDistance(baseSpline.ControlPoints[i].TF) * baseSpline.ControlPoints[i].transform.lossyScale.x;
                 mControlPoints.Add(new ControlPoint(baseSpline.ControlPoints[i].position + bakeLaneOffset, dist, tf));
@@ -353,7 +353,7 @@ public class MGLinearSpline
             return 0;
         }
 
-        int result = 0;
+        int nearestIndex = 0;
         float dist = Vector3.Distance(projectedPos, mControlPoints[0].position);
 
         for (int i = 1; i < mControlPoints.Count; i++)
@@ -362,38 +362,38 @@ public class MGLinearSpline
             if (newDist < dist)
             {
                 dist = newDist;
-                result = i;
+                nearestIndex = i;
             }
         }
 
         float prev;
-        if (result > 0)
+        if (nearestIndex > 0)
         {
-            prev = mControlPoints[result - 1].distance;
+            prev = mControlPoints[nearestIndex - 1].distance;
         }
         else
         {
-            prev = mControlPoints[result].distance;
+            prev = mControlPoints[nearestIndex].distance;
         }
 
         float next;
-        if (result < mControlPoints.Count - 1)
+        if (nearestIndex < mControlPoints.Count - 1)
         {
-            next = mControlPoints[result + 1].distance;
+            next = mControlPoints[nearestIndex + 1].distance;
         }
         else
         {
-            next = mControlPoints[result].distance;
+            next = mControlPoints[nearestIndex].distance;
         }
 
         // Starts above any normal accuracy so that the loop body runs at least once.
-        float accuracyPower = 1000;
+        float midpointMove = 1000;
         float prevResult = prev;
 
         float middle = 0.5f * (next + prev);
 
         float maxIterations = 40;
-        for (int i = 0; (accuracyPower > accuracy) && (i < maxIterations); i++)
+        for (int i = 0; (midpointMove > accuracy) && (i < maxIterations); i++)
         {
             float firstDist = GetDistanceFromSegment(projectedPos, prev, middle);
             float secondDist = GetDistanceFromSegment(projectedPos, middle, next);
@@ -402,14 +402,14 @@ public class MGLinearSpline
             {
                 next = middle;
                 middle = 0.5f * (prev + next);
-                accuracyPower = Mathf.Abs(prevResult - middle);
+                midpointMove = Mathf.Abs(prevResult - middle);
                 prevResult = middle;
             }
             else
             {
                 prev = middle;
                 middle = 0.5f * (prev + next);
-                accuracyPower = Mathf.Abs(prevResult - middle);
+                midpointMove = Mathf.Abs(prevResult - middle);
                 prevResult = middle;
             }
         }
