@@ -102,8 +102,8 @@ namespace Weather
                                     // GetRandomRelevantEffect.
                                     if (j > 1)
                                     {
-                                        int outj = (j + 1) % weather[i].transition.Length;
-                                        return weather[i].transition[outj].effect;
+                                        int nextIndex = (j + 1) % weather[i].transition.Length;
+                                        return weather[i].transition[nextIndex].effect;
                                     }
                                     return GetRandomRelevantEffect();
                                 }
@@ -115,8 +115,8 @@ namespace Weather
                                 {
                                     if (weather[i].transition.Length > 1)
                                     {
-                                        int outj = (j + 1) % weather[i].transition.Length;
-                                        return weather[i].transition[outj].effect;
+                                        int nextIndex = (j + 1) % weather[i].transition.Length;
+                                        return weather[i].transition[nextIndex].effect;
                                     }
                                 }
 
