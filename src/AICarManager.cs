@@ -213,9 +213,8 @@ public class AICarManager : MonoBehaviour {
 		if (availableAICars.Count==0) {
 			return null;
 		}
-		int availInt = UnityEngine.Random.Range (0, availableAICars.Count);
-		AICar returnValue = availableAICars [availInt];
-		return returnValue;
+		int index = UnityEngine.Random.Range (0, availableAICars.Count);
+		return availableAICars [index];
 	}
 
 	Transform GetChildFolder (Transform folder, string folderName) {
