@@ -622,22 +622,22 @@ public class MGAiCar : MonoBehaviour, IRoadVehicle {
                     if (preced != null) {
                         mRaycastHitDistance = Vector3.Distance(result.point, mPosition);
 
-                        Vector3 deltaWaypoint = mNextWaypointPosition - mPosition;
-                        Vector3 deltaPoints = mWaypointPosition - mPosition;
-                        Vector3 deltaNextWaypoint = mNextWaypointPosition - mWaypointPosition;
+                        Vector3 toNextWaypoint = mNextWaypointPosition - mPosition;
+                        Vector3 toWaypoint = mWaypointPosition - mPosition;
+                        Vector3 waypointToNext = mNextWaypointPosition - mWaypointPosition;
 
                         Vector3 pointDelta = result.point - mPosition;
                         // Projects the hit onto the line toward the next waypoint, as a 0..1
                         // fraction of that distance.
-                        float fraction = Vector3.Dot(pointDelta, deltaWaypoint.normalized) / deltaWaypoint.magnitude;
+                        float fraction = Vector3.Dot(pointDelta, toNextWaypoint.normalized) / toNextWaypoint.magnitude;
                         fraction = Mathf.Clamp01(fraction);
                         // Quadratic Bezier point from the car through the waypoint to the next
                         // waypoint, used as the predicted path.
-                        Vector3 pathPoint = (1f - fraction) * (mPosition + fraction * deltaPoints) + fraction * (mWaypointPosition + fraction * deltaNextWaypoint);
+                        Vector3 pathPoint = (1f - fraction) * (mPosition + fraction * toWaypoint) + fraction * (mWaypointPosition + fraction * waypointToNext);
 
                         float pathDist = Vector3.Distance(pathPoint, result.point);
 
-                        Vector3 tangent = 2 * fraction * (deltaNextWaypoint - deltaPoints) + mWaypointPosition - mPosition + deltaPoints;
+                        Vector3 tangent = 2 * fraction * (waypointToNext - toWaypoint) + mWaypointPosition - mPosition + toWaypoint;
                         tangent.Normalize();
 
                         pointDelta = result.point - pathPoint;
