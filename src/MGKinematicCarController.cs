@@ -72,8 +72,8 @@ public class MGKinematicCarController : MonoBehaviour {
 		// Drag applies only off throttle: a 0.4 drag takes 4% of speed per 0.1 s.
 		if ( throttle < .01f ) {
 			float drop = drag * mWheelSpeed;
-			float val = Mathf.Max( 0f, Mathf.Abs( mWheelSpeed ) - drop * Time.deltaTime );
-			mWheelSpeed = Mathf.Sign( mWheelSpeed ) * val;
+			float speedAfterDrag = Mathf.Max( 0f, Mathf.Abs( mWheelSpeed ) - drop * Time.deltaTime );
+			mWheelSpeed = Mathf.Sign( mWheelSpeed ) * speedAfterDrag;
 		}
 		mSpeedXZ.y = mWheelSpeed;
 		// Movement stops once the waypoint is at or behind the car's forward direction.

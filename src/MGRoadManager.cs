@@ -84,10 +84,10 @@ public class MGRoadManager : MonoBehaviour
         {
             // The folder is recovered by child name when its reference was lost, for example after
             // reload, and is created if absent.
-            var cross = transform.Find("Crossroads");
-            if (cross != null)
+            var folder = transform.Find("Crossroads");
+            if (folder != null)
             {
-                crossroadsFolder = cross;
+                crossroadsFolder = folder;
             }
             else
             {
@@ -102,10 +102,10 @@ public class MGRoadManager : MonoBehaviour
 
         for (int i = 0; i < crossroadsFolder.childCount; i++)
         {
-            var cr = crossroadsFolder.GetChild(i).gameObject.GetComponent<MGCrossRoad>();
-            if (cr != null)
+            var crossRoad = crossroadsFolder.GetChild(i).gameObject.GetComponent<MGCrossRoad>();
+            if (crossRoad != null)
             {
-                cacheCrossRoads[i] = cr;
+                cacheCrossRoads[i] = crossRoad;
                 found++;
             }
             else
