@@ -58,17 +58,17 @@ public class AICarCrowdPoint : MonoBehaviour
     }
     public AICarCrowdPoint Set(IEnumerable<MGAiLane> sourceLanes)
     {
-        List<RailwayLaneController.TransformInfo> infosA = new List<RailwayLaneController.TransformInfo>();
+        List<RailwayLaneController.TransformInfo> laneInfos = new List<RailwayLaneController.TransformInfo>();
         foreach (MGAiLane lane in sourceLanes)
         {
             // Lanes that are too far away are dropped, so infos can end up empty.
-            RailwayLaneController.TransformInfo sp = Set(lane, AICarManager.Instance.crowdPointsRadius);
-            if (sp != null)
+            RailwayLaneController.TransformInfo info = Set(lane, AICarManager.Instance.crowdPointsRadius);
+            if (info != null)
             {
-                infosA.Add(sp);
+                laneInfos.Add(info);
             }
         }
-        infos = infosA.ToArray();
+        infos = laneInfos.ToArray();
         return this;
     }
     public RailwayLaneController.TransformInfo Set(MGAiLane sourceLane, float maxDistance)
@@ -82,11 +82,11 @@ public class AICarCrowdPoint : MonoBehaviour
             return null;
         }
 
-        var sp = new RailwayLaneController.TransformInfo();
-        sp.spline = sourceLane;
-        sp.splinePosition = dist;
-        sp.calculatePositionAndRotation();
-        return sp;
+        var info = new RailwayLaneController.TransformInfo();
+        info.spline = sourceLane;
+        info.splinePosition = dist;
+        info.calculatePositionAndRotation();
+        return info;
     }
 
     public void SpawnNow()
