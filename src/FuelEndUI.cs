@@ -258,7 +258,7 @@ public class FuelEndUI : MonoBehaviour, IPointerDownHandler {
     {
         // Coins are passed by ref so the purchase works on the profile's own balance; the quantity
         // is the total over all locomotives.
-        DallaRix.GetInstance().InternalPurchaseDebet
+        MGPaymentSystem.GetInstance().InternalPurchaseDebet
             <GameObject>(emergencyRefuelTrain,
                          ref GameController.Instance.currentProfile.profileData.coins,
                          PurchaseSuccessful,
