@@ -49,11 +49,11 @@ public class UICreateSquadPanel : SimplePanel
 		// Rebuilt on every show, so newly bought locos appear. Locos come before wagons.
 		// InstantiateVehicle needs at least one owned vehicle.
 		playerRailVehicles = new List<PlayerRailVehicle>();
-		foreach (PlayerLoco loco in (((GameController)Singleton<GameController>.Instance).currentProfile.playerLocos))
+		foreach (PlayerLoco loco in Singleton<GameController>.Instance.currentProfile.playerLocos)
 		{
 			playerRailVehicles.Add(loco);
 		}
-		foreach (PlayerWagon wagon in (((GameController)Singleton<GameController>.Instance).currentProfile.playerWagons))
+		foreach (PlayerWagon wagon in Singleton<GameController>.Instance.currentProfile.playerWagons)
 		{
 			playerRailVehicles.Add(wagon);
 		}
@@ -103,26 +103,26 @@ public class UICreateSquadPanel : SimplePanel
 	/// </summary>
 	public void AddVehicleToSquad()
 	{
-		if (((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.Contains(playerRailVehicles[selectedVehicleNr]))
+		if (Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.Contains(playerRailVehicles[selectedVehicleNr]))
 		{
 			Debug.LogError("Juz jest podczepiony!");
 			return;
 		}
 		
 		// The exact GetType comparison means a subclass of WagonObject is treated as a loco here.
-		if (((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.Count == 0 && playerRailVehicles[selectedVehicleNr].railVehicleSO.GetType().Equals(typeof (WagonObject)))
+		if (Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.Count == 0 && playerRailVehicles[selectedVehicleNr].railVehicleSO.GetType().Equals(typeof (WagonObject)))
 		{
 			Debug.LogError("Najpierw podczep lokomotywe!");
 			return;
 		}
 		
-		if (((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.Count > 0 && ((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles[((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.Count-1].railVehicleSO.GetType().Equals(typeof (WagonObject)) && !playerRailVehicles[selectedVehicleNr].railVehicleSO.GetType().Equals(typeof(WagonObject)))
+		if (Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.Count > 0 && Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles[Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.Count-1].railVehicleSO.GetType().Equals(typeof (WagonObject)) && !playerRailVehicles[selectedVehicleNr].railVehicleSO.GetType().Equals(typeof(WagonObject)))
 		{
 			Debug.LogError("Nie mozesz podczepic loco za wagonem!");
 			return;
 		}
 		
-		((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.Add(playerRailVehicles[selectedVehicleNr]);
+		Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.Add(playerRailVehicles[selectedVehicleNr]);
 		UpdateSquadInfo();
 	}
 	
@@ -132,9 +132,9 @@ public class UICreateSquadPanel : SimplePanel
 	/// </summary>
 	public void AddAllVehiclesToSquad()
 	{
-		((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.Clear();
-		((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.AddRange(((GameController)Singleton<GameController>.Instance).currentProfile.playerLocos);
-		((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.AddRange(((GameController)Singleton<GameController>.Instance).currentProfile.playerWagons);
+		Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.Clear();
+		Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.AddRange(Singleton<GameController>.Instance.currentProfile.playerLocos);
+		Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.AddRange(Singleton<GameController>.Instance.currentProfile.playerWagons);
 		UpdateSquadInfo();
 	}
 	
@@ -143,13 +143,13 @@ public class UICreateSquadPanel : SimplePanel
 	/// </summary>
 	public void RemoveVehicleFromSquad()
 	{
-		if (((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.Count == 0)
+		if (Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.Count == 0)
 		{
 			Debug.LogError("Sklad jest pusty!");
 			return;
 		}
 		
-		((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.RemoveAt(((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles.Count-1);
+		Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.RemoveAt(Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles.Count-1);
 		UpdateSquadInfo();
 	}
 	
@@ -164,16 +164,16 @@ public class UICreateSquadPanel : SimplePanel
 			Destroy(railVehicleGO);
 		}
 		
-		string type = string.Empty;
+		string prefabFolder = string.Empty;
 		
 		// The prefab folder is picked by exact type: WagonObject loads from Cars, anything else
 		// from Locos.
 		if (playerRailVehicles[selectedVehicleNr].railVehicleSO.GetType().Equals(typeof(WagonObject)))
-			type = "Prefabs/Trains/Cars/";
+			prefabFolder = "Prefabs/Trains/Cars/";
 		else
-			type = "Prefabs/Trains/Locos/";
+			prefabFolder = "Prefabs/Trains/Locos/";
 		
-		railVehicleGO = (GameObject)Instantiate(Resources.Load(type + playerRailVehicles[selectedVehicleNr].railVehicleSO.prefabName), Vector3.zero, Quaternion.identity);
+		railVehicleGO = (GameObject)Instantiate(Resources.Load(prefabFolder + playerRailVehicles[selectedVehicleNr].railVehicleSO.prefabName), Vector3.zero, Quaternion.identity);
 		foreach (Transform child in railVehicleGO.GetComponentsInChildren<Transform>(true))
 		{
 			// Every child, inactive ones included, goes to layer 24, the same layer the dealer
@@ -184,13 +184,13 @@ public class UICreateSquadPanel : SimplePanel
 	
 	private void UpdateSquadInfo()
 	{
-		string sq = string.Empty;
-		foreach(PlayerRailVehicle prv in ((GameController)Singleton<GameController>.Instance).currentProfile.playerSquad.playerRailVehicles)
+		string squadText = string.Empty;
+		foreach(PlayerRailVehicle vehicle in Singleton<GameController>.Instance.currentProfile.playerSquad.playerRailVehicles)
 		{
 			// One model name per line in squad order. An empty squad gives empty text.
-			sq += prv.railVehicleSO.modelName + "\n";
+			squadText += vehicle.railVehicleSO.modelName + "\n";
 		}
 		
-		squad.text = sq;
+		squad.text = squadText;
 	}
 }
