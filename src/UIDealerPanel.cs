@@ -133,18 +133,18 @@ public class UIDealerPanel : SimplePanel {
 
 	void UpdateLocoParams()
 	{
-		LocoObject lo = locoModelsList [selectedLocoNr];
-		string nb = string.Empty;
+		LocoObject locoModel = locoModelsList [selectedLocoNr];
+		string twoUnitSuffix = string.Empty;
 
-		if(lo.prefabBName != string.Empty )
-			nb = " x2";;
+		if(locoModel.prefabBName != string.Empty )
+			twoUnitSuffix = " x2";
 
-		paramModelName.text = "Model: " + lo.modelName ;
-		paramPower.text = "Power: " + lo.power.ToString() + " HP" + nb;
-		paramMaxSpeed.text = "Max Speed: " + lo.maxSpeed.ToString() + " km/h";
-		paramMass.text = "Mass: " + lo.mass.ToString() +" T"+nb;
-		paramLocoType.text = "Type: " + lo.locoType.ToString();
-		buyPrice.text = lo.coinPrice.ToString();
+		paramModelName.text = "Model: " + locoModel.modelName ;
+		paramPower.text = "Power: " + locoModel.power.ToString() + " HP" + twoUnitSuffix;
+		paramMaxSpeed.text = "Max Speed: " + locoModel.maxSpeed.ToString() + " km/h";
+		paramMass.text = "Mass: " + locoModel.mass.ToString() +" T"+twoUnitSuffix;
+		paramLocoType.text = "Type: " + locoModel.locoType.ToString();
+		buyPrice.text = locoModel.coinPrice.ToString();
 	}
 	
 	public void BuySelectedLoco()
