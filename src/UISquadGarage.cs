@@ -258,7 +258,7 @@ public class UISquadGarage : SimplePanel
         // adjacent. Example: A(t1), A(t1), A(t2), B gives three frames: A with counts 1 and 2, A
         // with count 1, and B with count 1.
         List<PlayerRailVehicle> sortedList = GameController.Instance.currentProfile.playerWagons.OrderBy(w => w.railVehicleSO.modelName).ThenBy(l => ((PlayerWagon)l).unlockTime).ToList();
-        int teri = 0;
+        int listedWagons = 0;
         foreach (PlayerRailVehicle playerVehicle in sortedList)
         {
             if (playerVehicle.IsConnected() || playerVehicle.IsAbandoned())
@@ -275,9 +275,8 @@ public class UISquadGarage : SimplePanel
                 count++;
             }
 
-            // teri counts only the wagons actually listed, which excludes connected and abandoned
-            // ones.
-            teri++;
+            // Counts only the wagons actually listed, which excludes connected and abandoned ones.
+            listedWagons++;
 
             railVehicleContainerTresc = InstantiateItem(GarageVehicleItemTrescPrefab, railVehicleContainerRamka);
             GarageVehicleItem garageVehicleItem = railVehicleContainerTresc.GetComponent<GarageVehicleItem>();
@@ -299,7 +298,7 @@ public class UISquadGarage : SimplePanel
         }
 
         // The tutorial popup appears only when no free wagon is listed.
-        if (teri == 0)
+        if (listedWagons == 0)
             TutorialManager.ShowTutorialPopup("SaveSquad");
     }
 
@@ -385,29 +384,27 @@ public class UISquadGarage : SimplePanel
                 window.Initialize();
                 window.SetDescription("This car is loaded, removing it will cancel the mission for its cargo. Continue?");
 
-                UnityEngine.Events.UnityEvent yes = new UnityEngine.Events.UnityEvent();
-                // The event named yes is attached to the "No" button and only refreshes. The event
-                // named no is attached to "Yes" and cancels the mission.
-                yes.AddListener(() => OnlyRefresh());
                 UnityEngine.Events.UnityEvent no = new UnityEngine.Events.UnityEvent();
-                no.AddListener(() => {
+                no.AddListener(() => OnlyRefresh());
+                UnityEngine.Events.UnityEvent yes = new UnityEngine.Events.UnityEvent();
+                yes.AddListener(() => {
                     CancelFreightMission(freightMission);
                     OnlyRefresh();
                 });
 
-                window.AddButton(modalNoButtonPrefab, "No", yes, "NoButton");
+                window.AddButton(modalNoButtonPrefab, "No", no, "NoButton");
 
                 // A priced button is used only when cancelling carries a positive penalty. The
                 // penalty is shown on the button.
                 if (freightMission.GetPenalty() > 0)
                 {
-                    window.AddButton(modalButtonWithPricePrefab, "Yes", no, "YesButton");
+                    window.AddButton(modalButtonWithPricePrefab, "Yes", yes, "YesButton");
                     ModalWindowButtonWithPrice modalButton = (ModalWindowButtonWithPrice)window.GetButtonById("YesButton");
                     modalButton.price.text = freightMission.GetPenalty().ToString();
                 }
                 else
                 {
-                    window.AddButton(modalButtonPrefab, "Yes", no, "YesButton");
+                    window.AddButton(modalButtonPrefab, "Yes", yes, "YesButton");
                 }
                 window.Show();
                 // Nothing is disconnected here. The vehicle stays in the consist until the player
@@ -426,22 +423,22 @@ public class UISquadGarage : SimplePanel
                 window.Initialize();
                 window.SetDescription("You can't modify the consist with an active Passenger mission.\nDo You want to cancel the mission?");
 
-                UnityEngine.Events.UnityEvent yes = new UnityEngine.Events.UnityEvent();
-                yes.AddListener(() => OnlyRefresh());
                 UnityEngine.Events.UnityEvent no = new UnityEngine.Events.UnityEvent();
-                no.AddListener(() => { CancelPasMission(pasMission); OnlyRefresh(); });
+                no.AddListener(() => OnlyRefresh());
+                UnityEngine.Events.UnityEvent yes = new UnityEngine.Events.UnityEvent();
+                yes.AddListener(() => { CancelPasMission(pasMission); OnlyRefresh(); });
 
-                window.AddButton(modalNoButtonPrefab, "No", yes, "NoButton");
+                window.AddButton(modalNoButtonPrefab, "No", no, "NoButton");
 
                 if (pasMission.GetPenalty() > 0)
                 {
-                    window.AddButton(modalButtonWithPricePrefab, "Yes", no, "YesButton");
+                    window.AddButton(modalButtonWithPricePrefab, "Yes", yes, "YesButton");
                     ModalWindowButtonWithPrice modalButton = (ModalWindowButtonWithPrice)window.GetButtonById("YesButton");
                     modalButton.price.text = pasMission.GetPenalty().ToString();
                 }
                 else
                 {
-                    window.AddButton(modalButtonPrefab, "Yes", no, "YesButton");
+                    window.AddButton(modalButtonPrefab, "Yes", yes, "YesButton");
                 }
                 window.Show();
                 return;
@@ -900,8 +897,8 @@ public class UISquadGarage : SimplePanel
     void DisplayConnectionPopup(PlayerRailVehicle playerRailVehicle, bool begin)
     {
         consistEditorConnectionPopup.gameObject.SetActive(true);
-        UISquadGarageConnectionPopup script = consistEditorConnectionPopup.GetComponent<UISquadGarageConnectionPopup>();
-        script.Display(playerRailVehicle, begin);
+        UISquadGarageConnectionPopup connectionPopup = consistEditorConnectionPopup.GetComponent<UISquadGarageConnectionPopup>();
+        connectionPopup.Display(playerRailVehicle, begin);
     }
 
     public void SeriousConnect(PlayerRailVehicle vehicle, bool begin)
