@@ -15,7 +15,7 @@ public class DebugPanel : MonoBehaviour
     public Text positionLabel;
     public Dropdown teleportDropdown;
 
-    List<CityPositions> cites;
+    List<CityPositions> cities;
 
     void Update()
     {
@@ -39,7 +39,7 @@ public class DebugPanel : MonoBehaviour
 
     void PopulateDropdown()
     {
-        cites = new List<CityPositions>();
+        cities = new List<CityPositions>();
         teleportDropdown.ClearOptions();
 
         List<Dropdown.OptionData> data = new List<Dropdown.OptionData>();
@@ -53,11 +53,11 @@ public class DebugPanel : MonoBehaviour
             // Adds the offset as read at Start, so later offset changes do not update stored
             // positions.
             citypos.position = child.transform.position + MGStreamManager.positionOffset;
-            var d = new Dropdown.OptionData();
-            citypos.data = d;
-            cites.Add(citypos);
-            d.text = citypos.city;
-            data.Add(d);
+            var option = new Dropdown.OptionData();
+            citypos.data = option;
+            cities.Add(citypos);
+            option.text = citypos.city;
+            data.Add(option);
         }
         teleportDropdown.AddOptions(data);
     }
@@ -65,14 +65,14 @@ public class DebugPanel : MonoBehaviour
     void OnTeleportValueChanged(int index)
     {
         var pos = Vector3.zero;
-        var d = teleportDropdown.options[index];
-        for (int i = 0; i < cites.Count; i++)
+        var option = teleportDropdown.options[index];
+        for (int i = 0; i < cities.Count; i++)
         {
             // Matches by OptionData reference rather than index. Without a match, the position
             // stays at Vector3.zero.
-            if (cites[i].data == d)
+            if (cities[i].data == option)
             {
-                pos = cites[i].position;
+                pos = cities[i].position;
                 break;
             }
         }

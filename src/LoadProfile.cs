@@ -90,19 +90,19 @@ public class LoadProfile : MonoBehaviour
             Debug.LogError("Current profile = null");
             return;
         }
-        foreach (var rw in GameController.Instance.firstSquad)
+        foreach (var vehicleObject in GameController.Instance.firstSquad)
         {
             // Exact type match, so subclasses of WagonObject or DieselLocoObject fall into the
             // error branch.
-            if (rw.GetType().Equals(typeof(WagonObject)))
+            if (vehicleObject.GetType().Equals(typeof(WagonObject)))
             {
-                PlayerRailVehicle wag = new PlayerWagon((WagonObject)rw);
-                GameController.Instance.currentProfile.playerWagons.Add(wag);
-                GameController.Instance.currentProfile.playerSquad.playerRailVehicles.Add(wag);
+                PlayerRailVehicle wagon = new PlayerWagon((WagonObject)vehicleObject);
+                GameController.Instance.currentProfile.playerWagons.Add(wagon);
+                GameController.Instance.currentProfile.playerSquad.playerRailVehicles.Add(wagon);
             }
-            else if (rw.GetType().Equals(typeof(DieselLocoObject)))
+            else if (vehicleObject.GetType().Equals(typeof(DieselLocoObject)))
             {
-                PlayerRailVehicle loco = new PlayerDieselLoco((DieselLocoObject)rw);
+                PlayerRailVehicle loco = new PlayerDieselLoco((DieselLocoObject)vehicleObject);
                 loco.Refuel();
                 GameController.Instance.currentProfile.playerLocos.Add(loco);
                 GameController.Instance.currentProfile.playerSquad.playerRailVehicles.Add(loco);

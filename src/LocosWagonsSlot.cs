@@ -17,6 +17,6 @@ public class LocosWagonsSlot : MonoBehaviour, IDropHandler {
        }
 
     public void OnDrop(PointerEventData eventData) {
-        string RVOnamewithoutmodel = DragHandeler.itemBeingDragged.GetComponent<GarageVehicleItem>().railVehicleSO.modelName;
+        string modelName = DragHandeler.itemBeingDragged.GetComponent<GarageVehicleItem>().railVehicleSO.modelName;
     } 
 }

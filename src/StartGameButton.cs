@@ -18,25 +18,25 @@ public class StartGameButton : MonoBehaviour,IPointerClickHandler
             if (MGPlayerPrefs.HasKey("SlotId"))
             {
 
-                Profile p = Profiles.GetInstance().GetProfileByID(MGPlayerPrefs.GetString("SlotId"));
+                Profile profile = Profiles.GetInstance().GetProfileByID(MGPlayerPrefs.GetString("SlotId"));
 
-                Jalnovio.Singleton<GameController>.Instance.SetProfile(p);
+                Jalnovio.Singleton<GameController>.Instance.SetProfile(profile);
 
             }else
             {
                 
-                Profile p = new Profile();
+                Profile profile = new Profile();
 
                 // The profile is set before it gets its first squad, starting coins and gems; all
                 // are filled in before the autosave below.
-                Jalnovio.Singleton<GameController>.Instance.SetProfile(p);
+                Jalnovio.Singleton<GameController>.Instance.SetProfile(profile);
                 LoadProfile.SetFirstPlayerSquad();
 
-                p.profileData.coins = Jalnovio.Singleton<GameController>.Instance.environmentConfiguration.startCoinsValue;
-                p.profileData.gems = Jalnovio.Singleton<GameController>.Instance.environmentConfiguration.startGemsValue;
+                profile.profileData.coins = Jalnovio.Singleton<GameController>.Instance.environmentConfiguration.startCoinsValue;
+                profile.profileData.gems = Jalnovio.Singleton<GameController>.Instance.environmentConfiguration.startGemsValue;
 
-                Profiles.GetInstance().SaveProfile(p , Profiles.SaveType.AUTOSAVE);
-                PlayerPrefs.SetString("SlotId", p.profileID);
+                Profiles.GetInstance().SaveProfile(profile , Profiles.SaveType.AUTOSAVE);
+                PlayerPrefs.SetString("SlotId", profile.profileID);
 
             }
 
