@@ -11,17 +11,17 @@ public class PerksManager : Singleton<PerksManager>
 
     public int GetPerkLevel(string perkName)
     {
-        int ret;
-        // A missing key leaves ret at 0, so unknown perks count as level 0.
-        GameController.Instance.currentProfile.perks.TryGetValue(perkName, out ret);
-        return ret;
+        int level;
+        // A missing key leaves level at 0, so unknown perks count as level 0.
+        GameController.Instance.currentProfile.perks.TryGetValue(perkName, out level);
+        return level;
     }
 
     public int GetPerkLevel(PerkObject perkObject)
     {
-        int ret;
-        GameController.Instance.currentProfile.perks.TryGetValue(perkObject.dictionaryKeyName, out ret);
-        return ret;
+        int level;
+        GameController.Instance.currentProfile.perks.TryGetValue(perkObject.dictionaryKeyName, out level);
+        return level;
     }
 
     public float GetPerkFactor(string perkName)
@@ -95,14 +95,12 @@ public class PerksManager : Singleton<PerksManager>
 
     public float GetFuelConsumptionFactor()
     {
-        float factor = GetPerkFactor("FuelConsumption");
-        return factor;
+        return GetPerkFactor("FuelConsumption");
     }
 
     public float GetDamageFactor()
     {
-        float factor = GetPerkFactor("Damage");
-        return factor;
+        return GetPerkFactor("Damage");
     }
 
     public float GetComfortFactor()
@@ -121,8 +119,7 @@ public class PerksManager : Singleton<PerksManager>
 
     public float GetPassengerBonusFactor()
     {
-        float factor = GetPerkFactor("TransportPassengers");
-        return factor;
+        return GetPerkFactor("TransportPassengers");
     }
 
     public float GetProductBonusFactor(ProductObject productSO)

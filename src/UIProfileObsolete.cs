@@ -77,8 +77,7 @@ public class UIProfileObsolete : Panel
 
         if (profile != null)
         {
-            Profile pro = GameController.Instance.currentProfile;
-            currentCoins.text = pro.profileData.coins.ToString();
+            currentCoins.text = profile.profileData.coins.ToString();
 
             // Destroy takes effect only at the end of the frame, so child indices stay valid while
             // the loop walks down from the last one.
