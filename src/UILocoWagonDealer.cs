@@ -178,7 +178,7 @@ public class UILocoWagonDealer : Panel
 		int i = 0;
 		foreach(RailVehicleObject vehSO in vehiclesModelsList)
 		{
-			RectTransform rt = (RectTransform)Instantiate(vehicleItem);
+			RectTransform rt = Instantiate(vehicleItem);
 			rt.SetParent(vehiclesListContainer);
 			rt.GetComponent<RectTransform>().localScale = Vector3.one;
 			rt.GetComponent<RectTransform>().localPosition = Vector3.zero;

@@ -332,7 +332,7 @@ public class UIPause: Panel
 
 	private RectTransform InstantiateItem(RectTransform item, RectTransform container)
 	{
-		RectTransform instantiatedItem = (RectTransform)Instantiate(item);
+		RectTransform instantiatedItem = Instantiate(item);
 		// Scale and position are reset after parenting so that the container's transform does not
 		// distort the item.
 		instantiatedItem.SetParent(container);

@@ -82,7 +82,7 @@ public class UIRestoreProfile: Panel
 
 		for (int i = start; i < to; i++)
 		{
-			RectTransform instantiatedItem = (RectTransform)Instantiate(restorePointPrefab);
+			RectTransform instantiatedItem = Instantiate(restorePointPrefab);
 			instantiatedItem.SetParent(restorePointsContainer);
 			instantiatedItem.GetComponent<RectTransform>().localScale = Vector3.one;
 			instantiatedItem.GetComponent<RectTransform>().localPosition = Vector3.zero;

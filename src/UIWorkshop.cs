@@ -428,7 +428,6 @@ public class UIWorkshop : SimplePanel
         ClearContainer(locosContainer, 0);
 
         RailVehicleObject previousSO = null;
-        GarageVehicleItem previousPlayerCar = null;
 
         RectTransform currentCarHandler = null;
         int countByType = 1;
@@ -472,7 +471,6 @@ public class UIWorkshop : SimplePanel
         RailVehicleObject previousSO = null;
         PlayerWagon previousPlayerWagon = null;
 
-        RectTransform currentCarHandler = null;
         RectTransform currentDivider = null;
 
         int countByType = 1;
@@ -576,13 +574,13 @@ public class UIWorkshop : SimplePanel
 
     RectTransform InstantiateItem(RectTransform item, RectTransform container)
     {
-        RectTransform instatiated = Instantiate(item) as RectTransform;
-        instatiated.SetParent(container);
+        RectTransform instantiated = Instantiate(item);
+        instantiated.SetParent(container);
         // SetParent keeps the world position by default, so scale and position are reset to sit at
         // the container's origin at unit scale.
-        instatiated.GetComponent<RectTransform>().localScale = Vector3.one;
-        instatiated.GetComponent<RectTransform>().localPosition = Vector3.zero;
-        return instatiated;
+        instantiated.GetComponent<RectTransform>().localScale = Vector3.one;
+        instantiated.GetComponent<RectTransform>().localPosition = Vector3.zero;
+        return instantiated;
     }
 
     void ClearContainer(RectTransform container, int position)
