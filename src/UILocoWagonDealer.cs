@@ -170,20 +170,20 @@ public class UILocoWagonDealer : Panel
 	void DisplayVehiclesList(RailVehicleObject toggleVehicleSO = null)
 	{
 		// Old rows are cleared before the list is rebuilt.
-		foreach(Transform go in vehiclesListContainer.transform)
+		foreach(Transform child in vehiclesListContainer.transform)
 		{
-			Destroy(go.gameObject);
+			Destroy(child.gameObject);
 		}
 
 		int i = 0;
 		foreach(RailVehicleObject vehSO in vehiclesModelsList)
 		{
-			RectTransform rt = Instantiate(vehicleItem);
-			rt.SetParent(vehiclesListContainer);
-			rt.GetComponent<RectTransform>().localScale = Vector3.one;
-			rt.GetComponent<RectTransform>().localPosition = Vector3.zero;
+			RectTransform itemTransform = Instantiate(vehicleItem);
+			itemTransform.SetParent(vehiclesListContainer);
+			itemTransform.GetComponent<RectTransform>().localScale = Vector3.one;
+			itemTransform.GetComponent<RectTransform>().localPosition = Vector3.zero;
 
-			VehicleItem vehItem = rt.GetComponent<VehicleItem>();
+			VehicleItem vehItem = itemTransform.GetComponent<VehicleItem>();
 			
 			vehItem.locoWagonDealerPanel = this;
 			vehItem.toggle.group = toggleGroup;
@@ -237,10 +237,10 @@ public class UILocoWagonDealer : Panel
 	{
 		vehicleNameUI.text = vehicleSO.modelName;
 
-		Profile p = GameController.Instance.currentProfile;
+		Profile profile = GameController.Instance.currentProfile;
 
 		bool isLocked = true;
-		int playerLevel = p.GetPlayerLevel(-1);
+		int playerLevel = profile.GetPlayerLevel(-1);
 
 		//if playerLevel = 1 there is noGameData
 		if(playerLevel > 1)
@@ -251,8 +251,8 @@ public class UILocoWagonDealer : Panel
 			else isLocked = false;
 			
 			//if player has this loco already - unlocked
-			foreach(PlayerDieselLoco pd in p.playerLocos) if(pd.railVehicleSO == selectedVehicleSO) isLocked = false;
-			foreach(PlayerRailVehicle pw in p.playerWagons) if(pw.railVehicleSO == selectedVehicleSO) isLocked = false;
+			foreach(PlayerDieselLoco loco in profile.playerLocos) if(loco.railVehicleSO == selectedVehicleSO) isLocked = false;
+			foreach(PlayerRailVehicle wagon in profile.playerWagons) if(wagon.railVehicleSO == selectedVehicleSO) isLocked = false;
 		}
 		
 		if(isLocked)
