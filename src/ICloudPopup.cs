@@ -38,11 +38,11 @@ public class ICloudPopup : Panel {
   }
 
   public void LoadFromIcloud() {
-    Profile retval = Profiles.GetInstance().LoadProfileCloud();
-    if(retval != null) {
+    Profile profile = Profiles.GetInstance().LoadProfileCloud();
+    if(profile != null) {
       // Stores the restored profile's id under "SlotId", the key SaveToIcloud reads, so later
       // saves go to this profile.
-      PlayerPrefs.SetString("SlotId", retval.profileID);
+      PlayerPrefs.SetString("SlotId", profile.profileID);
       ShowWindowProfileLoadSuccess();
       // The dialog is shown before leaving the panel. On failure the panel stays open.
       PanelsManager.Instance.Back();

@@ -81,8 +81,8 @@ public class UIProfileObsolete : Panel
 
             // Destroy takes effect only at the end of the frame, so child indices stay valid while
             // the loop walks down from the last one.
-            var childCount = items.childCount - 1;
-            for(var i = childCount; i >= 0; i--)
+            var lastIndex = items.childCount - 1;
+            for(var i = lastIndex; i >= 0; i--)
             {
                 Destroy(items.GetChild(i).gameObject);
             }

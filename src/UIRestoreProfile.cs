@@ -55,7 +55,7 @@ public class UIRestoreProfile: Panel
 			// The previous list is reversed so that the newest saves come first, assuming
 			// GetPreviousList returns them oldest first.
 			files.Reverse();
-			ShowPanelCor();
+			ShowFirstPack();
 		}
 		gameObject.SetActive(true);
 	}
@@ -65,7 +65,7 @@ public class UIRestoreProfile: Panel
 		gameObject.SetActive(false);
 	}
 
-	void ShowPanelCor()
+	void ShowFirstPack()
 	{
 		for (int i = restorePointsContainer.childCount - 1; i >= 0; i--) Destroy(restorePointsContainer.GetChild(i).gameObject);
 		loaded = 0;

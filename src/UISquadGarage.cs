@@ -668,11 +668,11 @@ public class UISquadGarage : SimplePanel
         no.AddListener(() => OnlyRefresh());
 
         // The cost is negated twice, so the label shows GetDisassembleCost unchanged. Example: a
-        // cost of 300 gives prize = -300 and the label "300".
-        int prize = GameController.Instance.currentProfile.playerSquad.GetDisassembleCost() * -1;
+        // cost of 300 gives price = -300 and the label "300".
+        int price = GameController.Instance.currentProfile.playerSquad.GetDisassembleCost() * -1;
         window.AddButton(modalNoButtonWithPricePrefab, "Yes", yes, "RemoveButton");
 
-        window.GetButtonById("RemoveButton").GetComponent<ModalWindowButtonWithPrice>().price.text = (prize * -1).ToString();
+        window.GetButtonById("RemoveButton").GetComponent<ModalWindowButtonWithPrice>().price.text = (price * -1).ToString();
         window.AddButton(modalButtonPrefab, "No", no, "okButton");
         window.Show();
     }

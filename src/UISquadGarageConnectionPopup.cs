@@ -43,25 +43,25 @@ public class UISquadGarageConnectionPopup : MonoBehaviour
 				popupScaler.SetWidth(wantedWidth);
 		}
 
-		foreach(PlayerRailVehicle pRV in playerVehicles)
+		foreach(PlayerRailVehicle vehicle in playerVehicles)
 		{
 			// Connected vehicles and freight wagons locked after a freight mission never get an
 			// item.
-			if(pRV.IsConnected()) continue;
+			if(vehicle.IsConnected()) continue;
 
-			if(pRV.IsFreightWagon())
+			if(vehicle.IsFreightWagon())
 			{
-				PlayerWagon pW = pRV as PlayerWagon;
-				if(pW != null)
+				PlayerWagon wagon = vehicle as PlayerWagon;
+				if(wagon != null)
 				{
-					if(pW.lockedAfterFreightMission)continue;
+					if(wagon.lockedAfterFreightMission)continue;
 				}
 			}
 
 			 ConnectionVehicleItem item = UIUtils.InstantiateItem(connectionVehicleItemPrefab , vehiclesContainer).GetComponent<ConnectionVehicleItem>();
 			 item.uISquadGarage = uISquadGarage;
 			 item.uISquadGarageConnectionPopup = this;
-			 item.Build(pRV , begin);
+			 item.Build(vehicle , begin);
 		}
 
 		// The count covers attached vehicles of this model, not the items listed above.

@@ -49,17 +49,17 @@ public class WorkshopVehicleItem : MonoBehaviour {
             Debug.LogError("playerRailVehicle = null");
             return;
         }
-        bool locoProperties = playerRailVehicle.IsLoco();
+        bool isLoco = playerRailVehicle.IsLoco();
         // The engine and fuel rows exist only for locos; wagons show brakes only.
-        engineContainer.gameObject.SetActive(locoProperties);
-        refuelContainer.gameObject.SetActive(locoProperties);
+        engineContainer.gameObject.SetActive(isLoco);
+        refuelContainer.gameObject.SetActive(isLoco);
 
         // A fix button appears only when that part is not OK.
         fixBrakeButton.gameObject.SetActive(!playerRailVehicle.IsBrakeOk());
         brakeStateValueUI.text = playerRailVehicle.GetFormattedBrakeState() + "%";
         brakePriceValueUI.text = playerRailVehicle.GetFixBrakePrice(FixBrakesPerPercentInapp).ToString();
 
-        if (locoProperties) {
+        if (isLoco) {
             refuelButton.gameObject.SetActive(!playerRailVehicle.IsFuelOk());
             fuelPriceValueUI.text = playerRailVehicle.GetRefuelPrice(RefuelPer10GallonsInapp).ToString();
             // Fuel is shown as whole numbers, e.g. 123.7 of 500 shows "123/500".
