@@ -446,8 +446,8 @@ public class UIWorkshop : SimplePanel
             else
                 countByType++;
 
-            RectTransform currentCarPrefab = InstantiateItem(GarageVehicleItemTrescPrefab, currentCarHandler);
-            UIWorkshopVehicleItem workshopVehicleItem = currentCarPrefab.GetComponent<UIWorkshopVehicleItem>();
+            RectTransform currentCarItem = InstantiateItem(GarageVehicleItemTrescPrefab, currentCarHandler);
+            UIWorkshopVehicleItem workshopVehicleItem = currentCarItem.GetComponent<UIWorkshopVehicleItem>();
             workshopVehicleItem.playerVehicle = playerLoco;
             workshopVehicleItem.countValueUI.text = countByType.ToString();
             workshopVehicleItem.squadGarage = this;
@@ -471,7 +471,7 @@ public class UIWorkshop : SimplePanel
         RailVehicleObject previousSO = null;
         PlayerWagon previousPlayerWagon = null;
 
-        RectTransform currentDivider = null;
+        RectTransform currentCarHandler = null;
 
         int countByType = 1;
 
@@ -487,15 +487,15 @@ public class UIWorkshop : SimplePanel
             // separately, each group counting from 1.
             if (previousSO != playerWagon.railVehicleSO || (previousSO == playerWagon.railVehicleSO && ((PlayerWagon)playerWagon).unlockTime != previousPlayerWagon.unlockTime))
             {
-                currentDivider = InstantiateItem(GarageVehicleItemRamkaPrefab, wagonsContainer);
+                currentCarHandler = InstantiateItem(GarageVehicleItemRamkaPrefab, wagonsContainer);
                 countByType = 1;
             }
 
             else
                 countByType++;
 
-            RectTransform currentCarPrefab = InstantiateItem(GarageVehicleItemTrescPrefab, currentDivider);
-            UIWorkshopVehicleItem workshopVehicleItem = currentCarPrefab.GetComponent<UIWorkshopVehicleItem>();
+            RectTransform currentCarItem = InstantiateItem(GarageVehicleItemTrescPrefab, currentCarHandler);
+            UIWorkshopVehicleItem workshopVehicleItem = currentCarItem.GetComponent<UIWorkshopVehicleItem>();
             workshopVehicleItem.playerVehicle = playerWagon;
             workshopVehicleItem.countValueUI.text = countByType.ToString();
             workshopVehicleItem.squadGarage = this;
@@ -534,8 +534,8 @@ public class UIWorkshop : SimplePanel
         foreach (PlayerRailVehicle playerRailVehicle in GameController.Instance.currentProfile.playerSquad.playerRailVehicles)
         {
             RectTransform ramka = InstantiateItem(GarageVehicleItemRamkaPrefab, squadContainer);
-            RectTransform currentCarPrefab = InstantiateItem(GarageVehicleItemTrescPrefab, ramka);
-            UIWorkshopVehicleItem workshopVehicleItem = currentCarPrefab.GetComponent<UIWorkshopVehicleItem>();
+            RectTransform currentCarItem = InstantiateItem(GarageVehicleItemTrescPrefab, ramka);
+            UIWorkshopVehicleItem workshopVehicleItem = currentCarItem.GetComponent<UIWorkshopVehicleItem>();
             workshopVehicleItem.playerVehicle = playerRailVehicle;
             // Consist items are shown one per frame, so the count badge is blanked and hidden.
             workshopVehicleItem.countValueUI.text = string.Empty;
