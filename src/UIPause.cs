@@ -248,7 +248,6 @@ public class UIPause: Panel
 			MissionSlot freightMission = GameController.Instance.GetSelectedFreightMission();
 			if (freightMission == null)
 			{
-				freightMission = null;
 				Debug.LogError(null);
 				return;
 			}
