@@ -77,13 +77,12 @@ public class UIProfileObsolete : Panel
 
         if (profile != null)
         {
-            Profile pro = GameController.Instance.currentProfile;
-            currentCoins.text = pro.profileData.coins.ToString();
+            currentCoins.text = profile.profileData.coins.ToString();
 
             // Destroy takes effect only at the end of the frame, so child indices stay valid while
             // the loop walks down from the last one.
-            var childCount = items.childCount - 1;
-            for(var i = childCount; i >= 0; i--)
+            var lastIndex = items.childCount - 1;
+            for(var i = lastIndex; i >= 0; i--)
             {
                 Destroy(items.GetChild(i).gameObject);
             }

@@ -428,7 +428,6 @@ public class UIWorkshop : SimplePanel
         ClearContainer(locosContainer, 0);
 
         RailVehicleObject previousSO = null;
-        GarageVehicleItem previousPlayerCar = null;
 
         RectTransform currentCarHandler = null;
         int countByType = 1;
@@ -447,8 +446,8 @@ public class UIWorkshop : SimplePanel
             else
                 countByType++;
 
-            RectTransform currentCarPrefab = InstantiateItem(GarageVehicleItemTrescPrefab, currentCarHandler);
-            UIWorkshopVehicleItem workshopVehicleItem = currentCarPrefab.GetComponent<UIWorkshopVehicleItem>();
+            RectTransform currentCarItem = InstantiateItem(GarageVehicleItemTrescPrefab, currentCarHandler);
+            UIWorkshopVehicleItem workshopVehicleItem = currentCarItem.GetComponent<UIWorkshopVehicleItem>();
             workshopVehicleItem.playerVehicle = playerLoco;
             workshopVehicleItem.countValueUI.text = countByType.ToString();
             workshopVehicleItem.squadGarage = this;
@@ -473,7 +472,6 @@ public class UIWorkshop : SimplePanel
         PlayerWagon previousPlayerWagon = null;
 
         RectTransform currentCarHandler = null;
-        RectTransform currentDivider = null;
 
         int countByType = 1;
 
@@ -489,15 +487,15 @@ public class UIWorkshop : SimplePanel
             // separately, each group counting from 1.
             if (previousSO != playerWagon.railVehicleSO || (previousSO == playerWagon.railVehicleSO && ((PlayerWagon)playerWagon).unlockTime != previousPlayerWagon.unlockTime))
             {
-                currentDivider = InstantiateItem(GarageVehicleItemRamkaPrefab, wagonsContainer);
+                currentCarHandler = InstantiateItem(GarageVehicleItemRamkaPrefab, wagonsContainer);
                 countByType = 1;
             }
 
             else
                 countByType++;
 
-            RectTransform currentCarPrefab = InstantiateItem(GarageVehicleItemTrescPrefab, currentDivider);
-            UIWorkshopVehicleItem workshopVehicleItem = currentCarPrefab.GetComponent<UIWorkshopVehicleItem>();
+            RectTransform currentCarItem = InstantiateItem(GarageVehicleItemTrescPrefab, currentCarHandler);
+            UIWorkshopVehicleItem workshopVehicleItem = currentCarItem.GetComponent<UIWorkshopVehicleItem>();
             workshopVehicleItem.playerVehicle = playerWagon;
             workshopVehicleItem.countValueUI.text = countByType.ToString();
             workshopVehicleItem.squadGarage = this;
@@ -536,8 +534,8 @@ public class UIWorkshop : SimplePanel
         foreach (PlayerRailVehicle playerRailVehicle in GameController.Instance.currentProfile.playerSquad.playerRailVehicles)
         {
             RectTransform ramka = InstantiateItem(GarageVehicleItemRamkaPrefab, squadContainer);
-            RectTransform currentCarPrefab = InstantiateItem(GarageVehicleItemTrescPrefab, ramka);
-            UIWorkshopVehicleItem workshopVehicleItem = currentCarPrefab.GetComponent<UIWorkshopVehicleItem>();
+            RectTransform currentCarItem = InstantiateItem(GarageVehicleItemTrescPrefab, ramka);
+            UIWorkshopVehicleItem workshopVehicleItem = currentCarItem.GetComponent<UIWorkshopVehicleItem>();
             workshopVehicleItem.playerVehicle = playerRailVehicle;
             // Consist items are shown one per frame, so the count badge is blanked and hidden.
             workshopVehicleItem.countValueUI.text = string.Empty;
@@ -576,13 +574,13 @@ public class UIWorkshop : SimplePanel
 
     RectTransform InstantiateItem(RectTransform item, RectTransform container)
     {
-        RectTransform instatiated = Instantiate(item) as RectTransform;
-        instatiated.SetParent(container);
+        RectTransform instantiated = Instantiate(item);
+        instantiated.SetParent(container);
         // SetParent keeps the world position by default, so scale and position are reset to sit at
         // the container's origin at unit scale.
-        instatiated.GetComponent<RectTransform>().localScale = Vector3.one;
-        instatiated.GetComponent<RectTransform>().localPosition = Vector3.zero;
-        return instatiated;
+        instantiated.GetComponent<RectTransform>().localScale = Vector3.one;
+        instantiated.GetComponent<RectTransform>().localPosition = Vector3.zero;
+        return instantiated;
     }
 
     void ClearContainer(RectTransform container, int position)
