@@ -117,7 +117,7 @@ public class GarageVehicleItem : MonoBehaviour, IBeginDragHandler, IDragHandler,
         while (lockSeconds > 0)
         {
             lockSeconds--;
-            lockCounterValueUI.text = TimeUtils.FormatTime1(lockSeconds);
+            lockCounterValueUI.text = TimeUtils.FormatTime(lockSeconds);
             yield return new WaitForSecondsRealtime(1f);
         }
 

@@ -33,7 +33,7 @@ public class PasMissionElement
 			return "  -  ";
 		}
 		// Time left until the scheduled arrival, counted from the current mission's start.
-		return TimeUtils.FormatTime1(this.scheludedTime - Singleton<GameController>.Instance.currentProfile.currentPasMission.timeFromBegin);
+		return TimeUtils.FormatTime(this.scheludedTime - Singleton<GameController>.Instance.currentProfile.currentPasMission.timeFromBegin);
 	}
 
 	public GameObject GetStationGO()

@@ -37,7 +37,7 @@ public class TimeUtils : MonoBehaviour
     /// <summary>
     /// Minutes and seconds, e.g. 125 gives "02:05" and -50 gives "-00:50".
     /// </summary>
-    public static string FormatTime1(int seconds)
+    public static string FormatTime(int seconds)
     {
         string sign = seconds < 0 ? "-" : "";
         seconds = Mathf.Abs(seconds);

@@ -774,7 +774,7 @@ public class TrainDashboard : MonoBehaviour {
                     // Goes negative when the train is late. For example, scheduled 600 with 650
                     // elapsed gives -50.
                     int timeInSeconds = scheludedTime - mission.timeFromBegin;
-                    string timeString = TimeUtils.FormatTime1(timeInSeconds);
+                    string timeString = TimeUtils.FormatTime(timeInSeconds);
                     timeLeftText.text = timeString;
                 }
 
@@ -801,7 +801,7 @@ public class TrainDashboard : MonoBehaviour {
                 freightTimeLeftText.text = " - ";
             }
             else {
-                freightTimeLeftText.text = TimeUtils.FormatTime1( selectedFreightMision.missionTimeLeft);
+                freightTimeLeftText.text = TimeUtils.FormatTime( selectedFreightMision.missionTimeLeft);
             }
             if (units_km) {
                 freightDistanceText.text = selectedFreightMision.GetFormattedDistanceToFreightStationInKM();

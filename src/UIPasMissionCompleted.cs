@@ -39,7 +39,7 @@ public class UIPasMissionCompleted : SimplePanel
 		panelParams.TryGetValue("misja", out temp);
 		PasMission item = (PasMission)temp;
 
-		LateValueUI.text = TimeUtils.FormatTime1(item.GetTotalMissionLate());
+		LateValueUI.text = TimeUtils.FormatTime(item.GetTotalMissionLate());
 		// Divided by 1000 and cut to a whole number, so 2750 shows as "2 km".
 		DistanceValueUI.text = ((int)(item.GetTotalMissionDistance() / 1000f)).ToString() + " km";
         StationsCountValueUI.text = item.missionElements.Count.ToString();

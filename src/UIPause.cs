@@ -192,7 +192,7 @@ public class UIPause: Panel
 			}
 			else
 			{
-				timeLeftUI.text = TimeUtils.FormatTime1(selectedFreightMission.missionTimeLeft);
+				timeLeftUI.text = TimeUtils.FormatTime(selectedFreightMission.missionTimeLeft);
 			}
 		}
 		else

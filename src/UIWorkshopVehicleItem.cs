@@ -106,7 +106,7 @@ public class UIWorkshopVehicleItem : MonoBehaviour {
     IEnumerator wagonLockCounterCoroutine(int lockSeconds) {
         while (lockSeconds > 0) {
             lockSeconds--;
-            lockCounterValueUI.text = TimeUtils.FormatTime1(lockSeconds);
+            lockCounterValueUI.text = TimeUtils.FormatTime(lockSeconds);
             yield return new WaitForSecondsRealtime(1f);
         }
 

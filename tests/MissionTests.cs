@@ -622,7 +622,7 @@ public class MissionTests
         Assert.Contains("distanceUI=\"" + Mathf.RoundToInt(UnitsUtils.Km_to_Miles(job.distance)) + " Miles\"", pause);
         int timeLeft = job.missionTimeLeft;
         Assert.InRange(timeLeft, job.missionTime - 11, job.missionTime - 9);
-        Assert.Contains("timeLeftUI=\"" + TimeUtils.FormatTime1(timeLeft) + "\"", pause);
+        Assert.Contains("timeLeftUI=\"" + TimeUtils.FormatTime(timeLeft) + "\"", pause);
         Run("seconds 5");
         Assert.Equal(timeLeft, job.missionTimeLeft);
 
