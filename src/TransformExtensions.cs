@@ -3,7 +3,7 @@ using UnityEngine;
 public static class TransformExtensions
 {
     /// <summary>
-    /// Returns a transform taken into another parent (the turntable) to where ImmovableObjects
+    /// Puts a transform taken into another parent (the turntable) back where ImmovableObjects
     /// keeps the controlled train.
     /// </summary>
     public static void AttachTransform(this Transform transform)
