@@ -39,7 +39,7 @@ public class UIPasMissionCompleted : SimplePanel
 		panelParams.TryGetValue("misja", out missionParam);
 		PasMission mission = (PasMission)missionParam;
 
-		LateValueUI.text = TimeUtils.FormatTime1(mission.GetTotalMissionLate());
+		LateValueUI.text = TimeUtils.FormatTime(mission.GetTotalMissionLate());
 		// Divided by 1000 and cut to a whole number, so 2750 shows as "2 km".
 		DistanceValueUI.text = ((int)(mission.GetTotalMissionDistance() / 1000f)).ToString() + " km";
         StationsCountValueUI.text = mission.missionElements.Count.ToString();
